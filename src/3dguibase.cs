@@ -357,14 +357,14 @@ namespace MindTexPro
         public BoolVal linkedValBv;
         public BoolVal initialLinkedValBv;
 
-        public DoubleValue(double value, bool roundToInt = false, double minVal = 0, double maxVal = 1, DoubleValue linkedValue = null, BoolVal roundBv = null, BoolVal linkedValBv = null)
+        public DoubleValue(double value, bool roundToInt = false, double min = 0, double max = 1, DoubleValue linkedValue = null, BoolVal roundBv = null, BoolVal linkedValBv = null)
         {
             // This runs before the link fields are assigned, so construction never pushes the
             // value into linkedValue.
             this.value = this.initialValue = value;
             this.roundToInt = this.initialRoundToInt = roundToInt;
-            this.minVal = minVal;
-            this.maxVal = maxVal;
+            this.minVal = min;
+            this.maxVal = max;
             this.linkedValue = this.initialLinkedValue = linkedValue;
             this.roundToIntBv = this.initialRoundToIntBv = roundBv;
             this.linkedValBv = this.initialLinkedValBv = linkedValBv;

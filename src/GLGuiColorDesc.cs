@@ -72,6 +72,8 @@ namespace MindTexPro
         public static GLGuiColorDesc DefaultPanel = new GLGuiColorDesc(Color.White, Color.FromArgb(255, 24, 24, 24), Color.White, Color.Transparent, Color.White, Color.Transparent);
         public static GLGuiColorDesc DefaultSingleSelect = new GLGuiColorDesc(Color.FromArgb(150, Color.White), Color.Transparent, Color.White, Color.Transparent, Color.White, Color.Transparent, Color.White, Color.FromArgb(180, Color.Gray));
         public static GLGuiColorDesc DefaultScrollHandle = new GLGuiColorDesc(Color.White, Color.FromArgb(200, 60, 60, 60), Color.White, Color.FromArgb(200, 110, 110, 110));
+        public static GLGuiColorDesc DefaultLabel = new GLGuiColorDesc(Color.White, Color.Transparent, Color.White, Color.Transparent, Color.White, Color.Transparent);
+        public static GLGuiColorDesc TabGrayed = new GLGuiColorDesc(Color.FromArgb(255, 90, 90, 90), Color.Transparent, Color.FromArgb(255, 120, 120, 120), Color.Transparent, Color.FromArgb(255, 120, 120, 120), Color.Transparent);
         public static GLGuiColorDesc Transparent = new GLGuiColorDesc(Color.Transparent, Color.Transparent, Color.Transparent, Color.Transparent, Color.Transparent, Color.Transparent, Color.Transparent, Color.Transparent);
     }
 }

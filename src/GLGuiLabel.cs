@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
-using AssimpNet;
 using OpenTK;
 using OpenTK.Graphics;
 
@@ -43,6 +42,10 @@ namespace MindTexPro
         public void SetString(string text, Point relativePos, bool center)
         {
             SetString(text, relativePos, center, center);
+        }
+        public void SetString(string text)
+        {
+            SetString(text, true);
         }
         public void SetString(string text, bool center)
         {

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using System.Drawing;
-using AssimpNet;
 using OpenTK;
 using OpenTK.Graphics;
 

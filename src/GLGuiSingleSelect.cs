@@ -1,5 +1,4 @@
 using System.Drawing;
-using AssimpNet;
 using OpenTK;
 using OpenTK.Graphics;
 

@@ -18,7 +18,7 @@ namespace MindTexPro
 		public Scene scene = null; //assimp scene
 		public GLVertexData[] vertices = null;
 		public int[] indices = null;
-		public GLVbo vertexBuffer = null;
+		public GLVbo vertexBuffer;
 
 		public int NumVertices { get { if (vertices == null) { return 0; } else { return vertices.GetLength(0); } } }
 		/// <summary>

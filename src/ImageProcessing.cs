@@ -912,7 +912,7 @@ namespace MindTexPro
                 GL.GetInteger(GetPName.MaxDrawBuffers, out temp[2]);
                 GL.GetInteger(GetPName.Stereo, out temp[3]);
                 GL.GetInteger(GetPName.Samples, out temp[4]);
-                GL.GetInteger(GetPName.DoubleBuffer, out temp[5]);
+                GL.GetInteger(GetPName.Doublebuffer, out temp[5]);
 
                 System.Console.WriteLine("max. ColorBuffers: " + temp[0] + " max. AuxBuffers: "
                     + temp[1] + " max. DrawBuffers: " + temp[2]

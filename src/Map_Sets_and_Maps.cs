@@ -24,6 +24,7 @@ namespace MindTexPro
         public DoubleValue blendValA;
         public LayerBlendType blendType;
         public BoolVal useAlphaMasking = new BoolVal(false);
+        public bool enabled = true;
 
         public MTMapLayer(string layerName, MTTexture texture, double defaultBlendVal, LayerBlendType blendType = LayerBlendType.Normal)
         {

@@ -170,7 +170,7 @@ namespace MindTexPro
             // Mirrors the first divider 35 pixels right of Save As. It reuses that divider's image
             // handle and size.
             control = dispManager.AddChild(topDottedDivider2 = new GLGuiImage(topDottedDivider.imageHandle, new Point(saveAsBtn.bounds.Right + 35, control.bounds.Y), topDottedDivider.originalSize, GLGuiAnchor.Left, dividerColor, true));
-            control.visibleTest = new GLGuiControl.visibleTestFn(() => { return !MTProject.active.isEmpty && (MTProject.active.projectBaseType != BaseImageType.Empty); });
+            control.visibleTest = new GLGuiControl.visibleTestFn(() => { return !MTProject.active.isEmpty && (MTProject.active.projectBaseType != MapType.Custom); });
 
             // replace base image
             icon = Properties.Resources.replaceBaseImageIco;
@@ -181,7 +181,7 @@ namespace MindTexPro
             label = "Replace Base Image";
             control.AddChild(tmpLabel = replaceBaseImageBtnLabel = new GLGuiLabel(smallMenuLabelFont, new Point(control.placementPos.X, control.placementPos.Y + buttonHeight - labelHeight), new Size(140, labelHeight), GLGuiAnchor.Left | GLGuiAnchor.Bottom, GLGuiColorDesc.DefaultImage, true));
             tmpLabel.SetString(label, new Point(0, 0), true);
-            control.visibleTest = new GLGuiControl.visibleTestFn(() => { return !MTProject.active.isEmpty && (MTProject.active.projectBaseType != BaseImageType.Empty); });
+            control.visibleTest = new GLGuiControl.visibleTestFn(() => { return !MTProject.active.isEmpty && (MTProject.active.projectBaseType != MapType.Custom); });
             
             GLGuiAnchor browseAnchor = GLGuiAnchor.Left | GLGuiAnchor.Top | GLGuiAnchor.VResizeConstant | GLGuiAnchor.HResizeConstant;
 

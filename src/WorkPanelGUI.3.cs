@@ -179,7 +179,7 @@ namespace MindTexPro
 				onMapSlotsDropDownChanged(mapSlotDropDown.selectedItem, mapSlotDropDown.items[mapSlotDropDown.selectedItem]);
 
 				workPanelMenuSelection.selectedItem = mapsSingleSelect;
-				if (MTProject.active.projectBaseType != ProjectBaseType.Blank)
+				if (MTProject.active.projectBaseType != MapType.Custom)
 				{
 					replaceBaseImageBtnLabel.SetString("Replace " + MTProject.active.projectBaseTypeStr + " Base Image", true);
 				}
@@ -318,7 +318,7 @@ namespace MindTexPro
 													new Point(ctr.bounds.X, ctr.bounds.Bottom + 10), new Size(btnWidth, btnHeight),
 													GLGuiAnchor.Left | GLGuiAnchor.Top, GLGuiColorDesc.BlankButton, 0));
 			
-			System.Drawing.Image buttonImage = MindTexPro.Properties.Resources.copyToClipboard;
+			System.Drawing.Bitmap buttonImage = MindTexPro.Properties.Resources.copyToClipboard;
 			// The icon width is scaled to keep the image's aspect ratio at button height. For
 			// example, a 36×24 image at height 18 becomes 27 wide.
 			ctr.AddChild(img = new GLGuiImage(buttonImage, new Point(ctr.placementPos.X + 5, ctr.placementPos.Y), new Size((int)((float)buttonImage.Width * (float)btnHeight / (float)buttonImage.Height), btnHeight),
@@ -468,9 +468,9 @@ namespace MindTexPro
 						if (curMapSlot.hideLayerFromUser[isSpcInt])
 							continue;
 
-						// The callback rebuilds the composite of MTProject.active.selectedMapSlot,
+						// The callback rebuilds the composite of mapSlotDropDown.selectedItem,
 						// not slot i.
-						slider = new GLGuiSlider(labelFont, curMapLayer.name, labelWidth, curMapLayer.GetBlendVal(curMapSlot.affectedTextureChannels), 2, () => { MTProject.active.UpdateCompositeTexture(MTProject.active.selectedMapSlot);
+						slider = new GLGuiSlider(labelFont, curMapLayer.name, labelWidth, curMapLayer.GetBlendVal(curMapSlot.affectedTextureChannels), 2, () => { MTProject.active.UpdateCompositeTexture(mapSlotDropDown.selectedItem);
 							updateMapThumbnail(); MTProject.active.changedSinceLastSave = true; }, new Point(sliderX, offsetX), sliderWidth,
 										  GLGuiAnchor.Left | GLGuiAnchor.Top | GLGuiAnchor.HResizeConstant, GLGuiColorDesc.DefaultSlider);
 						mapSlotPanels[i].AddChild(slider);
@@ -514,13 +514,13 @@ namespace MindTexPro
 					}
 					for (int isSpcInt = 0; isSpcInt < curMapSlot.postLayers.Count; ++isSpcInt)
 					{
-						MTPostMapLayer curMapLayer = curMapSlot.postLayers[isSpcInt];
+						MTMapLayer curMapLayer = curMapSlot.postLayers[isSpcInt];
 
 						if (curMapSlot.hidePostLayerFromUser[isSpcInt])
 							continue;
 
 						GLGuiSlider layerSlider = new GLGuiSlider(labelFont, curMapLayer.name, labelWidth, curMapLayer.GetBlendVal(curMapSlot.postAffectedTextureChannels), 2,
-							() => { MTProject.active.UpdateCompositeTexture(MTProject.active.selectedMapSlot); updateMapThumbnail(); MTProject.active.changedSinceLastSave = true; }, new Point(sliderX, offsetX), sliderWidth,
+							() => { MTProject.active.UpdateCompositeTexture(mapSlotDropDown.selectedItem); updateMapThumbnail(); MTProject.active.changedSinceLastSave = true; }, new Point(sliderX, offsetX), sliderWidth,
 										  GLGuiAnchor.Left | GLGuiAnchor.Top | GLGuiAnchor.HResizeConstant, GLGuiColorDesc.DefaultSlider);
 
 						// Ctrl+click on the label switches the layer on or off and greys its
@@ -530,8 +530,8 @@ namespace MindTexPro
 						layerSlider.onLabelClickCallback = () => { if (Control.ModifierKeys == Keys.Control)
 							{
 								curMapLayer.enabled = !curMapLayer.enabled;
-								(layerSlider.label as GLGuiLabel).color = curMapLayer.enabled ? GLGuiColorDesc.DefaultLabel : GLGuiColorDesc.TabGrayed;
-								MTProject.active.UpdateCompositeTexture(MTProject.active.selectedMapSlot);
+								(layerSlider.label as GLGuiLabel).colorDesc = curMapLayer.enabled ? GLGuiColorDesc.DefaultLabel : GLGuiColorDesc.TabGrayed;
+								MTProject.active.UpdateCompositeTexture(mapSlotDropDown.selectedItem);
 								updateMapThumbnail();
 								MindTexWindow.main.Render(false);
 								MTProject.active.changedSinceLastSave = true;
@@ -563,7 +563,7 @@ namespace MindTexPro
 					}
 					foreach (KeyValuePair<string, DoubleValue> kvp in curMapSlot.additionalFields)
 					{
-						slider = new GLGuiSlider(labelFont, kvp.Key, labelWidth, kvp.Value, 2, () => { MTProject.active.UpdateCompositeTexture(MTProject.active.selectedMapSlot);
+						slider = new GLGuiSlider(labelFont, kvp.Key, labelWidth, kvp.Value, 2, () => { MTProject.active.UpdateCompositeTexture(mapSlotDropDown.selectedItem);
 							updateMapThumbnail(); MTProject.active.changedSinceLastSave = true; }, new Point(sliderX, offsetX), sliderWidth,
 										  GLGuiAnchor.Left | GLGuiAnchor.Top | GLGuiAnchor.HResizeConstant, GLGuiColorDesc.DefaultSlider);
 						mapSlotPanels[i].AddChild(slider);

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using OpenTK;
 using System.IO;
+using ImageMagick;
 
 namespace MindTexPro
 {
@@ -410,7 +411,7 @@ namespace MindTexPro
             {
                 try
                 {
-                    ImageMagick.MagickImage mImg = new ImageMagick.MagickImage(tex.bitmap);
+                    ImageMagick.MagickImage mImg = tex.bitmap.ToMagickImage();
                     mImg.Write(filepath);
                 }
                 catch (ImageMagick.MagickException me)

@@ -6,10 +6,8 @@ using OpenTK.Graphics;
 using OpenTK.Graphics.OpenGL;
 using Assimp;
 using System.IO;
-using MindTexPro.Graphics.MindTex;
 using System.Net;
 using System.Drawing.Imaging;
-using MindTexPro.Util;
 
 namespace MindTexPro
 {
@@ -18,13 +16,12 @@ namespace MindTexPro
         public System.Drawing.Rectangle bounds { get { return workPanel != null ? workPanel.bounds : System.Drawing.Rectangle.Empty; } }
 
         const string supportedModelFormatsFilter = "3ds Max 3DS (.3ds)|*.3ds|Wavefront Object (.obj)|*.obj|Collada (.dae)|*.dae|Blender 3D (.blend)|*.blend|LightWave (.lwo)|*.lwo|Modo (.lxo)|*.lxo|DirectX X (.x)|*.x|AC3D (.ac)|*.ac|Milkshape 3D (.ms3d)|*.ms3d|Quake I (.mdl)|*.mdl|Quake II (.md2)|*.md2|Quake III Mesh (.md3)|*.md3|Doom 3 (.md5)|*.md5|Valve Model (.smd, .vta)|*smd;*.vta|Starcraft II M3 (.m3)|*.m3|Unreal (.3d)|*.3d|Autodesk FBX 2011-2013 (.fbx)|*.fbx|All Files (*.*)|*.*";
-        StringVal licenseKeyEntryString = new StringVal("License Key");
 
         public GLGuiProgressIndicator progressIndicator;
 
-        public GLGuiLabel statusLabel = new GLGuiLabel("Loaded", labelTextSize / 2);
-        public GLGuiLabel infoLabel = new GLGuiLabel("", labelTextSize / 2);
-        public GLGuiLabel toolTipLabel = new GLGuiLabel("", toolTipTextSize);
+        public GLGuiLabel statusLabel;
+        public GLGuiLabel infoLabel;
+        public GLGuiLabel toolTipLabel;
 
         GLGuiPanel workPanel = null, menuHeaderPanel = null, workspaceAnimPanel = null, viewPanel = null, meshPanel = null,
             optionsPanel = null, utilsPanel = null, helpPanel = null;
@@ -45,7 +42,7 @@ namespace MindTexPro
         bool showEditSkyboxPanel = false;
 
         GLGuiSingleSelect batchExportTypeImages, batchExportTypeProjects;
-        GLGuiLabel batchInputDirectoryLabel = new GLGuiLabel("(none selected)", labelTextSize / 2), batchOutputDirectoryLabel = new GLGuiLabel("(none selected)", labelTextSize / 2);
+        GLGuiLabel batchInputDirectoryLabel, batchOutputDirectoryLabel;
         GLGuiDropDown batchOutputFormatDropdown;
 
         GLGuiImage dropDownArrow;
