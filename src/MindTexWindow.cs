@@ -52,6 +52,7 @@ namespace MindTexPro {
             MainGLControl.Padding = new Padding(0);
             MainGLControl.Margin = new Padding(0);
             MainGLControl.AllowDrop = true;
+            MainGLControl.BorderStyle = BorderStyle.FixedSingle;
             Controls.Add(MainGLControl);
             main = this;
         }
@@ -189,7 +190,6 @@ namespace MindTexPro {
 				return;
 			}
 
-            MainGLControl.BorderStyle = BorderStyle.FixedSingle;
 			MainGLControl.Paint += new PaintEventHandler(this.MainGLControl_Paint);
 			MainGLControl.MouseDown += new MouseEventHandler(this.MainGLControl_MouseDown);
 			MainGLControl.MouseMove += new MouseEventHandler(this.MainGLControl_MouseMove);
