@@ -21,5 +21,5 @@ void main()
 	vec4 texel = texture2D(Material_Diffuse, gl_TexCoord[0].st);
 	// A map without an alpha channel (Blank) is shown opaque rather than invisible.
 	float alpha = (AChannel == -1) ? 1.0 : pick(texel, AChannel);
-	gl_FragColor = gl_Color * vec4(pick(texel, RChannel), pick(texel, GChannel), pick(texel, BChannel), alpha);
+	gl_FragColor = vec4(pick(texel, RChannel), pick(texel, GChannel), pick(texel, BChannel), alpha);
 }

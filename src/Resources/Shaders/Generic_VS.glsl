@@ -13,7 +13,6 @@ varying vec3 EyeTangent;
 void main()
 {
 	gl_TexCoord[0] = gl_TextureMatrix[0] * gl_MultiTexCoord0;
-	gl_FrontColor = gl_Color;
 
 	vec4 position = gl_Vertex;
 	// The height sits in the alpha of the normal composite; mid grey leaves the surface in place.
