@@ -99,6 +99,8 @@ namespace MindTexPro
                 baseTexture, layers, layersChannelDesc, postLayers, postLayersChannelDesc, new OpenTK.Vector4d(brightnessR.value, brightnessG.value, brightnessB.value, 1), new OpenTK.Vector4d(contrastR.value, contrastG.value, contrastB.value, 1), 0, 0,
                 new OpenTK.Vector4d(colorInversionR.value, colorInversionG.value, colorInversionB.value, 0), 0, 0, new OpenTK.Vector4d(0), new OpenTK.Vector4d(saturationHighlightR.value, saturationHighlightG.value, saturationHighlightB.value, 0),
                 out compositeTexture);
+            if (linkedGlowMap != null) { linkedGlowMap.compositeTexture = compositeTexture; }
+            if (linkedAmbOccMap != null) { linkedAmbOccMap.compositeTexture = compositeTexture; }
             MindTexWindow.main.workPanelGUI.progressIndicator.StopProcessing();
             MindTexWindow.main.workPanelGUI.statusLabel.SetString("");
         }

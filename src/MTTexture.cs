@@ -25,13 +25,15 @@ namespace MindTexPro
         public MTTexture(MTTexture original, bool uploadToGL = true, bool linearFilter = true)
         {
             // Copies the source pixels, so later edits to the original do not reach this texture.
-            bitmap = new Bitmap(original.bitmap);
+            bitmap = original.bitmap.Clone(new Rectangle(Point.Empty, original.bitmap.Size), PixelFormat.Format32bppArgb);
             if (uploadToGL) UploadToGL(linearFilter);
         }
 
         public MTTexture(Bitmap bitmap, bool uploadToGL = true, bool linearFilter = true)
         {
-            this.bitmap = new Bitmap(bitmap);
+            // A copy drawn with new Bitmap(bitmap) keeps premultiplied pixels under libgdiplus, which
+            // loses the colour wherever alpha is 0; a clone keeps straight ARGB.
+            this.bitmap = bitmap.Clone(new Rectangle(Point.Empty, bitmap.Size), PixelFormat.Format32bppArgb);
             if (uploadToGL) UploadToGL(linearFilter);
         }
 

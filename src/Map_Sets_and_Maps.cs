@@ -351,8 +351,8 @@ namespace MindTexPro
             glTextureUnit = TextureUnit.Texture0;
 
             MTTexture textureToUse = texture;
-            //diffuse is always the base if it is to be generated we start from blank; 
-            if (textureToUse == null || generatingFrom == MapType.Diffuse) { textureToUse = new MTTexture(Properties.Resources.blankDiff); }
+            //with no texture to start from we start from blank
+            if (textureToUse == null) { textureToUse = new MTTexture(Properties.Resources.blankDiff); }
             this.layers.Add(new MTMapLayer("Image", textureToUse, 1, LayerBlendType.Normal));
             this.hideLayerFromUser.Add(true);
             if (generatingFrom == MapType.Normal)
@@ -540,6 +540,7 @@ namespace MindTexPro
             // compositeTexture through its out parameter and the old handle would otherwise be
             // lost.
             if (this.compositeTexture != null) { GL.DeleteTexture(this.compositeTexture.glHandle); }
+            MTTexture previousComposite = this.compositeTexture;
 
             // Shape intensity (0..2) is split at 1. Below 1 it scales the layers through
             // shapeIntensityClamped; above 1 it raises the linear factor. For 1.5: clamped 1,
@@ -559,9 +560,11 @@ namespace MindTexPro
 				new Vector4d(1), new Vector4d(linAddition, linAddition, 1, linAddition * heightIntensity.value),			//linear values
 				0, 0, new Vector4d(0), shapeInversion.value, 0, new Vector4d(0), new Vector4d(0), out compositeTexture);
 
+            if (linkedHeightMap != null) { linkedHeightMap.compositeTexture = compositeTexture; }
             // Dependents regenerate after this composite is rebuilt, so they read the new one.
             for (int a = 0; a < dependents.Count; a++)
             {
+                foreach (MTMapLayer layer in dependents[a].layers) { if (layer.texture == previousComposite) { layer.texture = compositeTexture; } }
                 dependents[a].GenerateCompositeTexture(baseTexture);
             }
             MindTexWindow.main.workPanelGUI.progressIndicator.StopProcessing();
@@ -746,6 +749,7 @@ namespace MindTexPro
 				adjusthue.value, saturation.value, new Vector4d(colorInversionRGB.value, colorInversionRGB.value, colorInversionRGB.value, colorInversionA.value),
 				0, 0, new Vector4d(wearRGB.value, wearRGB.value, wearRGB.value, wearA.value),
 				new Vector4d(saturationHighlightRGB.value, saturationHighlightRGB.value, saturationHighlightRGB.value, saturationHighlightA.value), out compositeTexture);
+			if (linkedGlossMap != null) { linkedGlossMap.compositeTexture = compositeTexture; }
 			MindTexWindow.main.workPanelGUI.progressIndicator.StopProcessing();
             MindTexWindow.main.workPanelGUI.statusLabel.SetString("");
         }
