@@ -89,7 +89,7 @@ namespace MindTexPro {
             }
 
             if (!MindTexInfo.isSteamVersion) {
-                HttpWebRequest updateCheckClient = (HttpWebRequest)WebRequest.Create("http://dratevik.com/mindtex/server/updatecheck-mt2.php");
+                HttpWebRequest updateCheckClient = (HttpWebRequest)WebRequest.Create(Settings.Default.UpdateServer + "updatecheck-mt2.php");
                 updateCheckClient.Timeout = 5000;
                 updateCheckClient.Proxy = null;
                 try {

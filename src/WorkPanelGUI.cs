@@ -70,7 +70,7 @@ namespace MindTexPro
             string sn = MindTexWindow.GetMd5Hash(MindTexWindow.main.machineSerial + "TRIAL_SERIAL_SALT");
             string snh = MindTexWindow.GetMd5Hash(sn + "TRIAL_SERIAL_HASH_SALT");
 
-            HttpWebRequest webReq = (HttpWebRequest)WebRequest.Create("http://licensing.example/mindtex/server/triallogin-mt2.php?p=SERVER_PASSWORD&sn=" + sn + "&snh=" + snh);
+            HttpWebRequest webReq = (HttpWebRequest)WebRequest.Create(Properties.Settings.Default.LicenseServer + "triallogin-mt2.php?p=SERVER_PASSWORD&sn=" + sn + "&snh=" + snh);
             webReq.Timeout = 20000;
             webReq.Proxy = null;
 
@@ -111,7 +111,7 @@ namespace MindTexPro
         {
             string lkh = MindTexWindow.GetMd5Hash(licenseKeyEntryString.value + "LICENSE_KEY_SALT");
 
-            HttpWebRequest webReq = (HttpWebRequest)WebRequest.Create("http://licensing.example/mindtex/server/activate-mt2.php?p=SERVER_PASSWORD&lk=" + licenseKeyEntryString.value + "&lkh=" + lkh);
+            HttpWebRequest webReq = (HttpWebRequest)WebRequest.Create(Properties.Settings.Default.LicenseServer + "activate-mt2.php?p=SERVER_PASSWORD&lk=" + licenseKeyEntryString.value + "&lkh=" + lkh);
             webReq.Timeout = 20000;
             webReq.Proxy = null;
 

@@ -29,6 +29,33 @@ namespace MindTex.Tests
         public T Ui<T>(Func<T> step) => (T)Window.Invoke(step);
 
         public void Ui(Action step) => Window.Invoke(step);
+
+        /// <summary>
+        /// Runs a step that may show a message box without waiting for it, then answers the box
+        /// it shows and returns "caption: text", or null when none comes within the time given.
+        /// </summary>
+        public string AnswerMessageBox(Action step, DialogResult answer = DialogResult.OK, int seconds = 30)
+        {
+            IAsyncResult running = Window.BeginInvoke(step);
+            for (int i = 0; i < seconds * 10; i++)
+            {
+                string found = Ui(() =>
+                {
+                    foreach (Form form in Application.OpenForms)
+                    {
+                        if (form.GetType().Name != "MessageBoxForm") continue;
+                        string text = (string)form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+                        form.DialogResult = answer;
+                        return form.Text + ": " + text;
+                    }
+                    return null;
+                });
+                if (found != null) { Window.EndInvoke(running); return found; }
+                if (running.IsCompleted) return null;
+                Thread.Sleep(100);
+            }
+            return null;
+        }
     }
 
     [CollectionDefinition("window")]
