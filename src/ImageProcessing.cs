@@ -1014,6 +1014,7 @@ namespace MindTexPro
 
                 for (int i = 0; i < postLayers.Count; i++)
                 {
+                    if (!postLayers[i].enabled) continue;
                     GL.Ext.BindFramebuffer(FramebufferTarget.Framebuffer, compositeRtFbos[curPingPongIndex]);
 
                     GL.MatrixMode(MatrixMode.Projection);

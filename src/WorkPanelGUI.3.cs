@@ -524,8 +524,8 @@ namespace MindTexPro
 										  GLGuiAnchor.Left | GLGuiAnchor.Top | GLGuiAnchor.HResizeConstant, GLGuiColorDesc.DefaultSlider);
 
 						// Ctrl+click on the label switches the layer on or off and greys its
-						// label. A plain click does nothing here. curMapLayer and layerSlider are
-						// declared inside the loop, so each closure captures its own layer and
+						// label. A plain click opens the layer's menu. curMapLayer and layerSlider
+						// are declared inside the loop, so each closure captures its own layer and
 						// slider.
 						layerSlider.onLabelClickCallback = () => { if (Control.ModifierKeys == Keys.Control)
 							{
@@ -535,7 +535,8 @@ namespace MindTexPro
 								updateMapThumbnail();
 								MindTexWindow.main.Render(false);
 								MTProject.active.changedSinceLastSave = true;
-							} };
+							}
+							else { onUserLayerLabelClicked(curMapSlot, layerSlider.label as GLGuiLabel, curMapLayer); } };
 
 						mapSlotPanels[i].AddChild(layerSlider);
 						layerSlider.parentScrollPanel = browsePanel;

@@ -1,0 +1,67 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using MindTexPro;
+using Xunit;
+
+namespace MindTex.Tests
+{
+    /// <summary>User blend layers: added by drop, switched off and on, reordered and removed as their label's callback and menu do.</summary>
+    [Collection("window")]
+    public class LayerTests
+    {
+        readonly AppFixture app;
+        readonly object gui;
+        public LayerTests(AppFixture app)
+        {
+            this.app = app;
+            gui = app.Window.workPanelGUI;
+            app.Ui(() => { app.Window.hasValidLicenseKey = true; MTProject.active.changedSinceLastSave = false; JobTests.Call(gui, "loadDiffuseBmp", true, "bricks", JobTests.Bricks(), true); });
+        }
+
+        static Bitmap Solid(Color c) { Bitmap b = new Bitmap(8, 8); using (Graphics g = Graphics.FromImage(b)) g.Clear(c); return b; }
+
+        Color Centre(MTMapSlot slot) => app.Ui(() => slot.compositeTexture.bitmap.GetPixel(32, 32));
+
+        GLGuiSlider SliderOf(MTMapLayer layer) => app.Ui(() => ((List<GLGuiSlider>)gui.GetType().GetField("activeMapSliders", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(gui)).Last(s => s.label.text == layer.name));
+
+        [Fact]
+        public void ADroppedLayerCanBeSwitchedOffAndOnAgain()
+        {
+            MTMapSlot diffuse = MTProject.active.diffuseMapSlot;
+            Color without = Centre(diffuse);
+            app.Ui(() => JobTests.Call(gui, "dragDropNewBlendLayerCallback", "green", Solid(Color.Lime), diffuse));
+            MTMapLayer layer = diffuse.postLayers.Single();
+            Color with = Centre(diffuse);
+            Assert.True(with.G > 200 && with.R < 60, "the layer shows: " + with);
+            Assert.NotNull(SliderOf(layer).onLabelClickCallback);
+
+            app.Ui(() => { layer.enabled = false; MTProject.active.UpdateCompositeTexture(0); });
+            Assert.Equal(without, Centre(diffuse));
+            app.Ui(() => { layer.enabled = true; MTProject.active.UpdateCompositeTexture(0); });
+            Assert.Equal(with, Centre(diffuse));
+        }
+
+        [Fact]
+        public void MovingALayerChangesWhichOneIsOnTopAndRemovingItDropsItEverywhere()
+        {
+            MTNormalMapSlot normal = MTProject.active.normalMapSlot;
+            app.Ui(() => JobTests.Call(gui, "dragDropNewBlendLayerCallback", "left", Solid(Color.FromArgb(255, 40, 128, 255)), normal));
+            app.Ui(() => JobTests.Call(gui, "dragDropNewBlendLayerCallback", "right", Solid(Color.FromArgb(255, 215, 128, 255)), normal));
+            MTMapLayer left = normal.postLayers[0], right = normal.postLayers[1];
+            Assert.True(Centre(normal).R > 160);
+
+            app.Ui(() => { normal.MovePostBlendLayer(right, -1); normal.GenerateCompositeTexture(MTProject.active.baseTexture); });
+            Assert.Equal(new[] { right, left }, normal.postLayers);
+            Assert.True(Centre(normal).R < 100);
+
+            int hidden = MTProject.active.heightMapSlot.hidePostLayerFromUser.Count;
+            app.Ui(() => { normal.DeletePostBlendLayer(left); normal.GenerateCompositeTexture(MTProject.active.baseTexture); });
+            Assert.Equal(new[] { right }, normal.postLayers);
+            Assert.Equal(hidden - 1, MTProject.active.heightMapSlot.hidePostLayerFromUser.Count);
+            Assert.Single(normal.postLayersChannelDesc);
+            Assert.True(Centre(normal).R > 160);
+        }
+    }
+}
