@@ -25,16 +25,25 @@ namespace MindTexPro
         public MTTexture(MTTexture original, bool uploadToGL = true, bool linearFilter = true)
         {
             // Copies the source pixels, so later edits to the original do not reach this texture.
-            bitmap = original.bitmap.Clone(new Rectangle(Point.Empty, original.bitmap.Size), PixelFormat.Format32bppArgb);
+            bitmap = Copy(original.bitmap);
             if (uploadToGL) UploadToGL(linearFilter);
         }
 
         public MTTexture(Bitmap bitmap, bool uploadToGL = true, bool linearFilter = true)
         {
-            // A copy drawn with new Bitmap(bitmap) keeps premultiplied pixels under libgdiplus, which
-            // loses the colour wherever alpha is 0; a clone keeps straight ARGB.
-            this.bitmap = bitmap.Clone(new Rectangle(Point.Empty, bitmap.Size), PixelFormat.Format32bppArgb);
+            this.bitmap = Copy(bitmap);
             if (uploadToGL) UploadToGL(linearFilter);
+        }
+
+        /// <summary>
+        /// A copy drawn with new Bitmap(bitmap) keeps premultiplied pixels under libgdiplus, which
+        /// loses the colour wherever alpha is 0, so 32-bit ARGB images are cloned instead (a clone
+        /// keeps its source's pixel format there, so other formats are still drawn).
+        /// </summary>
+        static Bitmap Copy(Bitmap source)
+        {
+            if (source.PixelFormat == PixelFormat.Format32bppArgb) return source.Clone(new Rectangle(Point.Empty, source.Size), PixelFormat.Format32bppArgb);
+            return new Bitmap(source);
         }
 
         public MTTexture(string filename, bool uploadToGL = true, bool linearFilter = true)

@@ -268,9 +268,10 @@ namespace MindTexPro
                     layerLabelContextMenu.Close();
                 }
             };
-            // The rename is committed on focus loss. The project is flagged as changed only when
-            // the text actually differs from the layer name.
-            tstb.LostFocus += (object o, EventArgs ea) => {
+            // The rename is committed on focus loss, or when the menu closes (under Mono the text
+            // box keeps its focus then). The project is flagged as changed only when the text
+            // actually differs from the layer name.
+            EventHandler commitRename = (object o, EventArgs ea) => {
                 if (tstb.Text != layer.name)
                 {
                     layer.name = tstb.Text;
@@ -280,6 +281,8 @@ namespace MindTexPro
                 label.SetString(tstb.Text, false);
                 MindTexWindow.main.Render(false);
             };
+            tstb.LostFocus += commitRename;
+            layerLabelContextMenu.Closed += (object o, ToolStripDropDownClosedEventArgs ea) => commitRename(o, ea);
             layerLabelContextMenu.Items.Add(tstb);
             layerLabelContextMenu.Items.Add(new ToolStripSeparator());
 
