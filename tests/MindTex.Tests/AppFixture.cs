@@ -30,6 +30,24 @@ namespace MindTex.Tests
 
         public void Ui(Action step) => Window.Invoke(step);
 
+        /// <summary>Clicks the item of the context menu the program shows; false when none shows it.</summary>
+        public bool ClickMenuItem(string text) => Ui(() =>
+        {
+            var windows = (System.Collections.Hashtable)typeof(Control).Assembly.GetType("System.Windows.Forms.Hwnd").GetField("windows", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            foreach (object hwnd in new System.Collections.ArrayList(windows.Values))
+            {
+                if (!(Control.FromHandle((IntPtr)hwnd.GetType().GetProperty("Handle").GetValue(hwnd)) is ToolStripDropDown menu) || !menu.Visible) continue;
+                foreach (ToolStripItem item in menu.Items)
+                {
+                    if (item.Text != text) continue;
+                    menu.Close();
+                    item.PerformClick();
+                    return true;
+                }
+            }
+            return false;
+        });
+
         /// <summary>
         /// Runs a step that may show a message box without waiting for it, then answers the box
         /// it shows and returns "caption: text", or null when none comes within the time given.

@@ -1,7 +1,9 @@
 using System;
 using System.Drawing;
 using System.Linq;
+using System.IO;
 using System.Reflection;
+using System.Windows.Forms;
 using MindTexPro;
 using Xunit;
 
@@ -43,6 +45,143 @@ namespace MindTex.Tests
             Assert.True(normal.B > 180, "normal map is bluish: " + normal);
             Color occlusion = Mid(p.ambOccMapSlot);
             Assert.True(occlusion.B > 60, "ambient occlusion is lit on flat brick: " + occlusion);
+        }
+
+        internal static string Temp(string name) => Path.Combine(Path.GetTempPath(), "mt-" + Path.GetRandomFileName() + name);
+
+        void Fresh() => app.Ui(() => { MTProject.active.changedSinceLastSave = false; Call(app.Window.workPanelGUI, "loadDiffuseBmp", true, "bricks", Bricks(), true); MTProject.active.changedSinceLastSave = false; });
+
+        [Fact]
+        public void OpenHeightGeneratesNormalsFromTheHeights()
+        {
+            app.Ui(() => Call(app.Window.workPanelGUI, "loadHeightBmp", true, "bumps", Bricks(), true));
+            Assert.Equal(MapType.Height, MTProject.active.projectBaseType);
+            Bitmap normal = MTProject.active.normalMapSlot.compositeTexture.bitmap;
+            Assert.NotEqual(normal.GetPixel(1, 4), normal.GetPixel(8, 4));
+            Assert.True(normal.GetPixel(8, 4).B > 150);
+        }
+
+        [Fact]
+        public void OpenNormalDerivesTheHeight()
+        {
+            Bitmap tilted = new Bitmap(64, 64);
+            for (int y = 0; y < 64; y++)
+                for (int x = 0; x < 64; x++)
+                    tilted.SetPixel(x, y, x < 32 ? Color.FromArgb(200, 128, 220) : Color.FromArgb(56, 128, 220));
+            app.Ui(() => Call(app.Window.workPanelGUI, "loadNormalBmp", true, "slopes", tilted, true));
+            Assert.Equal(MapType.Normal, MTProject.active.projectBaseType);
+            Bitmap height = MTProject.active.heightMapSlot.compositeTexture.bitmap;
+            Assert.NotEqual(height.GetPixel(2, 20).A, height.GetPixel(31, 20).A);
+        }
+
+        [Fact]
+        public void PasteWithNoImageOnTheClipboardLeavesTheProject()
+        {
+            // Mono's X11 clipboard carries no images, so only this branch of the paste job runs here.
+            Fresh();
+            app.Ui(() => { Clipboard.SetText("not an image"); Call(app.Window.workPanelGUI, "pasteNewProjCallback", MapType.Normal, true); });
+            Assert.Equal(MapType.Diffuse, MTProject.active.projectBaseType);
+            Assert.Equal("bricks", MTProject.active.projectTitle);
+        }
+
+        [Fact]
+        public void EmptyProjectStartsFromTheBlankMaps()
+        {
+            app.Ui(() => Call(app.Window.workPanelGUI, "createEmptyProj", true));
+            Assert.False(MTProject.active.isEmpty);
+            Assert.Equal(MapType.Custom, MTProject.active.projectBaseType);
+            Assert.Null(MTProject.active.baseTexture);
+            Assert.Equal(Color.FromArgb(255, 255, 255, 255), Mid(MTProject.active.diffuseMapSlot));
+        }
+
+        [Fact]
+        public void DroppedImageProjectAndModelOpenThroughTheDropMenu()
+        {
+            Fresh();
+            string image = Temp(".png");
+            Bricks(32).Save(image);
+            DragEventArgs Drop(string file) => new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { file }), 0, 100, 100, DragDropEffects.Copy, DragDropEffects.Copy);
+            app.Ui(() => app.Window.workPanelGUI.OnDragDrop(Drop(image)));
+            Assert.True(app.ClickMenuItem("Create New and Import as Height"));
+            Assert.Equal(MapType.Height, MTProject.active.projectBaseType);
+            Assert.Equal(new Size(32, 32), MTProject.active.baseTexture.Size);
+
+            string project = Temp(".mndtx2");
+            app.Ui(() => MTProject.active.SaveProjectToFile(project));
+            Fresh();
+            app.Ui(() => app.Window.workPanelGUI.OnDragDrop(Drop(project)));
+            Assert.True(app.ClickMenuItem("Open Project"));
+            Assert.Equal(MapType.Height, MTProject.active.projectBaseType);
+
+            string model = Temp(".obj");
+            File.WriteAllText(model, "v 0 0 0\nv 1 0 0\nv 0 1 0\nvt 0 0\nvt 1 0\nvt 0 1\nf 1/1 2/2 3/3\n");
+            app.Ui(() => app.Window.workPanelGUI.OnDragDrop(Drop(model)));
+            Assert.True(app.ClickMenuItem("Import Custom Model"));
+            Assert.Equal("Import Custom...", MTProject.active.displayModelName);
+            Assert.Equal(3, GLGeometryManager.GetNumVerts("Import Custom..."));
+        }
+
+        [Fact]
+        public void SavedProjectOpensAgainWithItsValues()
+        {
+            Fresh();
+            string file = Temp(".mndtx2");
+            app.Ui(() =>
+            {
+                MTProject.active.diffuseMapSlot.brightness.value = 1.7;
+                MTProject.active.UpdateCompositeTexture(0);
+                MTProject.active.lightIntensity.value = 2.25;
+                MTProject.active.mapExportSuffix[1].value = "_normal";
+                MTProject.active.lastSavePath = file;
+                app.Window.workPanelGUI.OnKeyDown(new KeyEventArgs(Keys.Control | Keys.S));
+            });
+            Assert.False(MTProject.active.changedSinceLastSave);
+            Color diffuse = Mid(MTProject.active.diffuseMapSlot);
+            Fresh();
+            app.Ui(() => app.Window.workPanelGUI.loadProject(file));
+            Assert.Equal(1.7, MTProject.active.diffuseMapSlot.brightness.value, 6);
+            Assert.Equal(2.25, MTProject.active.lightIntensity.value, 6);
+            Assert.Equal("_normal", MTProject.active.mapExportSuffix[1].value);
+            Assert.Equal(diffuse, Mid(MTProject.active.diffuseMapSlot));
+            Assert.Equal(MapType.Diffuse, MTProject.active.projectBaseType);
+        }
+
+        [Fact]
+        public void ATruncatedProjectFileIsRefusedAndLeavesAnEmptyProject()
+        {
+            Fresh();
+            string file = Temp(".mndtx2");
+            app.Ui(() => MTProject.active.SaveProjectToFile(file));
+            byte[] whole = File.ReadAllBytes(file);
+            File.WriteAllBytes(file, whole.Take(whole.Length / 2).ToArray());
+            string box = app.AnswerMessageBox(() => app.Window.workPanelGUI.loadProject(file), DialogResult.OK, 10);
+            Assert.NotNull(box);
+            Assert.Equal(MapType.Custom, MTProject.active.projectBaseType);
+        }
+
+        [Fact]
+        public void NewProjectAsksToSaveChangesAndCancelKeepsTheProject()
+        {
+            Fresh();
+            app.Ui(() => MTProject.active.changedSinceLastSave = true);
+            KeyEventArgs ctrlN = new KeyEventArgs(Keys.Control | Keys.N);
+            Assert.Equal("Save Changes: Save Changes to 'bricks'?", app.AnswerMessageBox(() => app.Window.workPanelGUI.OnKeyDown(ctrlN), DialogResult.Cancel));
+            Assert.False(MTProject.active.isEmpty);
+            Assert.Equal("Save Changes: Save Changes to 'bricks'?", app.AnswerMessageBox(() => app.Window.workPanelGUI.OnKeyDown(ctrlN), DialogResult.No));
+            Assert.True(MTProject.active.isEmpty);
+        }
+
+        [Fact]
+        public void ReplacingTheBaseImageKeepsTheSettings()
+        {
+            Fresh();
+            app.Ui(() => MTProject.active.diffuseMapSlot.contrast.value = 2.5);
+            string image = Temp(".png");
+            Bricks(48).Save(image);
+            app.Ui(() => app.Window.workPanelGUI.OnDragDrop(new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { image }), 0, 100, 100, DragDropEffects.Copy, DragDropEffects.Copy)));
+            Assert.True(app.ClickMenuItem("Replace Diffuse Base Image"));
+            Assert.Equal(new Size(48, 48), MTProject.active.baseTexture.Size);
+            Assert.Equal(2.5, MTProject.active.diffuseMapSlot.contrast.value, 6);
         }
     }
 }
