@@ -124,7 +124,10 @@ namespace MindTexPro
             GL.GetProgram(program, ProgramParameter.ActiveAttributes, out linkStatus[0]);
             Trace.WriteLine("Program registered " + linkStatus[0] + " attributes. (should be 4: position, texcoord, normal, tangent)");
 
-            Trace.WriteLine("Tangent attribute bind location: " + GL.GetAttribLocation(program, "AttributeTangent"));
+            // Debian's OpenTK checks every GL call and throws on the error this query raises for a
+            // program that did not link.
+            if (programSuccess)
+                Trace.WriteLine("Tangent attribute bind location: " + GL.GetAttribLocation(program, "AttributeTangent"));
 
             // GetError also clears the error flag it reports.
             Trace.WriteLine("End of Shader build. GL Error: " + GL.GetError());

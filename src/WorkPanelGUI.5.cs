@@ -240,7 +240,7 @@ namespace MindTexPro
                     }
                     else
                     {
-                        saveAllMapsToLocation(outPath + "\\" + MTProject.active.projectTitle + "." + batchExportImageFormatsArray[batchOutputFormatDropdown.selectedItem].ToLower());
+                        saveAllMapsToLocation(Path.Combine(outPath, MTProject.active.projectTitle + "." + batchExportImageFormatsArray[batchOutputFormatDropdown.selectedItem].ToLower()));
                     }
                 }
                 else
@@ -262,7 +262,7 @@ namespace MindTexPro
                         else
                             loadDiffuseBmp(MTProject.active.projectBaseType == MapType.Custom, title, img.ToBitmap());
 
-                        saveAllMapsToLocation(outPath + "\\" + MTProject.active.projectTitle + "." + batchExportImageFormatsArray[batchOutputFormatDropdown.selectedItem].ToLower());
+                        saveAllMapsToLocation(Path.Combine(outPath, MTProject.active.projectTitle + "." + batchExportImageFormatsArray[batchOutputFormatDropdown.selectedItem].ToLower()));
                     }
                     catch (ImageMagick.MagickException)
                     {
