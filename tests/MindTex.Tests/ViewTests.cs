@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using MindTexPro;
+using OpenTK.Graphics;
+using Xunit;
+
+namespace MindTex.Tests
+{
+    /// <summary>The view, model, skybox, lighting, tiling, help and window jobs, through the window's keys and callbacks.</summary>
+    [Collection("window")]
+    public class ViewTests
+    {
+        readonly AppFixture app;
+        readonly WorkPanelGUI gui;
+        public ViewTests(AppFixture app)
+        {
+            this.app = app;
+            gui = app.Window.workPanelGUI;
+            app.Ui(() =>
+            {
+                app.Window.hasValidLicenseKey = true;
+                MTProject.active.changedSinceLastSave = false;
+                JobTests.Call(gui, "loadDiffuseBmp", true, "bricks", JobTests.Bricks(), true);
+                MTProject.active.show2DDisplay.value = false;
+                MTProject.active.ResetViewZoom();
+            });
+        }
+
+        T Field<T>(string name) => (T)typeof(WorkPanelGUI).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(gui);
+
+        void Key(Keys key) => app.Ui(() => gui.OnKeyDown(new KeyEventArgs(key)));
+
+        /// <summary>Renders the window and reads the 3D view's half of it back.</summary>
+        Color[] Frame() => app.Ui(() =>
+        {
+            app.Window.Render();
+            int w = app.Window.MainGLControl.Width, h = app.Window.MainGLControl.Height;
+            byte[] pixels = new byte[w * h * 4];
+            GL.ReadBuffer(ReadBufferMode.Back);
+            GL.ReadPixels(0, 0, w, h, PixelFormat.Bgra, PixelType.UnsignedByte, pixels);
+            List<Color> view = new List<Color>();
+            for (int y = h / 4; y < 3 * h / 4; y += 4)
+                for (int x = w / 2; x < w; x += 4)
+                {
+                    int i = (y * w + x) * 4;
+                    view.Add(Color.FromArgb(pixels[i + 2], pixels[i + 1], pixels[i]));
+                }
+            return view.ToArray();
+        });
+
+        static double Brightness(Color[] frame) => frame.Average(c => c.R + c.G + c.B);
+
+        [Fact]
+        public void KeysZoomSwitchBetween2DAnd3DAndResetTheView()
+        {
+            float start = MTProject.active.cameraDistance;
+            Key(Keys.Oemplus);
+            Assert.True(MTProject.active.cameraDistance < start);
+            Key(Keys.OemMinus);
+            Assert.Equal(start, MTProject.active.cameraDistance, 3);
+            Key(Keys.D2);
+            Assert.True(MTProject.active.show2DDisplay.value);
+            Key(Keys.D3);
+            Assert.False(MTProject.active.show2DDisplay.value);
+            app.Ui(() => { MTProject.active.cameraAngleX = 60; MTProject.active.cameraDistance = 5; });
+            Key(Keys.R);
+            Assert.Equal(2.5f, MTProject.active.cameraDistance);
+            Assert.Equal(30f, MTProject.active.cameraAngleX);
+            app.Ui(() => app.Window.workspace.ToggleAnimateCamera());
+            Assert.True(app.Window.workspace.animatingCamera);
+            app.Ui(() => app.Window.workspace.ToggleAnimateCamera());
+        }
+
+        [Fact]
+        public void FullScreenAndBackKeepsTheViewDrawing()
+        {
+            Color[] before = Frame();
+            Key(Keys.F);
+            Assert.Equal(FormBorderStyle.None, app.Window.FormBorderStyle);
+            Assert.True(app.Ui(() => GL.IsTexture(MTProject.active.diffuseMapSlot.compositeTexture.glHandle)));
+            Key(Keys.F);
+            Assert.Equal(FormBorderStyle.Sizable, app.Window.FormBorderStyle);
+            Assert.True(app.Ui(() => GL.IsTexture(MTProject.active.diffuseMapSlot.compositeTexture.glHandle)));
+            Assert.True(Brightness(Frame()) > Brightness(before) * 0.5);
+        }
+
+        [Fact]
+        public void LightingAndTilingChangeTheLitModelAndResetRestoresIt()
+        {
+            Color[] lit = Frame();
+            app.Ui(() => { MTProject.active.lightIntensity.value = 0; MTProject.active.ambientIntensity.value = 0; });
+            Assert.True(Brightness(Frame()) < Brightness(lit) * 0.8);
+            app.Ui(() => MTProject.active.ResetLighting());
+            Assert.Equal(lit, Frame());
+
+            app.Ui(() => { MTProject.active.textureUScaling.value = 3; MTProject.active.textureVOffset.value = 0.37; });
+            Assert.NotEqual(lit, Frame());
+            app.Ui(() => MTProject.active.ResetTiling());
+            Assert.Equal(lit, Frame());
+        }
+
+        [Fact]
+        public void SkyboxWireframeAndIndicatorsDrawWhenSwitchedOn()
+        {
+            Color[] plain = Frame();
+            foreach (BoolVal option in new[] { MTProject.active.showSkybox, MTProject.active.showWireframe, MTProject.active.showLightIndicators })
+            {
+                app.Ui(() => option.value = true);
+                Assert.NotEqual(plain, Frame());
+                app.Ui(() => option.value = false);
+            }
+            app.Ui(() => MTProject.active.draw2Sided.value = false);
+            Assert.Equal(plain.Length, Frame().Length);
+            app.Ui(() => MTProject.active.draw2Sided.value = true);
+        }
+
+        Color CubeFace(TextureTarget face) => app.Ui(() =>
+        {
+            GL.BindTexture(TextureTarget.TextureCubeMap, MTProject.active.environmentMap);
+            byte[] pixels = new byte[128 * 128 * 4];
+            GL.GetTexImage(face, 0, PixelFormat.Bgra, PixelType.UnsignedByte, pixels);
+            GL.BindTexture(TextureTarget.TextureCubeMap, 0);
+            return Color.FromArgb(pixels[2], pixels[1], pixels[0]);
+        });
+
+        [Fact]
+        public void ASkyboxFaceChangesOnApplyAndTheDefaultSkyboxComesBack()
+        {
+            Color original = CubeFace(TextureTarget.TextureCubeMapNegativeZ);
+            Bitmap red = new Bitmap(128, 128);
+            using (Graphics g = Graphics.FromImage(red)) g.Clear(Color.Red);
+            app.Ui(() =>
+            {
+                MTProject.active.environmentMapFrontTex.bitmap = red;
+                MTProject.active.CreateEnvironmentMap(false, true);
+                JobTests.Call(gui, "updateSkyboxThumbs");
+                MTProject.active.CreateEnvironmentMap(true, false);
+            });
+            Assert.Equal(Color.FromArgb(255, 0, 0), CubeFace(TextureTarget.TextureCubeMapNegativeZ));
+            app.Ui(() => MTProject.active.UseDefaultEnvironmentMap());
+            Assert.Equal(original, CubeFace(TextureTarget.TextureCubeMapNegativeZ));
+            Assert.False(MTProject.active.hasCustomEnvMap);
+        }
+
+        [Fact]
+        public void PreviewModelsImportAndExport()
+        {
+            GLGuiSingleSelect box = Field<GLGuiSingleSelect[]>("meshSingleSelects").First(s => s.itemName == "Box");
+            var click = (GLGuiControl.guiCallback)typeof(GLGuiButton).GetField("onClickCallback", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+            app.Ui(() => click());
+            Assert.Equal("Box", MTProject.active.displayModelName);
+
+            string obj = JobTests.Temp(".obj");
+            File.WriteAllText(obj, "v 0 0 0\nv 1 0 0\nv 1 0 2\nv 0 0 2\nvt 0 0\nvt 1 0\nvt 1 1\nvt 0 1\nf 1/1 2/2 3/3 4/4\n");
+            Assert.True(app.Ui(() => GLGeometryManager.LoadFile("Import Custom...", obj, true, false, true, true)));
+            Assert.Equal(2, GLGeometryManager.GetNumTriangles("Import Custom..."));
+            string dae = JobTests.Temp(".dae");
+            Assert.True(app.Ui(() => GLGeometryManager.SaveToFile("Import Custom...", dae)));
+            Assert.Contains("<float_array", File.ReadAllText(dae));
+            Assert.Equal("Model Export Error: Unsupported model format: .xyz", app.AnswerMessageBox(() => GLGeometryManager.SaveToFile("Import Custom...", JobTests.Temp(".xyz"))));
+        }
+
+        [Fact]
+        public void HelpTopicShowsItsOwnPage()
+        {
+            GLGuiDropDown topics = gui.documentationDropDown;
+            GLGuiPanel help = Field<GLGuiPanel>("helpPanel");
+            var pages = ((List<GLGuiControl>)typeof(GLGuiControl).GetField("children", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(help)).ToList();
+            app.Ui(() => topics.selectedItem = 3);
+            Assert.Equal(new[] { 3 }, Enumerable.Range(0, pages.Count).Where(i => pages[i].visibleTest()).ToArray());
+            Assert.Equal(MindTexDocumentation.documentationTitles.Length, pages.Count);
+        }
+
+        [Fact]
+        public void ClosingWithChangesAsksToSaveAndCancelKeepsTheWindow()
+        {
+            app.Ui(() => MTProject.active.changedSinceLastSave = true);
+            FormClosingEventArgs closing = new FormClosingEventArgs(CloseReason.UserClosing, false);
+            Assert.Equal("Save Changes: Save Changes to 'bricks'?", app.AnswerMessageBox(() => JobTests.Call(app.Window, "MindTexWindow_FormClosing", app.Window, closing), DialogResult.Cancel));
+            Assert.True(closing.Cancel);
+            Assert.True(app.Window.Loaded && app.Window.Visible);
+        }
+    }
+}
