@@ -183,5 +183,26 @@ namespace MindTex.Tests
             Assert.Equal(new Size(48, 48), MTProject.active.baseTexture.Size);
             Assert.Equal(2.5, MTProject.active.diffuseMapSlot.contrast.value, 6);
         }
+
+        [Fact]
+        public void EditingASlotsSliderRebuildsItsCompositeAndThumbnailAndResetUndoesIt()
+        {
+            Fresh();
+            WorkPanelGUI gui = app.Window.workPanelGUI;
+            app.Ui(() => { gui.mapSlotDropDown.selectedItem = 3; Call(gui, "onMapSlotsDropDownChanged", 3, "Specular"); });
+            MTSpecularMapSlot specular = MTProject.active.specularMapSlot;
+            var sliders = (System.Collections.Generic.List<GLGuiSlider>)typeof(WorkPanelGUI).GetField("activeMapSliders", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(gui);
+            GLGuiSlider brightness = sliders.Last(s => s.observedValue == specular.brightnessRGB);
+            Color before = Mid(specular);
+            app.Ui(() => { specular.brightnessRGB.value = 3; brightness.onChangeCallback(); });
+            Assert.True(Mid(specular).GetBrightness() > before.GetBrightness());
+            var thumbnail = (GLGuiMixedChannelImage)typeof(WorkPanelGUI).GetField("mapThumbnail", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(gui);
+            Assert.Equal(specular.compositeTexture.glHandle, thumbnail.imageHandle);
+            Assert.True(MTProject.active.changedSinceLastSave);
+
+            Assert.Equal("Reset Blend Values: Reset blend values?", app.AnswerMessageBox(() => Call(gui, "resetActiveMapParams"), DialogResult.Yes));
+            Assert.Equal(0.5, specular.brightnessRGB.value, 6);
+            Assert.Equal(before, Mid(specular));
+        }
     }
 }
