@@ -177,6 +177,19 @@ namespace MindTex.Tests
         }
 
         [Fact]
+        public void GradientEdgesSettingIsReadBackFromTheRegistryAtStart()
+        {
+            MindTexPro.Properties.Settings.Default["UpdateServer"] = "http://127.0.0.1:9/mindtex/server/";
+            foreach (string stored in new[] { "0", "1" })
+            {
+                using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software").CreateSubKey("TalveRex").CreateSubKey("MindTex 2"))
+                    key.SetValue("UIEdgeGradient", stored);
+                app.Ui(() => app.Window.StartUpChecks());
+                Assert.Equal(stored == "1", app.Window.showGradientEdgesInView.value);
+            }
+        }
+
+        [Fact]
         public void ClosingWithChangesAsksToSaveAndCancelKeepsTheWindow()
         {
             app.Ui(() => MTProject.active.changedSinceLastSave = true);
