@@ -19,13 +19,8 @@ namespace MindTex.Tests
         {
             this.app = app;
             gui = app.Window.workPanelGUI;
-            app.Ui(() =>
-            {
-                app.Window.hasValidLicenseKey = true;
-                MTProject.active.changedSinceLastSave = false;
-                MTProject.active.ResetMapExportSettings(false);
-                JobTests.Call(gui, "loadDiffuseBmp", true, "bricks", JobTests.Bricks(), true);
-            });
+            JobTests.OpenBricks(app);
+            app.Ui(() => MTProject.active.ResetMapExportSettings(false));
         }
 
         static Bitmap Read(string file) { using (var image = new MagickImage(file)) return image.ToBitmap(); }

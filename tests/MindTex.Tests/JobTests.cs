@@ -33,7 +33,7 @@ namespace MindTex.Tests
         [Fact]
         public void OpenDiffuseGeneratesEveryMapSlot()
         {
-            app.Ui(() => { MTProject.active.changedSinceLastSave = false; Call(app.Window.workPanelGUI, "loadDiffuseBmp", true, "bricks", Bricks(), true); });
+            Fresh();
             MTProject p = MTProject.active;
             Assert.False(p.isEmpty);
             Assert.Equal(MapType.Diffuse, p.projectBaseType);
@@ -49,7 +49,16 @@ namespace MindTex.Tests
 
         internal static string Temp(string name) => Path.Combine(Path.GetTempPath(), "mt-" + Path.GetRandomFileName() + name);
 
-        void Fresh() => app.Ui(() => { MTProject.active.changedSinceLastSave = false; Call(app.Window.workPanelGUI, "loadDiffuseBmp", true, "bricks", Bricks(), true); MTProject.active.changedSinceLastSave = false; });
+        /// <summary>Opens the bricks image as a new diffuse project, behind the licence flag the test sets.</summary>
+        internal static void OpenBricks(AppFixture app) => app.Ui(() =>
+        {
+            app.Window.hasValidLicenseKey = true;
+            MTProject.active.changedSinceLastSave = false;
+            Call(app.Window.workPanelGUI, "loadDiffuseBmp", true, "bricks", Bricks(), true);
+            MTProject.active.changedSinceLastSave = false;
+        });
+
+        void Fresh() => OpenBricks(app);
 
         [Fact]
         public void OpenHeightGeneratesNormalsFromTheHeights()

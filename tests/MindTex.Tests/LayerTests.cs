@@ -17,7 +17,7 @@ namespace MindTex.Tests
         {
             this.app = app;
             gui = app.Window.workPanelGUI;
-            app.Ui(() => { app.Window.hasValidLicenseKey = true; MTProject.active.changedSinceLastSave = false; JobTests.Call(gui, "loadDiffuseBmp", true, "bricks", JobTests.Bricks(), true); });
+            JobTests.OpenBricks(app);
         }
 
         static Bitmap Solid(Color c) { Bitmap b = new Bitmap(8, 8); using (Graphics g = Graphics.FromImage(b)) g.Clear(c); return b; }

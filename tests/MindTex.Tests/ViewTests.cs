@@ -21,11 +21,9 @@ namespace MindTex.Tests
         {
             this.app = app;
             gui = app.Window.workPanelGUI;
+            JobTests.OpenBricks(app);
             app.Ui(() =>
             {
-                app.Window.hasValidLicenseKey = true;
-                MTProject.active.changedSinceLastSave = false;
-                JobTests.Call(gui, "loadDiffuseBmp", true, "bricks", JobTests.Bricks(), true);
                 MTProject.active.show2DDisplay.value = false;
                 MTProject.active.ResetViewZoom();
             });
