@@ -35,15 +35,16 @@ namespace MindTex.Tests
         }
 
         [Fact]
-        public void LoadReadsPlyAndRefusesAnUnknownFormat()
+        public void LoadReadsPlyAndAutoScaleCentresItWithinTheUnitRadius()
         {
             AssimpContext ctx = new AssimpContext();
             GLModelData model = new GLModelData();
-            string ply = "ply\nformat ascii 1.0\nelement vertex 3\nproperty float x\nproperty float y\nproperty float z\nelement face 1\nproperty list uchar int vertex_indices\nend_header\n0 0 0\n1 0 0\n0 1 0\n3 0 1 2\n";
+            string ply = "ply\nformat ascii 1.0\nelement vertex 3\nproperty float x\nproperty float y\nproperty float z\nelement face 1\nproperty list uchar int vertex_indices\nend_header\n0 0 0\n4 0 0\n0 2 0\n3 0 1 2\n";
             Assert.True(model.Load(ref ctx, Write(".ply", ply), false, false, false, true));
             Assert.Equal(3, model.NumVertices);
-            Assert.Contains(".ply", ctx.GetSupportedImportFormats());
-            Assert.Contains(ctx.GetSupportedExportFormats(), f => f.FileExtension == "obj");
+            float farthest = model.vertices.Max(v => v.position.Length);
+            Assert.InRange(farthest, 0.7070f, 0.7072f);
+            Assert.InRange(model.vertices.Min(v => v.position.X) + model.vertices.Max(v => v.position.X), -1e-4f, 1e-4f);
         }
     }
 }
