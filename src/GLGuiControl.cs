@@ -434,35 +434,18 @@ namespace MindTexPro
         
 
         /// <summary>
-        /// Writes 1 into the stencil over bounds with colour and depth writes off, then lets later
-        /// drawing through only where the stencil is 1. The whole stencil is cleared each time, so
-        /// a nested clip replaces the outer one. The clip quad's transform stays loaded.
+        /// Lets later drawing through only inside bounds, with the scissor test: OpenTK 1.1 under
+        /// X11 gives the control no stencil buffer. A nested clip replaces the outer one.
         /// </summary>
         protected void BoundsClipDrawStart() {
-            GL.Enable(EnableCap.StencilTest);
-            GL.ColorMask(false, false, false, false);
-
-            GL.DepthMask(false);
-
-            GL.StencilFunc(StencilFunction.Always, 1, 0xFF); // Set any stencil to 1
-            GL.StencilOp(StencilOp.Replace, StencilOp.Keep, StencilOp.Keep);
-            GL.StencilMask(0xFF); // Write to stencil buffer
-            GL.Clear(ClearBufferMask.StencilBufferBit);
-            GL.LoadIdentity();
-            GL.Translate((float)bounds.X + bounds.Width / 2, (float)bounds.Y + bounds.Height / 2, 0);
-            GL.Scale((float)bounds.Width, (float)bounds.Height, 0);
-            GLGeometryManager.DrawQuad();
-
-            GL.ColorMask(true, true, true, true);
-            GL.DepthMask(true);
-            GL.StencilMask(0x00); // Don't write anything to stencil buffer
-            GL.StencilFunc(StencilFunction.Equal, 1, 0xFF); // Pass test if stencil value is 1
+            GL.Enable(EnableCap.ScissorTest);
+            GL.Scissor(bounds.X, MindTexWindow.main.MainGLControl.Height - bounds.Bottom, bounds.Width, bounds.Height);
         }
         /// <summary>
-        /// Only disables the test; the stencil mask and function stay as set.
+        /// Only disables the test.
         /// </summary>
         protected void BoundsClipDrawEnd() {
-            GL.Disable(EnableCap.StencilTest);
+            GL.Disable(EnableCap.ScissorTest);
         }
 
         public virtual void CleanUp() {
