@@ -11,7 +11,6 @@ namespace Assimp
     [Flags]
     public enum PostProcessSteps : uint
     {
-        None = 0,
         CalculateTangentSpace = 0x1,
         JoinIdenticalVertices = 0x2,
         Triangulate = 0x8,

@@ -16,11 +16,11 @@ namespace MindTex.Tests
         readonly AppFixture app;
         public CompositeTests(AppFixture app) { this.app = app; }
 
-        MTTexture Image(Func<int, int, Color> pixel, int size = Size)
+        MTTexture Image(Func<int, int, Color> pixel)
         {
-            Bitmap bmp = new Bitmap(size, size, PixelFormat.Format32bppArgb);
-            for (int y = 0; y < size; y++)
-                for (int x = 0; x < size; x++)
+            Bitmap bmp = new Bitmap(Size, Size, PixelFormat.Format32bppArgb);
+            for (int y = 0; y < Size; y++)
+                for (int x = 0; x < Size; x++)
                     bmp.SetPixel(x, y, pixel(x, y));
             return app.Ui(() => new MTTexture(bmp, true, false));
         }
