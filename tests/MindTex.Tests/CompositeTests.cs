@@ -52,7 +52,7 @@ namespace MindTex.Tests
 
         static MTMapLayer Layer(MTTexture tex, double weight, LayerBlendType type = LayerBlendType.Normal) => new MTMapLayer("layer", tex, weight, type);
 
-        static void Near(Color expected, Color actual, int tolerance = 2)
+        internal static void Near(Color expected, Color actual, int tolerance = 2)
         {
             Assert.True(Math.Abs(expected.R - actual.R) <= tolerance && Math.Abs(expected.G - actual.G) <= tolerance && Math.Abs(expected.B - actual.B) <= tolerance && Math.Abs(expected.A - actual.A) <= tolerance,
                 "expected " + expected + " but got " + actual);

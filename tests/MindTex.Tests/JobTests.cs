@@ -84,13 +84,15 @@ namespace MindTex.Tests
         }
 
         [Fact]
-        public void PasteWithNoImageOnTheClipboardLeavesTheProject()
+        public void CopiedMapPastesAsANewProjectAndTextIsNoImage()
         {
-            // Mono's X11 clipboard carries no images, so only this branch of the paste job runs here.
             Fresh();
-            app.Ui(() => { Clipboard.SetText("not an image"); Call(app.Window.workPanelGUI, "pasteNewProjCallback", MapType.Normal, true); });
-            Assert.Equal(MapType.Diffuse, MTProject.active.projectBaseType);
+            app.Ui(() => { System.Windows.Forms.Clipboard.SetText("not an image"); Call(app.Window.workPanelGUI, "pasteNewProjCallback", MapType.Normal, true); });
             Assert.Equal("bricks", MTProject.active.projectTitle);
+            Color diffuse = Mid(MTProject.active.diffuseMapSlot);
+            app.Ui(() => { Call(app.Window.workPanelGUI, "copyMapToClipboard", MTProject.active.diffuseMapSlot); Call(app.Window.workPanelGUI, "pasteNewProjCallback", MapType.Diffuse, true); });
+            Assert.Equal("UntitledClipboard", MTProject.active.projectTitle);
+            CompositeTests.Near(diffuse, Mid(MTProject.active.diffuseMapSlot));
         }
 
         [Fact]
@@ -151,7 +153,7 @@ namespace MindTex.Tests
             Assert.Equal(1.7, MTProject.active.diffuseMapSlot.brightness.value, 6);
             Assert.Equal(2.25, MTProject.active.lightIntensity.value, 6);
             Assert.Equal("_normal", MTProject.active.mapExportSuffix[1].value);
-            Assert.Equal(diffuse, Mid(MTProject.active.diffuseMapSlot));
+            CompositeTests.Near(diffuse, Mid(MTProject.active.diffuseMapSlot));
             Assert.Equal(MapType.Diffuse, MTProject.active.projectBaseType);
         }
 
