@@ -12,7 +12,7 @@ namespace MindTex.Tests
 
         static string Write(string name, string text)
         {
-            string path = Path.Combine(Path.GetTempPath(), "mt-" + Path.GetRandomFileName() + name);
+            string path = JobTests.Temp(name);
             File.WriteAllText(path, text);
             return path;
         }
@@ -27,7 +27,7 @@ namespace MindTex.Tests
             Assert.All(model.vertices, v => Assert.Equal(0f, v.position.Z));
             Assert.Contains(model.vertices, v => v.position.Y == 4f);
 
-            string outPath = Path.Combine(Path.GetTempPath(), "mt-" + Path.GetRandomFileName() + ".obj");
+            string outPath = JobTests.Temp(".obj");
             Assert.True(ctx.ExportFile(model.scene, outPath, "obj"));
             string[] written = File.ReadAllLines(outPath).Where(l => l.StartsWith("v ")).ToArray();
             Assert.Equal(4, written.Length);
