@@ -549,7 +549,7 @@ namespace MindTexPro
             {
                 // Skybox faces skip the extension check and keep their own remembered filter
                 // index.
-                targetSkyboxFace.bitmap = new System.Drawing.Bitmap(openImageDialog.FileName);
+                targetSkyboxFace.bitmap = new System.Drawing.Bitmap(System.Drawing.Image.FromFile(openImageDialog.FileName));
                 MTProject.active.CreateEnvironmentMap(false, true);
                 updateSkyboxThumbs();
                 MTProject.active.changedSinceLastSave = true;

@@ -17,6 +17,8 @@ namespace MindTex.Tests
 
         public AppFixture()
         {
+            MindTexPro.Properties.Settings.Default["UpdateServer"] = "http://127.0.0.1:9/mindtex/server/";
+            MindTexPro.Properties.Settings.Default["LicenseServer"] = "http://127.0.0.1:9/mindtex/server/";
             Thread ui = new Thread(() => typeof(MindTexWindow).Assembly.GetType("MindTexPro.Program")
                 .GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null));
             ui.IsBackground = true;
@@ -73,6 +75,28 @@ namespace MindTex.Tests
                 Thread.Sleep(100);
             }
             return null;
+        }
+
+        /// <summary>Runs a step that shows a file dialog without waiting for it, and answers the dialog with the path given.</summary>
+        public void AnswerFileDialog(Action step, string path)
+        {
+            IAsyncResult running = Window.BeginInvoke(step);
+            for (int i = 0; i < 300 && !running.IsCompleted; i++)
+            {
+                Ui(() =>
+                {
+                    foreach (Form form in Application.OpenForms)
+                    {
+                        if (form.GetType().Name != "DialogForm") continue;
+                        object dialog = form.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+                        ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).Text = path;
+                        typeof(FileDialog).GetMethod("OnClickOpenSaveButton", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, new object[] { null, EventArgs.Empty });
+                        return;
+                    }
+                });
+                Thread.Sleep(100);
+            }
+            Window.EndInvoke(running);
         }
     }
 

@@ -130,15 +130,11 @@ namespace MindTex.Tests
         public void ASkyboxFaceChangesOnApplyAndTheDefaultSkyboxComesBack()
         {
             Color original = CubeFace(TextureTarget.TextureCubeMapNegativeZ);
-            Bitmap red = new Bitmap(128, 128);
-            using (Graphics g = Graphics.FromImage(red)) g.Clear(Color.Red);
-            app.Ui(() =>
-            {
-                MTProject.active.environmentMapFrontTex.bitmap = red;
-                MTProject.active.CreateEnvironmentMap(false, true);
-                JobTests.Call(gui, "updateSkyboxThumbs");
-                MTProject.active.CreateEnvironmentMap(true, false);
-            });
+            string red = JobTests.Temp(".png");
+            using (var image = new ImageMagick.MagickImage(ImageMagick.MagickColors.Red, 128, 128)) image.Write(red);
+            using (Bitmap indexed = new Bitmap(red)) Assert.Equal(System.Drawing.Imaging.PixelFormat.Format1bppIndexed, indexed.PixelFormat);
+            app.AnswerFileDialog(() => JobTests.Call(gui, "openNewSkyboxFaceFileCallback", "Change Skybox Front Face", MTProject.active.environmentMapFrontTex), red);
+            app.Ui(() => MTProject.active.CreateEnvironmentMap(true, false));
             Assert.Equal(Color.FromArgb(255, 0, 0), CubeFace(TextureTarget.TextureCubeMapNegativeZ));
             app.Ui(() => MTProject.active.UseDefaultEnvironmentMap());
             Assert.Equal(original, CubeFace(TextureTarget.TextureCubeMapNegativeZ));
@@ -177,7 +173,6 @@ namespace MindTex.Tests
         [Fact]
         public void GradientEdgesSettingIsReadBackFromTheRegistryAtStart()
         {
-            MindTexPro.Properties.Settings.Default["UpdateServer"] = "http://127.0.0.1:9/mindtex/server/";
             foreach (string stored in new[] { "0", "1" })
             {
                 using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software").CreateSubKey("TalveRex").CreateSubKey("MindTex 2"))
