@@ -322,7 +322,10 @@ namespace MindTexPro
                         // the Y up vector given to LookAt.
                         mtProject.cameraAngleX = (float)Math.Min(89f, Math.Max(-89f, mtProject.cameraAngleX));
                     }
-                    Cursor.Position = cursorClickPos;
+                    // Under Mono, setting the position queues another move even when the cursor
+                    // is already there, so each move would queue the next and the release would
+                    // never be read.
+                    if (Cursor.Position != cursorClickPos) Cursor.Position = cursorClickPos;
                     return true;
                 }
                 else if (e.Button == MouseButtons.Middle)
@@ -332,7 +335,7 @@ namespace MindTexPro
                     float diffX = (cursorClickPos.X - Cursor.Position.X) * camRotationSpeed * 0.01f;
                     float diffY = -(float)(cursorClickPos.Y - Cursor.Position.Y) * camRotationSpeed * 0.01f;
                     IncPan(diffX, diffY);
-                    Cursor.Position = cursorClickPos;
+                    if (Cursor.Position != cursorClickPos) Cursor.Position = cursorClickPos;
                     return true;
                 }
                 else if (e.Button == MouseButtons.Right && !mtProject.show2DDisplay.value)
@@ -359,7 +362,7 @@ namespace MindTexPro
                         mtProject.lightAngleY = (float)Math.Min(100f, Math.Max(-100f, mtProject.lightAngleY));
                         mtProject.lightAngleX = (float)Math.Min(75f, Math.Max(-75f, mtProject.lightAngleX));
                     }
-                    Cursor.Position = cursorClickPos;
+                    if (Cursor.Position != cursorClickPos) Cursor.Position = cursorClickPos;
                     return true;
                 }
             }

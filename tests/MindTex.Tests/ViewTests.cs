@@ -74,6 +74,37 @@ namespace MindTex.Tests
             app.Ui(() => app.Window.workspace.ToggleAnimateCamera());
         }
 
+        /// <summary>
+        /// Drags with a real pointer over the view on the X display, as a user does: presses the
+        /// button (with a key held), moves, releases, then waits until the drag has moved the view
+        /// and the window has ended it.
+        /// </summary>
+        void Drag(string button, string key, Func<bool> moved)
+        {
+            Point at = app.Ui(() => app.Window.MainGLControl.PointToScreen(new Point((gui.bounds.Right + app.Window.MainGLControl.Width) / 2, app.Window.MainGLControl.Height / 2)));
+            string hold = key == null ? "" : " keydown " + key, free = key == null ? "" : " keyup " + key;
+            System.Diagnostics.Process.Start("xdotool", $"mousemove {at.X - 5} {at.Y} sleep 0.3 mousemove {at.X} {at.Y} sleep 0.3{hold} mousedown {button} sleep 0.3 mousemove_relative 20 10 sleep 0.3 mousemove_relative 20 10 sleep 0.3 mouseup {button}{free}").WaitForExit();
+            DateTime deadline = DateTime.Now.AddSeconds(30);
+            while (DateTime.Now < deadline && !(app.Ui(moved) && !app.Ui(() => app.Window.workspace.HasCursorFocus))) System.Threading.Thread.Sleep(100);
+            Assert.True(app.Ui(moved), "the drag did not move the view");
+            Assert.False(app.Ui(() => app.Window.workspace.HasCursorFocus), "the drag did not end on release");
+        }
+
+        [Fact]
+        public void MouseDragsRotatePanLightAndOffsetTheViewAndEndOnRelease()
+        {
+            MTProject view = MTProject.active;
+            Drag("1", null, () => view.cameraAngleY != 225);
+            Drag("2", null, () => view.panOffset.Length > 0);
+            Drag("3", null, () => view.lightAngleY != 0);
+            Drag("3", "ctrl", () => view.textureUOffset.value != 0);
+            Key(Keys.D2);
+            Drag("1", null, () => view.offset2DView.X != 0);
+            Key(Keys.R);
+            Key(Keys.D3);
+            app.Ui(() => view.ResetTiling());
+        }
+
         [Fact]
         public void FullScreenAndBackKeepsTheViewDrawing()
         {
