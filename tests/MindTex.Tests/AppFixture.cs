@@ -17,8 +17,7 @@ namespace MindTex.Tests
 
         public AppFixture()
         {
-            MindTexPro.Properties.Settings.Default["UpdateServer"] = "http://127.0.0.1:9/mindtex/server/";
-            MindTexPro.Properties.Settings.Default["LicenseServer"] = "http://127.0.0.1:9/mindtex/server/";
+            PointSettingsAt(Nowhere);
             Thread ui = new Thread(() => typeof(MindTexWindow).Assembly.GetType("MindTexPro.Program")
                 .GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null));
             ui.IsBackground = true;
@@ -26,6 +25,15 @@ namespace MindTex.Tests
             ui.Start();
             for (int i = 0; i < 1200 && !(MindTexWindow.main?.Loaded ?? false); i++) Thread.Sleep(100);
             Assert.True(MindTexWindow.main?.Loaded ?? false, "the window did not load");
+        }
+
+        /// <summary>An address on this machine where nothing listens.</summary>
+        internal const string Nowhere = "http://127.0.0.1:9/mindtex/server/";
+
+        internal static void PointSettingsAt(string address)
+        {
+            MindTexPro.Properties.Settings.Default["UpdateServer"] = address;
+            MindTexPro.Properties.Settings.Default["LicenseServer"] = address;
         }
 
         public T Ui<T>(Func<T> step) => (T)Window.Invoke(step);

@@ -25,19 +25,13 @@ namespace MindTex.Tests
             File.WriteAllText(versionFile, "2\n0\n4\nhttp://127.0.0.1/download\n");
             string script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/licence_server.py");
             server = Process.Start(new ProcessStartInfo("python3", "\"" + script + "\" 0 \"" + versionFile + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
-            PointSettingsAt("http://127.0.0.1:" + server.StandardOutput.ReadLine().Trim() + "/mindtex/server/");
+            AppFixture.PointSettingsAt("http://127.0.0.1:" + server.StandardOutput.ReadLine().Trim() + "/mindtex/server/");
         }
 
         public void Dispose()
         {
             server.Kill();
-            PointSettingsAt("http://127.0.0.1:9/mindtex/server/");
-        }
-
-        static void PointSettingsAt(string address)
-        {
-            MindTexPro.Properties.Settings.Default["UpdateServer"] = address;
-            MindTexPro.Properties.Settings.Default["LicenseServer"] = address;
+            AppFixture.PointSettingsAt(AppFixture.Nowhere);
         }
 
         void Unlicensed() => app.Ui(() => { app.Window.hasValidLicenseKey = false; app.Window.isOnTrial = false; });
@@ -73,7 +67,7 @@ namespace MindTex.Tests
         public void AnUnreachableServerLeavesTheProgramRunning()
         {
             Unlicensed();
-            PointSettingsAt("http://127.0.0.1:9/mindtex/server/");
+            AppFixture.PointSettingsAt(AppFixture.Nowhere);
             Assert.Null(app.AnswerMessageBox(() => app.Window.StartUpChecks(), DialogResult.No, 10));
             Assert.StartsWith("Trial Authentication Error: Could not connect to trial server", app.AnswerMessageBox(() => JobTests.Call(app.Window.workPanelGUI, "tryConnectTrialServer")));
             Assert.True(app.Ui(() => app.Window.Loaded && app.Window.Visible));
