@@ -546,6 +546,9 @@ namespace MindTexPro
             tstb.Font = valueLabel.font;
             tstb.Alignment = ToolStripItemAlignment.Left;
             tstb.TextAlign = ContentAlignment.MiddleLeft;
+            // The shown text is set before the TextChanged handler is attached, so opening the box
+            // leaves the value as it is, even where the label rounds it.
+            tstb.Text = valueLabel.text;
             tstb.TextChanged += delegate (object o, EventArgs ea) {
 
                 
@@ -603,9 +606,6 @@ namespace MindTexPro
             valueTypeContextMenu.BackColor = Color.FromArgb(0xFF, 25, 25, 25);
 
             valueTypeContextMenu.Show(parentGLControl.PointToScreen(new Point(valueLabel.bounds.Location.X - 7, valueLabel.bounds.Location.Y - 7)));
-            // The text is set after the TextChanged handler is attached, so this assignment also
-            // parses the shown text into observedValue.
-            tstb.Text = valueLabel.text;
             tstb.Focus();
             tstb.SelectAll();
 

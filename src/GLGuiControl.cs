@@ -123,16 +123,19 @@ namespace MindTexPro
                     // Clamps overshoot: 0.95 + 0.1 gives 1.05, which is stored as 1.
                     fadeOpacity = Math.Min(1, Math.Max(0, fadeOpacity));
                     fadeVelocity = 0;
-                    if (onFadeFinish != null) {
-                        onFadeFinish();
-                        onFadeFinish = null;
-                    }
                     // A finished fade-out hides the control; a finished fade-in leaves it visible.
                     if (fadeOpacity == 0) {
                         visible = false;
                     }
                     else {
                         visible = true;
+                    }
+                    // The callback runs last and is cleared before it runs, so a fade it starts
+                    // keeps its own visibility and finish callback.
+                    if (onFadeFinish != null) {
+                        controlEffectCallback finish = onFadeFinish;
+                        onFadeFinish = null;
+                        finish();
                     }
                 }
 
@@ -330,7 +333,12 @@ namespace MindTexPro
                     int childTop = children[i].bounds.Bottom + childOffset.Y - bounds.Y + scrollAreaEndPadding;
                     if (childTop > maxHeight)
                         maxHeight = childTop;
-                    children[i].GetScrollAreaHeight(ref maxHeight, scrollAreaEndPadding);
+                    // The child measures from its own top, so the height is moved into its frame
+                    // and back.
+                    int childShift = children[i].bounds.Y + childOffset.Y - bounds.Y;
+                    int childMaxHeight = maxHeight - childShift;
+                    children[i].GetScrollAreaHeight(ref childMaxHeight, scrollAreaEndPadding);
+                    maxHeight = childMaxHeight + childShift;
                 }
             }
         }

@@ -63,7 +63,7 @@ namespace MindTexPro
                         flowPos.Y += rowHeight + flowItemPadding; rowHeight = 0;
                         flowPos.X = bounds.X;
                         children[i].placementPos = flowPos;
-                        flowPos.X = children[i].bounds.Width + flowItemPadding;
+                        flowPos.X = bounds.X + children[i].bounds.Width + flowItemPadding;
                     }
                     else
                     {

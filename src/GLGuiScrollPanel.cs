@@ -103,14 +103,18 @@ namespace MindTexPro
                 // = 114 with a range of 300, so a 38-pixel drag moves the offset by 100.
                 int scrollMoveableRelativeHeight = bounds.Height - scrollAreaEndPadding - scrollHandle.Height, scrollHandleOffsetAreaHeight = scrollableArea.Height - bounds.Height;
 
+                int offsetStep = 0;
                 if (scrollMoveableRelativeHeight > 0)
                 {
-                    childOffset.Y += (int)(((float)(e.Location.Y - scrollClickPos.Y) / (float)scrollMoveableRelativeHeight) * scrollHandleOffsetAreaHeight);
+                    offsetStep = (int)(((float)(e.Location.Y - scrollClickPos.Y) / (float)scrollMoveableRelativeHeight) * scrollHandleOffsetAreaHeight);
+                    childOffset.Y += offsetStep;
                     childOffset.Y = Math.Min(scrollHandleOffsetAreaHeight, Math.Max(0, childOffset.Y));
                 }
 
-                // Resetting the click position makes each move apply only the new delta.
-                scrollClickPos = e.Location;
+                // Resetting the click position once the offset moves makes each move apply only the
+                // new delta, while a move too small to shift the offset keeps adding up.
+                if (offsetStep != 0)
+                    scrollClickPos = e.Location;
                 // Hover stays claimed while dragging, even when the cursor is off the handle.
                 isHovering = hovering = stateChanged = true;
             }

@@ -132,6 +132,8 @@ namespace MindTexPro
             // GetError also clears the error flag it reports.
             Trace.WriteLine("End of Shader build. GL Error: " + GL.GetError());
 
+            if (!programSuccess)
+                GL.DeleteProgram(program);
             return (programSuccess ? program : 0);
         }
 
@@ -164,6 +166,7 @@ namespace MindTexPro
 
             // Important that we delete these here:
             GL.DeleteShader(fragmentShader3D);
+            GL.DeleteShader(fragmentShaderSkybox);
             GL.DeleteShader(fragmentShaderFlat);
             GL.DeleteShader(fragmentShaderMapBlend);
             GL.DeleteShader(fragmentShaderMapPostBlend);

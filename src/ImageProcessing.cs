@@ -243,7 +243,7 @@ namespace MindTexPro
             // an elevation of 12.5 * 2 * 2 = 50.
             int nhBlurLevel = Math.Max(0, maxDetailLevels - detailLevel - 1);
 
-            normalHeight = new MTTexture(ResizeToBitmap(diffuseBase.bitmap, layerHeight, layerWidth, 4), false, true);
+            normalHeight = new MTTexture(ResizeToBitmap(diffuseBase.bitmap, layerWidth, layerHeight, 4), false, true);
 
             int threads = GetIdealThreadCount();
             int nmBytesPerPixel;
@@ -255,7 +255,7 @@ namespace MindTexPro
                 // The blur passes before and after CalcNormal each take 0.35 of progressAmount in
                 // total and CalcNormal takes 0.3, summing to 1. When nhBlurLevel is 0 neither loop
                 // runs, so the division by it never happens and only 0.3 is added.
-                GaussianBlur(layerHeight, layerWidth, nmBytesPerPixel, nmPixels, threads, progressAmount * 0.35 / nhBlurLevel);
+                GaussianBlur(layerWidth, layerHeight, nmBytesPerPixel, nmPixels, threads, progressAmount * 0.35 / nhBlurLevel);
             }
 
             double nmElevation = 12.5;
@@ -263,13 +263,13 @@ namespace MindTexPro
             {
                 nmElevation *= 2;
             }
-            CalcNormal(nmElevation, layerHeight, layerWidth, nmBytesPerPixel, nmPixels, threads, progressAmount * 0.3);
+            CalcNormal(nmElevation, layerWidth, layerHeight, nmBytesPerPixel, nmPixels, threads, progressAmount * 0.3);
 
             // Blurring after CalcNormal averages the encoded normal components and the height in
             // alpha. The vectors are not renormalised afterwards.
             for (int i = 0; i < nhBlurLevel; i++)
             {
-                GaussianBlur(layerHeight, layerWidth, nmBytesPerPixel, nmPixels, threads, progressAmount * 0.35 / nhBlurLevel);
+                GaussianBlur(layerWidth, layerHeight, nmBytesPerPixel, nmPixels, threads, progressAmount * 0.35 / nhBlurLevel);
             }
 
             normalHeight.UnlockBits(ref nmData, ref nmPixels);
@@ -1042,7 +1042,7 @@ namespace MindTexPro
 
                     GLMaterialManager.ClearMaterial();
 
-                    MindTexWindow.main.workPanelGUI.progressIndicator.SetProgress(50.0 * (double)i / (double)layers.Count, false);
+                    MindTexWindow.main.workPanelGUI.progressIndicator.SetProgress(50.0 + 50.0 * (double)i / (double)postLayers.Count, false);
                     curPingPongIndex = (curPingPongIndex + 1) % 2;
                 }
 

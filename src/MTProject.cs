@@ -1022,6 +1022,8 @@ namespace MindTexPro
 				// GDI+ bitmaps hold their pixels in BGRA byte order, hence Bgra here.
 				environmentMap = GLTextureUtils.LoadGLCubemap(front, back, upFlip, downFlip, left, right,
 					TextureMinFilter.Linear, TextureMagFilter.Linear, PixelFormat.Bgra);
+				upFlip.Dispose();
+				downFlip.Dispose();
 			}
 			
 			if (makeFaces)
@@ -1142,7 +1144,7 @@ namespace MindTexPro
 					//write this geometry to a file, read the file, delete the file, then write and flush
 					
 					string tempfile = Application.StartupPath + "/Temp/save_import_custom.obj";
-					if (GLGeometryManager.SaveToFile("Import Custom...", tempfile)) //hopefully this doesn't fail
+					if (GLGeometryManager.SaveToFile("Import Custom...", tempfile))
 					{
 						//grab bytes
 						byte[] bytes = File.ReadAllBytes(tempfile);
@@ -1151,6 +1153,11 @@ namespace MindTexPro
 						//write to stream
 						writer.Write(bytes.Length);
 						writer.Write(bytes);
+					}
+					else
+					{
+						// Load always reads a length block, so a failed export writes an empty one.
+						writer.Write(0);
 					}
 				}
 
@@ -1301,9 +1308,10 @@ namespace MindTexPro
 			
 			// The title is the file name without its folder and extension. Example:
 			// "C:\maps\brick.mtp" gives "brick", and a bare "brick.mtp" gives the same because a
-			// missing separator yields index 0.
+			// missing separator yields index 0. A name with no extension is kept whole.
 			int lastProjSep = Math.Max(filepath.LastIndexOf('/'), filepath.LastIndexOf('\\')) + 1;
-			projectTitle = filepath.Substring(lastProjSep, filepath.LastIndexOf('.') - lastProjSep);
+			int projExtIndex = filepath.LastIndexOf('.') >= lastProjSep ? filepath.LastIndexOf('.') : filepath.Length;
+			projectTitle = filepath.Substring(lastProjSep, projExtIndex - lastProjSep);
 			lastSavePath = filepath;
 			changedSinceLastSave = false;
 			
@@ -1349,7 +1357,7 @@ namespace MindTexPro
 						// Load*BaseImage methods need its bitmap.
 						MemoryStream ms = new MemoryStream(ReadByteBlock(reader));
 
-						baseTexture = new MTTexture(new Bitmap(ms));
+						baseTexture = new MTTexture(new Bitmap(ms), false);
 					}
 					
 					//load project given base texture
@@ -1444,22 +1452,26 @@ namespace MindTexPro
 					if (hasCustomEnvMap)
 					{
 						MemoryStream ms = new MemoryStream(ReadByteBlock(reader));
-						environmentMapBackTex = new MTTexture(new Bitmap(ms));
+						environmentMapBackTex.bitmap = new Bitmap(ms);
 						
 						ms = new MemoryStream(ReadByteBlock(reader));
-						environmentMapFrontTex = new MTTexture(new Bitmap(ms));
+						environmentMapFrontTex.bitmap = new Bitmap(ms);
 						
 						ms = new MemoryStream(ReadByteBlock(reader));
-						environmentMapDownTex = new MTTexture(new Bitmap(ms));
+						environmentMapDownTex.bitmap = new Bitmap(ms);
 						
 						ms = new MemoryStream(ReadByteBlock(reader));
-						environmentMapUpTex = new MTTexture(new Bitmap(ms));
+						environmentMapUpTex.bitmap = new Bitmap(ms);
 						
 						ms = new MemoryStream(ReadByteBlock(reader));
-						environmentMapLeftTex = new MTTexture(new Bitmap(ms));
+						environmentMapLeftTex.bitmap = new Bitmap(ms);
 						
 						ms = new MemoryStream(ReadByteBlock(reader));
-						environmentMapRightTex = new MTTexture(new Bitmap(ms));
+						environmentMapRightTex.bitmap = new Bitmap(ms);
+						
+						// The face textures are kept and refilled, as UseDefaultEnvironmentMap does,
+						// and the cubemap and face GL textures are rebuilt from them.
+						CreateEnvironmentMap(true, true);
 					}
 					
 					//uv
@@ -1558,7 +1570,8 @@ namespace MindTexPro
 					}
 					
 					int lastProjSep = Math.Max(filepath.LastIndexOf('/'), filepath.LastIndexOf('\\')) + 1;
-					projectTitle = filepath.Substring(lastProjSep, filepath.LastIndexOf('.') - lastProjSep);
+					int projExtIndex = filepath.LastIndexOf('.') >= lastProjSep ? filepath.LastIndexOf('.') : filepath.Length;
+					projectTitle = filepath.Substring(lastProjSep, projExtIndex - lastProjSep);
 					lastSavePath = filepath;
 					changedSinceLastSave = false;
 					MindTexWindow.main.SetDefaultWindowText();
@@ -1671,7 +1684,7 @@ namespace MindTexPro
 		{
 			// CreateSubKey opens the key or creates it, so the first run does not fail on a
 			// missing key. The value names must match those in LoadMapExportPrefsFromRegistry.
-			RegistryKey theKey = Registry.CurrentUser.CreateSubKey("Software").CreateSubKey("TalveRex").CreateSubKey("MindTex 2");
+			RegistryKey theKey = Registry.CurrentUser.CreateSubKey(@"Software\TalveRex\MindTex 2");
             for (int i = 0; i < mapSlotsEnabled.Length; i++)
 			{
 				theKey.SetValue(string.Format("MES_SlotEnabled{0}", i), mapSlotsEnabled[i].value);
@@ -1699,7 +1712,7 @@ namespace MindTexPro
 		//loads map export prefs from registry
 		public void LoadMapExportPrefsFromRegistry()
 		{
-			RegistryKey theKey = Registry.CurrentUser.CreateSubKey("Software").CreateSubKey("TalveRex").CreateSubKey("MindTex 2");
+			RegistryKey theKey = Registry.CurrentUser.CreateSubKey(@"Software\TalveRex\MindTex 2");
             for (int i = 0; i < mapSlotsEnabled.Length; i++)
 			{
 				object getVal = theKey.GetValue(string.Format("MES_SlotEnabled{0}", i));

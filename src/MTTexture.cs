@@ -69,6 +69,7 @@ namespace MindTexPro
             // instead of allocating another.
             if (glHandle != 0) glHandle = GLTextureUtils.LoadGLTexture(glHandle, uploadBitmap, linearFilter ? OpenTK.Graphics.TextureMinFilter.Linear : OpenTK.Graphics.TextureMinFilter.Nearest, linearFilter ? OpenTK.Graphics.TextureMagFilter.Linear : OpenTK.Graphics.TextureMagFilter.Nearest, false, false);
             else glHandle = GLTextureUtils.LoadGLTexture(uploadBitmap, linearFilter ? OpenTK.Graphics.TextureMinFilter.Linear : OpenTK.Graphics.TextureMinFilter.Nearest, linearFilter ? OpenTK.Graphics.TextureMagFilter.Linear : OpenTK.Graphics.TextureMagFilter.Nearest, false, false);
+            if (uploadBitmap != bitmap) uploadBitmap.Dispose();
             return glHandle;
         }
 

@@ -214,7 +214,8 @@ namespace MindTexPro
             {
                 GL.DeleteTexture(this.postLayers[a].texture.glHandle);
             }
-            this.postLayers.Clear();
+            // Values exported from this slot hold its own list, which must not be emptied.
+            if (this.postLayers != msv.postLayers) { this.postLayers.Clear(); }
             this.postLayers = msv.postLayers;
 			this.postLayersChannelDesc = msv.postLayersChannelDesc;
 			this.hidePostLayerFromUser = msv.hidePostLayerFromUser;
@@ -328,6 +329,13 @@ namespace MindTexPro
             MTMapLayer tempLayerHolder = this.postLayers[indexToMove + dirToMove];
             this.postLayers[indexToMove + dirToMove] = this.postLayers[indexToMove];
             this.postLayers[indexToMove] = tempLayerHolder;
+            // The channel descriptions and hide flags are parallel to postLayers and move with it.
+            MTLayerInputChannelDesc tempDescHolder = this.postLayersChannelDesc[indexToMove + dirToMove];
+            this.postLayersChannelDesc[indexToMove + dirToMove] = this.postLayersChannelDesc[indexToMove];
+            this.postLayersChannelDesc[indexToMove] = tempDescHolder;
+            bool tempHideHolder = this.hidePostLayerFromUser[indexToMove + dirToMove];
+            this.hidePostLayerFromUser[indexToMove + dirToMove] = this.hidePostLayerFromUser[indexToMove];
+            this.hidePostLayerFromUser[indexToMove] = tempHideHolder;
         }
     }
 
@@ -404,6 +412,16 @@ namespace MindTexPro
             MindTexWindow.main.workPanelGUI.progressIndicator.StartProcessing();
             MindTexWindow.main.workPanelGUI.statusLabel.SetString("Updating...");
             MindTexWindow.main.Render();
+            // The old GL texture is freed before compositeTexture is replaced through the out
+            // parameter, unless another slot's layer holds it: in a normal-map project the
+            // specular, reflect, glow and amb. occ. slots are built on the first composite.
+            bool heldByAnotherSlot = false;
+            for (int s = 0; s < MTProject.NumMapSlots; s++)
+            {
+                MTMapSlot slot = MTProject.active.GetMapSlotByIndex(s);
+                if (slot != null && slot != this && slot.layers.Any(l => l.texture == this.compositeTexture)) { heldByAnotherSlot = true; }
+            }
+            if (this.compositeTexture != null && !heldByAnotherSlot) { GL.DeleteTexture(this.compositeTexture.glHandle); }
             int originalForControl = MTProject.active.textureDisplayWidth.value;
             int heiForControl = MTProject.active.textureDisplayHeight.value;
             ImageProcessing.CreateCompositeTexture(new System.Drawing.Size(originalForControl, heiForControl), MTProject.active.autoTile.value, false,
@@ -622,9 +640,9 @@ namespace MindTexPro
             postLayers[postLayers.Count - 1].useAlphaMasking.value = true;
             hidePostLayerFromUser.Add(false);
 			// The layer goes into the list shared with the normal map. It reads no source channel
-			// for R, G and B and has zero weight there, so it only changes height in alpha. The
-			// normal slot hides it.
-			postLayersChannelDesc.Add(new MTLayerInputChannelDesc(TextureChannel.Blank, TextureChannel.Blank, TextureChannel.Blank, TextureChannel.Blank));
+			// for R, G and B and has zero weight there, so it only changes height in alpha, which
+			// it reads from the image's red channel. The normal slot hides it.
+			postLayersChannelDesc.Add(new MTLayerInputChannelDesc(TextureChannel.Blank, TextureChannel.Blank, TextureChannel.Blank, TextureChannel.R));
 			//normal height spec gloss ao masks arent normal (i dont know about ao)
 			postLayers[postLayers.Count - 1].blendValR.value = postLayers[postLayers.Count - 1].blendValR.initialValue = 0;
             postLayers[postLayers.Count - 1].blendValG.value = postLayers[postLayers.Count - 1].blendValG.initialValue = 0;

@@ -479,7 +479,7 @@ namespace MindTexPro {
 				DialogResult res = MessageBox.Show("Save Changes to '" + MTProject.active.projectTitle + "'?", "Save Changes", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning);
 				if (res == DialogResult.Yes) {
 					workPanelGUI.saveProject();
-					res = DialogResult.No;
+					res = MTProject.active.changedSinceLastSave ? DialogResult.Cancel : DialogResult.No;
 				}
 				if (res != DialogResult.No) {
 					e.Cancel = true;

@@ -51,8 +51,9 @@ namespace MindTexPro
 			{
 				//	save file
 				saveProject();
-				// After saving, the result is treated as No so the reset below still runs.
-				dgRes = DialogResult.No;
+				// A save that was not done (its file dialog cancelled) leaves the changes unsaved
+				// and is treated as Cancel; otherwise as No, so the reset below still runs.
+				dgRes = MTProject.active.changedSinceLastSave ? DialogResult.Cancel : DialogResult.No;
 			}
 
 			if(dgRes == DialogResult.No)
@@ -130,7 +131,7 @@ namespace MindTexPro
 			{
 				//	save file
 				saveProject();
-				dgRes = DialogResult.No;
+				dgRes = MTProject.active.changedSinceLastSave ? DialogResult.Cancel : DialogResult.No;
 			}
 
 			if (dgRes == DialogResult.No)

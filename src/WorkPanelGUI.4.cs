@@ -435,9 +435,10 @@ namespace MindTexPro
                 result = System.Windows.Forms.MessageBox.Show("Save Changes to '" + MTProject.active.projectTitle + "'?", "Save Changes", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning);
                 if (result == DialogResult.Yes)
                 {
-                    // After saving, Yes is treated as No so that loading continues.
-                    result = DialogResult.No;
+                    // After saving, Yes is treated as No so that loading continues, or as Cancel
+                    // when the save was not done.
                     saveProject();
+                    result = MTProject.active.changedSinceLastSave ? DialogResult.Cancel : DialogResult.No;
                 }
             }
             if (result == DialogResult.No)
@@ -468,9 +469,10 @@ namespace MindTexPro
                     {
                         try
                         {
-                            // The file is decoded with Magick and then converted to a Bitmap. Only
-                            // MagickException is caught and reported.
-                            System.Drawing.Bitmap tempBmp = (new MagickImage(openImageDialog.FileName)).ToBitmap();
+                            // The file is decoded with Magick and then converted to a Bitmap, and the
+                            // Magick image is disposed. Only MagickException is caught and reported.
+                            System.Drawing.Bitmap tempBmp;
+                            using (MagickImage img = new MagickImage(openImageDialog.FileName)) tempBmp = img.ToBitmap();
                             // The title is the file name without its last extension. For example,
                             // "rock.tile.png" gives "rock.tile".
                             loadDiffuseBmp(resetAllMapSettings, openImageDialog.SafeFileName.Substring(0, openImageDialog.SafeFileName.LastIndexOf(".")), tempBmp);
@@ -484,7 +486,8 @@ namespace MindTexPro
                     {
                         try
                         {
-                            System.Drawing.Bitmap tempBmp = (new MagickImage(openImageDialog.FileName)).ToBitmap();
+                            System.Drawing.Bitmap tempBmp;
+                            using (MagickImage img = new MagickImage(openImageDialog.FileName)) tempBmp = img.ToBitmap();
                             loadHeightBmp(resetAllMapSettings, openImageDialog.SafeFileName.Substring(0, openImageDialog.SafeFileName.LastIndexOf(".")), tempBmp);
                         }
                         catch (MagickException)
@@ -496,7 +499,8 @@ namespace MindTexPro
                     {
                         try
                         {
-                            System.Drawing.Bitmap tempBmp = (new MagickImage(openImageDialog.FileName)).ToBitmap();
+                            System.Drawing.Bitmap tempBmp;
+                            using (MagickImage img = new MagickImage(openImageDialog.FileName)) tempBmp = img.ToBitmap();
                             loadNormalBmp(resetAllMapSettings, openImageDialog.SafeFileName.Substring(0, openImageDialog.SafeFileName.LastIndexOf(".")), tempBmp);
                         }
                         catch (MagickException)
@@ -527,8 +531,19 @@ namespace MindTexPro
                 string layerTitle = openImageDialog.SafeFileName.Substring(0, openImageDialog.SafeFileName.LastIndexOf("."));
 
                 // Blend layers load through System.Drawing rather than Magick. They are added at
-                // opacity 1 with Normal blending before the composite is rebuilt.
-                targetSlot.AddPostBlendLayer(layerTitle, new MTTexture(new System.Drawing.Bitmap(openImageDialog.FileName), true, true), 1, LayerBlendType.Normal);
+                // opacity 1 with Normal blending before the composite is rebuilt. A file that
+                // System.Drawing cannot decode is reported and adds nothing.
+                System.Drawing.Bitmap layerBmp;
+                try
+                {
+                    layerBmp = new System.Drawing.Bitmap(openImageDialog.FileName);
+                }
+                catch (ArgumentException)
+                {
+                    MessageBox.Show("Failed to load '" + openImageDialog.SafeFileName + "'!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    return;
+                }
+                targetSlot.AddPostBlendLayer(layerTitle, new MTTexture(layerBmp, true, true), 1, LayerBlendType.Normal);
                 targetSlot.GenerateCompositeTexture(MTProject.active.baseTexture);
                 createTextureControlsForProject();
                 MTProject.active.changedSinceLastSave = true;
@@ -548,8 +563,16 @@ namespace MindTexPro
             if (dr == DialogResult.OK)
             {
                 // Skybox faces skip the extension check and keep their own remembered filter
-                // index.
-                targetSkyboxFace.bitmap = new System.Drawing.Bitmap(System.Drawing.Image.FromFile(openImageDialog.FileName));
+                // index. Image.FromFile reports a file it cannot decode as OutOfMemoryException.
+                try
+                {
+                    targetSkyboxFace.bitmap = new System.Drawing.Bitmap(System.Drawing.Image.FromFile(openImageDialog.FileName));
+                }
+                catch (OutOfMemoryException)
+                {
+                    MessageBox.Show("Failed to load '" + openImageDialog.SafeFileName + "'!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    return;
+                }
                 MTProject.active.CreateEnvironmentMap(false, true);
                 updateSkyboxThumbs();
                 MTProject.active.changedSinceLastSave = true;
@@ -567,8 +590,8 @@ namespace MindTexPro
                 result = System.Windows.Forms.MessageBox.Show("Save Changes to '" + MTProject.active.projectTitle + "'?", "Save Changes", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning);
                 if (result == DialogResult.Yes)
                 {
-                    result = DialogResult.No;
                     saveProject();
+                    result = MTProject.active.changedSinceLastSave ? DialogResult.Cancel : DialogResult.No;
                 }
             }
             if (result == DialogResult.No)

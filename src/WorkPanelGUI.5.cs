@@ -261,6 +261,7 @@ namespace MindTexPro
                             loadHeightBmp(false, title, img.ToBitmap());
                         else
                             loadDiffuseBmp(MTProject.active.projectBaseType == MapType.Custom, title, img.ToBitmap());
+                        img.Dispose();
 
                         saveAllMapsToLocation(Path.Combine(outPath, MTProject.active.projectTitle + "." + batchExportImageFormatsArray[batchOutputFormatDropdown.selectedItem].ToLower()));
                     }
@@ -411,8 +412,8 @@ namespace MindTexPro
             {
                 try
                 {
-                    ImageMagick.MagickImage mImg = tex.bitmap.ToMagickImage();
-                    mImg.Write(filepath);
+                    using (ImageMagick.MagickImage mImg = tex.bitmap.ToMagickImage())
+                        mImg.Write(filepath);
                 }
                 catch (ImageMagick.MagickException me)
                 {
@@ -494,10 +495,12 @@ namespace MindTexPro
                 if (fileToOpen.Contains("/"))
                     startIndex = Math.Max(fileToOpen.LastIndexOf("/") + 1, startIndex);
                 // Name between the last separator and the last '.'. Example: "C:\tex\rock.png"
-                // gives startIndex 7, title "rock", extension ".png".
-                imageTitle = fileToOpen.Substring(startIndex, fileToOpen.LastIndexOf(".") - startIndex);
+                // gives startIndex 7, title "rock", extension ".png". A name with no '.' after the
+                // last separator, such as a folder, gets an empty extension.
+                int extIndex = fileToOpen.LastIndexOf(".") >= startIndex ? fileToOpen.LastIndexOf(".") : fileToOpen.Length;
+                imageTitle = fileToOpen.Substring(startIndex, extIndex - startIndex);
 
-                string loadingExt = fileToOpen.Substring(fileToOpen.LastIndexOf('.')).ToLower();
+                string loadingExt = fileToOpen.Substring(extIndex).ToLower();
                 if (supportedImageFormatsArray.Contains(loadingExt))
                 {
                     try
@@ -528,16 +531,17 @@ namespace MindTexPro
                     });
                     dragDropContextMenu.Items.Add("Open Project", null, (object o, EventArgs ea) =>
                     {
-                        // Yes saves, then goes on as No; Cancel leaves the current project
-                        // untouched. The other "Create New" items repeat this pattern.
+                        // Yes saves, then goes on as No (as Cancel when the save was not done);
+                        // Cancel leaves the current project untouched. The other "Create New"
+                        // items repeat this pattern.
                         DialogResult result = DialogResult.No;
                         if (MTProject.active.changedSinceLastSave)
                         {
                             result = MessageBox.Show("Save Changes to '" + MTProject.active.projectTitle + "'?", "Save Changes", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning);
                             if (result == DialogResult.Yes)
                             {
-                                result = DialogResult.No;
                                 saveProject();
+                                result = MTProject.active.changedSinceLastSave ? DialogResult.Cancel : DialogResult.No;
                             }
                         }
                         if (result == DialogResult.No)
@@ -589,8 +593,8 @@ namespace MindTexPro
                             result = MessageBox.Show("Save Changes to '" + MTProject.active.projectTitle + "'?", "Save Changes", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning);
                             if (result == DialogResult.Yes)
                             {
-                                result = DialogResult.No;
                                 saveProject();
+                                result = MTProject.active.changedSinceLastSave ? DialogResult.Cancel : DialogResult.No;
                             }
                         }
                         if (result == DialogResult.No)
@@ -606,8 +610,8 @@ namespace MindTexPro
                             result = MessageBox.Show("Save Changes to '" + MTProject.active.projectTitle + "'?", "Save Changes", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning);
                             if (result == DialogResult.Yes)
                             {
-                                result = DialogResult.No;
                                 saveProject();
+                                result = MTProject.active.changedSinceLastSave ? DialogResult.Cancel : DialogResult.No;
                             }
                         }
                         if (result == DialogResult.No)
@@ -623,8 +627,8 @@ namespace MindTexPro
                             result = MessageBox.Show("Save Changes to '" + MTProject.active.projectTitle + "'?", "Save Changes", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning);
                             if (result == DialogResult.Yes)
                             {
-                                result = DialogResult.No;
                                 saveProject();
+                                result = MTProject.active.changedSinceLastSave ? DialogResult.Cancel : DialogResult.No;
                             }
                         }
                         if (result == DialogResult.No)
@@ -645,8 +649,8 @@ namespace MindTexPro
                                 result = MessageBox.Show("Save Changes to '" + MTProject.active.projectTitle + "'?", "Save Changes", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning);
                                 if (result == DialogResult.Yes)
                                 {
-                                    result = DialogResult.No;
                                     saveProject();
+                                    result = MTProject.active.changedSinceLastSave ? DialogResult.Cancel : DialogResult.No;
                                 }
                             }
                             if (result == DialogResult.No)

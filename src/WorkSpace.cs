@@ -95,9 +95,8 @@ namespace MindTexPro
                 // screen. Window 1000, zoom 2, texture 512: (500+512)/2 - 32 = 474.
                 float maxX = ((appInst.Bounds.Width / mtProject.zoom2DView) + texSize.Width) / 2 - 64.0f / mtProject.zoom2DView;
                 float maxY = ((appInst.Bounds.Height / mtProject.zoom2DView) + texSize.Height) / 2 - 64.0f / mtProject.zoom2DView;
-                // Stored as whole units, so offsets are truncated on every frame.
-                mtProject.offset2DView.X = (int)Math.Min(maxX - extraOffset / mtProject.zoom2DView, Math.Max(-maxX - extraOffset / mtProject.zoom2DView, mtProject.offset2DView.X));
-                mtProject.offset2DView.Y = (int)Math.Min(maxY, Math.Max(-maxY, mtProject.offset2DView.Y));
+                mtProject.offset2DView.X = Math.Min(maxX - extraOffset / mtProject.zoom2DView, Math.Max(-maxX - extraOffset / mtProject.zoom2DView, mtProject.offset2DView.X));
+                mtProject.offset2DView.Y = Math.Min(maxY, Math.Max(-maxY, mtProject.offset2DView.Y));
                 // Applied to the quad in reverse order: scale to texture size, offset, zoom, then
                 // centre in the window.
                 GL.Translate(appInst.Bounds.Width / 2f + extraOffset, appInst.Bounds.Height / 2f, 0f);

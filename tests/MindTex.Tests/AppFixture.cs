@@ -85,26 +85,34 @@ namespace MindTex.Tests
             return null;
         }
 
-        /// <summary>Runs a step that shows a file dialog without waiting for it, and answers the dialog with the path given.</summary>
-        public void AnswerFileDialog(Action step, string path)
+        /// <summary>
+        /// Runs a step that shows file dialogs without waiting for it, answers each with the path
+        /// given (null cancels it) and each message box with the answer given, and returns how many
+        /// file dialogs it answered.
+        /// </summary>
+        public int AnswerFileDialog(Action step, string path, DialogResult boxAnswer = DialogResult.OK)
         {
             IAsyncResult running = Window.BeginInvoke(step);
+            var answered = new System.Collections.Generic.HashSet<Form>();
             for (int i = 0; i < 300 && !running.IsCompleted; i++)
             {
                 Ui(() =>
                 {
-                    foreach (Form form in Application.OpenForms)
+                    foreach (Form form in new System.Collections.ArrayList(Application.OpenForms))
                     {
-                        if (form.GetType().Name != "DialogForm") continue;
+                        if (form.GetType().Name == "MessageBoxForm") form.DialogResult = boxAnswer;
+                        if (form.GetType().Name != "DialogForm" || !answered.Add(form)) continue;
                         object dialog = form.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-                        ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).Text = path;
-                        typeof(FileDialog).GetMethod("OnClickOpenSaveButton", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, new object[] { null, EventArgs.Empty });
+                        if (path != null)
+                            ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).Text = path;
+                        typeof(FileDialog).GetMethod(path != null ? "OnClickOpenSaveButton" : "OnClickCancelButton", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, new object[] { null, EventArgs.Empty });
                         return;
                     }
                 });
                 Thread.Sleep(100);
             }
             Window.EndInvoke(running);
+            return answered.Count;
         }
     }
 

@@ -45,6 +45,10 @@ namespace MindTex.Tests
             Assert.True(normal.B > 180, "normal map is bluish: " + normal);
             Color occlusion = Mid(p.ambOccMapSlot);
             Assert.True(occlusion.B > 60, "ambient occlusion is lit on flat brick: " + occlusion);
+
+            app.Ui(() => Call(app.Window.workPanelGUI, "loadDiffuseBmp", true, "wide", new Bitmap(Bricks(), 128, 64), true));
+            MTTexture shape = MTProject.active.normalMapSlot.layers.Last().texture;
+            Assert.Equal(shape.Height * 2, shape.Width);
         }
 
         internal static string Temp(string name) => Path.Combine(Path.GetTempPath(), "mt-" + Path.GetRandomFileName() + name);
@@ -130,6 +134,10 @@ namespace MindTex.Tests
             Assert.True(app.ClickMenuItem("Import Custom Model"));
             Assert.Equal("Import Custom...", MTProject.active.displayModelName);
             Assert.Equal(3, GLGeometryManager.GetNumVerts("Import Custom..."));
+
+            string bare = Path.Combine(Path.GetTempPath(), "mt-" + Path.GetFileNameWithoutExtension(Path.GetRandomFileName()));
+            File.WriteAllText(bare, "");
+            Assert.Equal("Error: Could not open '" + Path.GetFileName(bare) + "' - Unsupported file format", app.AnswerMessageBox(() => app.Window.workPanelGUI.OnDragDrop(Drop(bare))));
         }
 
         [Fact]
@@ -143,13 +151,22 @@ namespace MindTex.Tests
                 MTProject.active.UpdateCompositeTexture(0);
                 MTProject.active.lightIntensity.value = 2.25;
                 MTProject.active.mapExportSuffix[1].value = "_normal";
+                GLGeometryManager.CleanUpModel("Import Custom...");
+                MTProject.active.displayModelName = "Import Custom...";
                 MTProject.active.lastSavePath = file;
                 app.Window.workPanelGUI.OnKeyDown(new KeyEventArgs(Keys.Control | Keys.S));
             });
             Assert.False(MTProject.active.changedSinceLastSave);
             Color diffuse = Mid(MTProject.active.diffuseMapSlot);
             Fresh();
-            app.Ui(() => app.Window.workPanelGUI.loadProject(file));
+            // The model goes through the Temp folder beside the program, here the test host.
+            string temp = Path.Combine(Application.StartupPath, "Temp");
+            bool made = !Directory.Exists(temp);
+            Directory.CreateDirectory(temp);
+            string box = app.AnswerMessageBox(() => app.Window.workPanelGUI.loadProject(file), DialogResult.OK, 10);
+            if (made) Directory.Delete(temp, true);
+            Assert.StartsWith("Model Import Error", box);
+            app.Ui(() => MTProject.active.displayModelName = "Sphere");
             Assert.Equal(1.7, MTProject.active.diffuseMapSlot.brightness.value, 6);
             Assert.Equal(2.25, MTProject.active.lightIntensity.value, 6);
             Assert.Equal("_normal", MTProject.active.mapExportSuffix[1].value);
@@ -178,6 +195,10 @@ namespace MindTex.Tests
             KeyEventArgs ctrlN = new KeyEventArgs(Keys.Control | Keys.N);
             Assert.Equal("Save Changes: Save Changes to 'bricks'?", app.AnswerMessageBox(() => app.Window.workPanelGUI.OnKeyDown(ctrlN), DialogResult.Cancel));
             Assert.False(MTProject.active.isEmpty);
+            // Yes with the save dialog cancelled saves nothing, so neither New nor Open goes on.
+            Assert.Equal(1, app.AnswerFileDialog(() => app.Window.workPanelGUI.OnKeyDown(ctrlN), null, DialogResult.Yes));
+            Assert.False(MTProject.active.isEmpty);
+            Assert.Equal(1, app.AnswerFileDialog(() => app.Window.workPanelGUI.OnKeyDown(new KeyEventArgs(Keys.Control | Keys.O)), null, DialogResult.Yes));
             Assert.Equal("Save Changes: Save Changes to 'bricks'?", app.AnswerMessageBox(() => app.Window.workPanelGUI.OnKeyDown(ctrlN), DialogResult.No));
             Assert.True(MTProject.active.isEmpty);
         }
@@ -214,6 +235,14 @@ namespace MindTex.Tests
             Assert.Equal("Reset Blend Values: Reset blend values?", app.AnswerMessageBox(() => Call(gui, "resetActiveMapParams"), DialogResult.Yes));
             Assert.Equal(0.5, specular.brightnessRGB.value, 6);
             Assert.Equal(before, Mid(specular));
+
+            // A rebuilt diffuse composite frees the one it replaces, unless another slot's layer holds it.
+            MTDiffuseMapSlot diffuse = MTProject.active.diffuseMapSlot;
+            int replaced = diffuse.compositeTexture.glHandle;
+            app.Ui(() => MTProject.active.UpdateCompositeTexture(0));
+            Assert.False(app.Ui(() => OpenTK.Graphics.GL.IsTexture(replaced)));
+            app.Ui(() => { Call(gui, "loadNormalBmp", true, "flat", Bricks(), true); MTProject.active.UpdateCompositeTexture(0); });
+            Assert.True(app.Ui(() => OpenTK.Graphics.GL.IsTexture(MTProject.active.specularMapSlot.layers[0].texture.glHandle)));
         }
     }
 }

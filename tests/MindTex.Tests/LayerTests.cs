@@ -41,6 +41,23 @@ namespace MindTex.Tests
             Assert.Equal(without, Centre(diffuse));
             app.Ui(() => { layer.enabled = true; MTProject.active.UpdateCompositeTexture(0); });
             Assert.Equal(with, Centre(diffuse));
+
+            // Values exported from the slot import back into it with the layer kept.
+            app.Ui(() => { MTMapSlotValues values = diffuse.ExportMapSlotValues(); diffuse.ImportMapSlotValues(ref values); });
+            Assert.Same(layer, diffuse.postLayers.Single());
+        }
+
+        [Fact]
+        public void ALayerOnTheHeightSlotRaisesTheHeightAndAnUnreadableFileAddsNone()
+        {
+            MTMapSlot height = MTProject.active.heightMapSlot;
+            app.Ui(() => JobTests.Call(gui, "dragDropNewBlendLayerCallback", "white", Solid(Color.White), height));
+            Assert.True(Centre(height).A > 240, "height follows the layer: " + Centre(height));
+
+            string unreadable = JobTests.Temp(".png");
+            System.IO.File.WriteAllText(unreadable, "not an image");
+            app.AnswerFileDialog(() => JobTests.Call(gui, "openNewBlendLayerFileCallback", "Add Blend Layer", MTProject.active.diffuseMapSlot), unreadable);
+            Assert.Empty(MTProject.active.diffuseMapSlot.postLayers);
         }
 
         [Fact]
@@ -50,10 +67,12 @@ namespace MindTex.Tests
             app.Ui(() => JobTests.Call(gui, "dragDropNewBlendLayerCallback", "left", Solid(Color.FromArgb(255, 40, 128, 255)), normal));
             app.Ui(() => JobTests.Call(gui, "dragDropNewBlendLayerCallback", "right", Solid(Color.FromArgb(255, 215, 128, 255)), normal));
             MTMapLayer left = normal.postLayers[0], right = normal.postLayers[1];
+            MTLayerInputChannelDesc leftChannels = normal.postLayersChannelDesc[0], rightChannels = normal.postLayersChannelDesc[1];
             Assert.True(Centre(normal).R > 160);
 
             app.Ui(() => { normal.MovePostBlendLayer(right, -1); normal.GenerateCompositeTexture(MTProject.active.baseTexture); });
             Assert.Equal(new[] { right, left }, normal.postLayers);
+            Assert.Equal(new[] { rightChannels, leftChannels }, normal.postLayersChannelDesc);
             Assert.True(Centre(normal).R < 100);
 
             int hidden = MTProject.active.heightMapSlot.hidePostLayerFromUser.Count;

@@ -63,6 +63,9 @@ namespace MindTex.Tests
             Assert.Equal(start, MTProject.active.cameraDistance, 3);
             Key(Keys.D2);
             Assert.True(MTProject.active.show2DDisplay.value);
+            // The 2D pan keeps a fraction of an image unit.
+            app.Ui(() => { MTProject.active.offset2DView = new OpenTK.Vector2(0.4f, -0.3f); app.Window.Render(); });
+            Assert.Equal(0.4f, MTProject.active.offset2DView.X, 4);
             Key(Keys.D3);
             Assert.False(MTProject.active.show2DDisplay.value);
             app.Ui(() => { MTProject.active.cameraAngleX = 60; MTProject.active.cameraDistance = 5; });
@@ -164,8 +167,18 @@ namespace MindTex.Tests
             string red = JobTests.Temp(".png");
             using (var image = new ImageMagick.MagickImage(ImageMagick.MagickColors.Red, 128, 128)) image.Write(red);
             using (Bitmap indexed = new Bitmap(red)) Assert.Equal(System.Drawing.Imaging.PixelFormat.Format1bppIndexed, indexed.PixelFormat);
+            string unreadable = JobTests.Temp(".png");
+            File.WriteAllText(unreadable, "not an image");
+            Bitmap front = MTProject.active.environmentMapFrontTex.bitmap;
+            app.AnswerFileDialog(() => JobTests.Call(gui, "openNewSkyboxFaceFileCallback", "Change Skybox Front Face", MTProject.active.environmentMapFrontTex), unreadable);
+            Assert.Same(front, MTProject.active.environmentMapFrontTex.bitmap);
             app.AnswerFileDialog(() => JobTests.Call(gui, "openNewSkyboxFaceFileCallback", "Change Skybox Front Face", MTProject.active.environmentMapFrontTex), red);
             app.Ui(() => MTProject.active.CreateEnvironmentMap(true, false));
+            Assert.Equal(Color.FromArgb(255, 0, 0), CubeFace(TextureTarget.TextureCubeMapNegativeZ));
+
+            // A project saved with the custom face brings it back when opened.
+            string project = JobTests.Temp(".mndtx2");
+            app.Ui(() => { MTProject.active.SaveProjectToFile(project); MTProject.active.UseDefaultEnvironmentMap(); gui.loadProject(project); });
             Assert.Equal(Color.FromArgb(255, 0, 0), CubeFace(TextureTarget.TextureCubeMapNegativeZ));
             app.Ui(() => MTProject.active.UseDefaultEnvironmentMap());
             Assert.Equal(original, CubeFace(TextureTarget.TextureCubeMapNegativeZ));
