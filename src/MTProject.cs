@@ -563,6 +563,9 @@ namespace MindTexPro
 			normalMapSlot = new MTNormalMapSlot(baseTexture, MapType.Normal);
 			heightMapSlot = new MTHeightMapSlot(normalMapSlot, MapType.Normal);
 			diffuseMapSlot = new MTDiffuseMapSlot(heightMapSlot.compositeTexture, MapType.Normal);
+			// The normal slot frees the composite it replaces, so it hands the new one on to the
+			// diffuse slot built on it.
+			normalMapSlot.dependents.Add(diffuseMapSlot);
 			specularMapSlot = new MTSpecularMapSlot(diffuseMapSlot, diffuseMapSlot.compositeTexture);
 			glossMapSlot = new MTGlossMapSlot(specularMapSlot);
 			reflectMapSlot = new MTReflectMapSlot(diffuseMapSlot.compositeTexture, diffuseMapSlot, normalMapSlot, MapType.Normal);

@@ -85,6 +85,11 @@ namespace MindTex.Tests
             Assert.Equal(MapType.Normal, MTProject.active.projectBaseType);
             Bitmap height = MTProject.active.heightMapSlot.compositeTexture.bitmap;
             Assert.NotEqual(height.GetPixel(2, 20).A, height.GetPixel(31, 20).A);
+
+            // The diffuse built on the normal composite still reads it once the normal slot is rebuilt.
+            Color diffuse = Mid(MTProject.active.diffuseMapSlot);
+            app.Ui(() => { MTProject.active.UpdateCompositeTexture(1); MTProject.active.UpdateCompositeTexture(0); });
+            Assert.Equal(diffuse, Mid(MTProject.active.diffuseMapSlot));
         }
 
         [Fact]
