@@ -1251,8 +1251,8 @@ namespace MindTexPro
 				{
 					// Every slot must exist here, so saving needs a loaded or empty project rather
 					// than a cleaned-up one.
-					var mtms = GetMapSlotByIndex(i);
-					MTMapSlotValues slotValues = mtms.ExportMapSlotValues();
+					var mapSlot = GetMapSlotByIndex(i);
+					MTMapSlotValues slotValues = mapSlot.ExportMapSlotValues();
 					
 					//LayerBlendVals
 					writer.Write(slotValues.layerBlendVals.Count);
@@ -1280,7 +1280,7 @@ namespace MindTexPro
 					for (int j = 0; j < slotValues.postLayers.Count; j++)
 					{
 						writer.Write(slotValues.postLayers[j].name);
-						writer.Write(slotValues.postLayers[j].GetBlendVal(mtms.affectedTextureChannels).value);
+						writer.Write(slotValues.postLayers[j].GetBlendVal(mapSlot.affectedTextureChannels).value);
 						writer.Write((int)slotValues.postLayers[j].blendType);
 						writer.Write(slotValues.postLayers[j].useAlphaMasking.value);
 						writer.Write(slotValues.hidePostLayerFromUser[j]);
@@ -1511,38 +1511,38 @@ namespace MindTexPro
 					{
 						// Layer data is gathered into a fresh values object and imported in one
 						// call. Composites are regenerated once for all slots at the end.
-						MTMapSlotValues mtmsv = new MTMapSlotValues();
+						MTMapSlotValues slotValues = new MTMapSlotValues();
 						
 						//LayerBlendVals
 						int len = ReadCount(reader);
 						for (int j = 0; j < len; j++)
 						{
-							mtmsv.layerBlendVals.Add(reader.ReadDouble());
+							slotValues.layerBlendVals.Add(reader.ReadDouble());
 						}
 						
 						//LayerBlendTypes
 						len = ReadCount(reader);
 						for (int j = 0; j < len; j++)
 						{
-							mtmsv.layerBlendTypes.Add((LayerBlendType)reader.ReadInt32());
+							slotValues.layerBlendTypes.Add((LayerBlendType)reader.ReadInt32());
 						}
 						
 						//LayerUseAlphaMasking
 						len = ReadCount(reader);
 						for (int j = 0; j < len; j++)
 						{
-							mtmsv.layerUseAlphaMasking.Add(reader.ReadBoolean());
+							slotValues.layerUseAlphaMasking.Add(reader.ReadBoolean());
 						}
 						
 						//PostLayers and PostLayersChannelDesc
 						len = ReadCount(reader);
 						for (int j = 0; j < len; j++)
 						{
-							string pn = reader.ReadString();
-							double pbv = reader.ReadDouble();
-							LayerBlendType plt = (LayerBlendType)reader.ReadInt32();
-							bool puc = reader.ReadBoolean();
-							bool hpl = reader.ReadBoolean();
+							string postLayerName = reader.ReadString();
+							double postBlendVal = reader.ReadDouble();
+							LayerBlendType postBlendType = (LayerBlendType)reader.ReadInt32();
+							bool postUseAlphaMasking = reader.ReadBoolean();
+							bool hidePostLayer = reader.ReadBoolean();
 							
 							TextureChannel rc = (TextureChannel)reader.ReadInt32();
 							TextureChannel gc = (TextureChannel)reader.ReadInt32();
@@ -1551,11 +1551,11 @@ namespace MindTexPro
 							
 							MemoryStream ms = new MemoryStream(ReadByteBlock(reader));
 							
-							var layerDiff = new MTTexture(new Bitmap(ms));
-							mtmsv.postLayers.Add(new MTMapLayer(pn, layerDiff, 1, plt));
-							mtmsv.postLayers[mtmsv.postLayers.Count - 1].useAlphaMasking.value = puc;
-							mtmsv.hidePostLayerFromUser.Add(hpl);
-							mtmsv.postLayersChannelDesc.Add(new MTLayerInputChannelDesc(rc, gc, bc, ac));
+							var postLayerTexture = new MTTexture(new Bitmap(ms));
+							slotValues.postLayers.Add(new MTMapLayer(postLayerName, postLayerTexture, 1, postBlendType));
+							slotValues.postLayers[slotValues.postLayers.Count - 1].useAlphaMasking.value = postUseAlphaMasking;
+							slotValues.hidePostLayerFromUser.Add(hidePostLayer);
+							slotValues.postLayersChannelDesc.Add(new MTLayerInputChannelDesc(rc, gc, bc, ac));
 						}
 						
 						//AdditionalFieldsBlendVals
@@ -1566,10 +1566,10 @@ namespace MindTexPro
 							double val = reader.ReadDouble();
 							
 							// A repeated key keeps the last value read.
-							mtmsv.additionalFieldsBlendVals[key] = val;
+							slotValues.additionalFieldsBlendVals[key] = val;
 						}
 						
-						GetMapSlotByIndex(i).ImportMapSlotValues(ref mtmsv);
+						GetMapSlotByIndex(i).ImportMapSlotValues(ref slotValues);
 					}
 					
 					int lastProjSep = Math.Max(filepath.LastIndexOf('/'), filepath.LastIndexOf('\\')) + 1;

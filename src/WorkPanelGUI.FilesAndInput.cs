@@ -340,8 +340,8 @@ namespace MindTexPro
                 // Rendered before the export blocks, so "Saving..." is on screen during it.
                 MindTexWindow.main.Render(true);
 
-                MTMapSlot ms = MTProject.active.GetMapSlotByIndex(mapSlotDropDown.selectedItem);
-                saveMap(ms, dlg.FileName);
+                MTMapSlot mapSlot = MTProject.active.GetMapSlotByIndex(mapSlotDropDown.selectedItem);
+                saveMap(mapSlot, dlg.FileName);
 
                 MindTexWindow.main.workPanelGUI.progressIndicator.StopProcessing();
                 MindTexWindow.main.workPanelGUI.statusLabel.SetString("", true);
@@ -377,9 +377,9 @@ namespace MindTexPro
             MindTexWindow.main.Render(true);
             // Eight slots, matching mapSlotsEnabled and the per-slot export arrays. Progress runs
             // 0, 0.125 … 0.875; StopProcessing ends it.
-            for (int i = 0; i < 8; ++i)
+            for (int i = 0; i < MTProject.NumMapSlots; ++i)
             {
-                MindTexWindow.main.workPanelGUI.progressIndicator.SetProgress(i / 8.0, true);
+                MindTexWindow.main.workPanelGUI.progressIndicator.SetProgress((double)i / MTProject.NumMapSlots, true);
                 if (MTProject.active.mapSlotsEnabled[i].value)
                 {
                     string savePath = path;
@@ -388,10 +388,10 @@ namespace MindTexPro
                     // whole string is the name.
                     int nameBegin = Math.Max(0, Math.Max(savePath.LastIndexOf('/') + 1, savePath.LastIndexOf('\\') + 1));
                     savePath = savePath.Substring(0, nameBegin) + MTProject.active.mapExportPrefix[i].value + savePath.Substring(nameBegin, loc - nameBegin) + MTProject.active.mapExportSuffix[i].value + savePath.Substring(loc);
-                    MTMapSlot ms = MTProject.active.GetMapSlotByIndex(i);
+                    MTMapSlot mapSlot = MTProject.active.GetMapSlotByIndex(i);
                     // The first failed map stops the loop; saveMap has already shown the error,
                     // and later slots are not written.
-                    if (!saveMap(ms, savePath))
+                    if (!saveMap(mapSlot, savePath))
                         break;
                 }
             }

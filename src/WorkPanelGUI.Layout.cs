@@ -12,12 +12,12 @@ namespace MindTexPro
 		/// <summary>
 		/// One panel per map slot. All of them are shown together under the Maps page.
 		/// </summary>
-		GLGuiPanel[] mapSlotPanels = new GLGuiPanel[8];
+		GLGuiPanel[] mapSlotPanels = new GLGuiPanel[MTProject.NumMapSlots];
 		/// <summary>
 		/// Filled by slot index in the export settings loop and read back by the same index in the
 		/// reset button. Each entry must therefore have been created before a reset can run.
 		/// </summary>
-		GLGuiDropDown[] mapExportFormatDropDowns = new GLGuiDropDown[8];
+		GLGuiDropDown[] mapExportFormatDropDowns = new GLGuiDropDown[MTProject.NumMapSlots];
         List<GLGuiSlider> activeMapSliders = new List<GLGuiSlider>();
 
         /// <summary>
@@ -660,12 +660,12 @@ namespace MindTexPro
 			GLGuiDropDown tmpDropDown;
 			for (int i = 0; i < MTProject.MapSlotStrings.Length; i++)
 			{
-				// Row offset. The headers sit at Y + 35 and slot 0 sits at Y + 45 + 25 = Y + 70,
+				// The headers sit at Y + 35 and slot 0 sits at Y + 45 + 25 = Y + 70,
 				// with each further slot 25 lower.
-				int disp = (i + 1) * 25;
+				int rowOffset = (i + 1) * 25;
 
                 // create check boxes and labels
-                control = subPanel.AddChild(new GLGuiCheckButton(0, ref MTProject.active.mapSlotsEnabled[i], new Point(mapExportSettingsPanel.bounds.X + 16, mapExportSettingsPanel.bounds.Y + 45 + disp), new Size(65, 20), GLGuiAnchor.Left | GLGuiAnchor.Top, GLGuiColorDesc.BlankButton, 0, (BoolVal val) => { MTProject.active.changedSinceLastSave = true; UpdateInfoLabel(); }, true));
+                control = subPanel.AddChild(new GLGuiCheckButton(0, ref MTProject.active.mapSlotsEnabled[i], new Point(mapExportSettingsPanel.bounds.X + 16, mapExportSettingsPanel.bounds.Y + 45 + rowOffset), new Size(65, 20), GLGuiAnchor.Left | GLGuiAnchor.Top, GLGuiColorDesc.BlankButton, 0, (BoolVal val) => { MTProject.active.changedSinceLastSave = true; UpdateInfoLabel(); }, true));
                 control.AddChild(tmpLabel = new GLGuiLabel(contextMenuLabelFont, control.placementPos, control.originalSize, GLGuiAnchor.Left | GLGuiAnchor.Top, GLGuiColorDesc.DefaultButton, true));
                 tmpLabel.SetString(MTProject.MapSlotStrings[i], true, true);
 				// create drop down for map export format
@@ -685,38 +685,38 @@ namespace MindTexPro
     						MTProject.active.changedSinceLastSave = true;
     					}
     				},
-					new Point(tmpLabel.bounds.Right + valSpacing, mapExportSettingsPanel.bounds.Y + 45 + disp), new Size(75, 20), GLGuiAnchor.Left | GLGuiAnchor.Top, colorDesc, 0, true));
+					new Point(tmpLabel.bounds.Right + valSpacing, mapExportSettingsPanel.bounds.Y + 45 + rowOffset), new Size(75, 20), GLGuiAnchor.Left | GLGuiAnchor.Top, colorDesc, 0, true));
 				tmpDropDown.AddChild(new GLGuiImage(dropDownArrow.imageHandle, new Point(tmpDropDown.bounds.Right - dropDownArrow.originalSize.Width - 8, tmpDropDown.bounds.Bottom - dropDownArrow.originalSize.Height - (tmpDropDown.originalSize.Height - dropDownArrow.originalSize.Height) / 2), dropDownArrow.originalSize, GLGuiAnchor.Left | GLGuiAnchor.Top, GLGuiColorDesc.DefaultImage, true));
                 tmpDropDown.AddChild(tmpLabel = new GLGuiLabel(labelFont, new Point(tmpDropDown.placementPos.X + 8, tmpDropDown.placementPos.Y + 4), new Size(tmpDropDown.originalSize.Width - 10, tmpDropDown.originalSize.Height - 4), GLGuiAnchor.Left | GLGuiAnchor.Top, GLGuiColorDesc.DefaultImage, true));
                 tmpDropDown.dropDownLabel = tmpLabel;
 				tmpLabel.SetString(formatItems[tmpDropDown.selectedItem], false, true);
 
 				// create text box for map export channel generation string
-				control = subPanel.AddChild(tmpTextEntry = new GLGuiTextEntry(labelFont, 32, ref MTProject.active.mapExportChannelGeneration[i], new Point(tmpLabel.bounds.Right + valSpacing, mapExportSettingsPanel.bounds.Y + 45 + disp), new Size(140, 20), GLGuiAnchor.Left | GLGuiAnchor.Top | GLGuiAnchor.HResizePercent, colorDesc, new GLGuiControl.guiCallback(() => { MTProject.active.changedSinceLastSave = true; }), true));
+				control = subPanel.AddChild(tmpTextEntry = new GLGuiTextEntry(labelFont, 32, ref MTProject.active.mapExportChannelGeneration[i], new Point(tmpLabel.bounds.Right + valSpacing, mapExportSettingsPanel.bounds.Y + 45 + rowOffset), new Size(140, 20), GLGuiAnchor.Left | GLGuiAnchor.Top | GLGuiAnchor.HResizePercent, colorDesc, new GLGuiControl.guiCallback(() => { MTProject.active.changedSinceLastSave = true; }), true));
 				tmpTextEntry.parentScrollPanel = browsePanel;
 				if (lastTextEntry != null) lastTextEntry.nextTextEntryOnTab = tmpTextEntry;
 				lastTextEntry = tmpTextEntry;
 
 				// create text box for map export prefix string
-                control = subPanel.AddChild(tmpTextEntry = new GLGuiTextEntry(labelFont, 6, ref MTProject.active.mapExportPrefix[i], new Point(control.bounds.Right + valSpacing, mapExportSettingsPanel.bounds.Y + 45 + disp), new Size(40, 20), GLGuiAnchor.Right | GLGuiAnchor.Top, colorDesc, new GLGuiControl.guiCallback(() => { MTProject.active.changedSinceLastSave = true; }), true));
+                control = subPanel.AddChild(tmpTextEntry = new GLGuiTextEntry(labelFont, 6, ref MTProject.active.mapExportPrefix[i], new Point(control.bounds.Right + valSpacing, mapExportSettingsPanel.bounds.Y + 45 + rowOffset), new Size(40, 20), GLGuiAnchor.Right | GLGuiAnchor.Top, colorDesc, new GLGuiControl.guiCallback(() => { MTProject.active.changedSinceLastSave = true; }), true));
 				tmpTextEntry.parentScrollPanel = browsePanel;
 				if (lastTextEntry != null) lastTextEntry.nextTextEntryOnTab = tmpTextEntry;
 				lastTextEntry = tmpTextEntry;
 
 				// create text box for map export suffix string
-                control = subPanel.AddChild(tmpTextEntry = new GLGuiTextEntry(labelFont, 6, ref MTProject.active.mapExportSuffix[i], new Point(control.bounds.Right + valSpacing, mapExportSettingsPanel.bounds.Y + 45 + disp), new Size(40, 20), GLGuiAnchor.Right | GLGuiAnchor.Top, colorDesc, new GLGuiControl.guiCallback(() => { MTProject.active.changedSinceLastSave = true; }), true));
+                control = subPanel.AddChild(tmpTextEntry = new GLGuiTextEntry(labelFont, 6, ref MTProject.active.mapExportSuffix[i], new Point(control.bounds.Right + valSpacing, mapExportSettingsPanel.bounds.Y + 45 + rowOffset), new Size(40, 20), GLGuiAnchor.Right | GLGuiAnchor.Top, colorDesc, new GLGuiControl.guiCallback(() => { MTProject.active.changedSinceLastSave = true; }), true));
 				tmpTextEntry.parentScrollPanel = browsePanel;
 				if (lastTextEntry != null) lastTextEntry.nextTextEntryOnTab = tmpTextEntry;
 				lastTextEntry = tmpTextEntry;
 
 				// create text box for map export width
-                control = subPanel.AddChild(tmpTextEntry = new GLGuiTextEntry(labelFont, 6, ref MTProject.active.mapExportWidths[i], new Point(control.bounds.Right + valSpacing, mapExportSettingsPanel.bounds.Y + 45 + disp), new Size(40, 20), GLGuiAnchor.Right | GLGuiAnchor.Top, colorDesc, new GLGuiControl.guiCallback(() => { MTProject.active.changedSinceLastSave = true; }), true));
+                control = subPanel.AddChild(tmpTextEntry = new GLGuiTextEntry(labelFont, 6, ref MTProject.active.mapExportWidths[i], new Point(control.bounds.Right + valSpacing, mapExportSettingsPanel.bounds.Y + 45 + rowOffset), new Size(40, 20), GLGuiAnchor.Right | GLGuiAnchor.Top, colorDesc, new GLGuiControl.guiCallback(() => { MTProject.active.changedSinceLastSave = true; }), true));
 				tmpTextEntry.parentScrollPanel = browsePanel;
 				if (lastTextEntry != null) lastTextEntry.nextTextEntryOnTab = tmpTextEntry;
 				lastTextEntry = tmpTextEntry;
 
                 // create text box for map export height
-                control = subPanel.AddChild(tmpTextEntry = new GLGuiTextEntry(labelFont, 6, ref MTProject.active.mapExportHeights[i], new Point(control.bounds.Right + valSpacing, mapExportSettingsPanel.bounds.Y + 45 + disp), new Size(40, 20), GLGuiAnchor.Right | GLGuiAnchor.Top, colorDesc, new GLGuiControl.guiCallback(() => { MTProject.active.changedSinceLastSave = true; }), true));
+                control = subPanel.AddChild(tmpTextEntry = new GLGuiTextEntry(labelFont, 6, ref MTProject.active.mapExportHeights[i], new Point(control.bounds.Right + valSpacing, mapExportSettingsPanel.bounds.Y + 45 + rowOffset), new Size(40, 20), GLGuiAnchor.Right | GLGuiAnchor.Top, colorDesc, new GLGuiControl.guiCallback(() => { MTProject.active.changedSinceLastSave = true; }), true));
 				tmpTextEntry.parentScrollPanel = browsePanel;
 				if (lastTextEntry != null) lastTextEntry.nextTextEntryOnTab = tmpTextEntry;
 				lastTextEntry = tmpTextEntry;

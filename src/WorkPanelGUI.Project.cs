@@ -27,8 +27,7 @@ namespace MindTexPro
 		}
 		private void updateAllMapSlotComposites()
 		{
-			// Assumes exactly 8 map slots, indices 0 to 7.
-			for (int s = 0; s<8; ++s)
+			for (int s = 0; s<MTProject.NumMapSlots; ++s)
 				MTProject.active.UpdateCompositeTexture(s);
 		}
 
@@ -232,9 +231,9 @@ namespace MindTexPro
 			browsePanel.ResetChildOffset();
 
 			//	destroy controls in scroll panel
-			int prevLayerCount = 1;
+			int prevSlotIndex = 1;
 			if(mapSlotDropDown != null)
-				prevLayerCount = mapSlotDropDown.selectedItem;
+				prevSlotIndex = mapSlotDropDown.selectedItem;
 
 			//	reset positions & set old scroll
 			openBaseImagePanel.visible = false;
@@ -242,7 +241,7 @@ namespace MindTexPro
 			{
 				// Only the selected slot's panel stays visible. All panels are emptied and
 				// refilled below.
-				mapSlotPanels[i].visible = i == prevLayerCount;
+				mapSlotPanels[i].visible = i == prevSlotIndex;
 				mapSlotPanels[i].DestroyAndClearChildren();
 			}
 			texturesHeaderPanel.DestroyAndClearChildren();
@@ -263,13 +262,12 @@ namespace MindTexPro
 			const int buffDist = 12;
 
 			//	map slots dropDown
-			mapSlotDropDown.selectedItem = prevLayerCount;
+			mapSlotDropDown.selectedItem = prevSlotIndex;
 			texturesHeaderPanel.AddChild(outerPanel = new GLGuiPanel(new Point(mapSlotDropDown.bounds.X, mapSlotDropDown.bounds.Bottom + buffDist),
 																		new Size(texturesHeaderPanel.bounds.Width - 30, 156),
 																		GLGuiAnchor.Left | GLGuiAnchor.Top | GLGuiAnchor.HResizeConstant, panelDesc, false));			
 
 			//	disable control
-			MTProject.active.GetMapSlotByIndex(mapSlotDropDown.selectedItem);
 			GLGuiControl ctr = texturesHeaderPanel.AddChild(
 				new GLGuiButton(0, new GLGuiControl.guiCallback(() => { MTProject.active.mapSlotsEnabled[mapSlotDropDown.selectedItem].value = !MTProject.active.mapSlotsEnabled[mapSlotDropDown.selectedItem].value;
 					UpdateInfoLabel();
@@ -322,7 +320,7 @@ namespace MindTexPro
 			System.Drawing.Bitmap buttonImage = MindTexPro.Properties.Resources.copyToClipboard;
 			// The icon width is scaled to keep the image's aspect ratio at button height. For
 			// example, a 36×24 image at height 18 becomes 27 wide.
-			ctr.AddChild(img = new GLGuiImage(buttonImage, new Point(ctr.placementPos.X + 5, ctr.placementPos.Y), new Size((int)((float)buttonImage.Width * (float)btnHeight / (float)buttonImage.Height), btnHeight),
+			ctr.AddChild(img = new GLGuiImage(buttonImage, new Point(ctr.placementPos.X + 5, ctr.placementPos.Y), new Size((int)((float)buttonImage.Width * btnHeight / buttonImage.Height), btnHeight),
 											 GLGuiAnchor.Left | GLGuiAnchor.Top, GLGuiColorDesc.DefaultImage));
 			ctr.AddChild(lbl = new GLGuiLabel(smallMenuLabelFont, new Point(img.bounds.Right + 8, ctr.bounds.Y + (ctr.bounds.Height - 10) / 2 + 1),
 														new Size(ctr.bounds.Width - img.bounds.Width - 10, 12),
