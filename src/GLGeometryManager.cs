@@ -116,10 +116,10 @@ namespace MindTexPro
             // E.g. "C:\models\rock.fbx" gives "rock.fbx" and ".fbx". A name with no dot yields the
             // whole name as the extension, which never matches. An empty path, or one of only
             // slashes, leaves the array empty and throws.
-            String[] fileNameSplit = filepath.Split(new String[] { "/", "\\" }, StringSplitOptions.RemoveEmptyEntries);
-            String fileName = fileNameSplit[fileNameSplit.Length - 1];
-            String[] filePathSplit = fileName.Split('.');
-            String fileExtension = "." + filePathSplit[filePathSplit.Length - 1];
+            String[] filePathSplit = filepath.Split(new String[] { "/", "\\" }, StringSplitOptions.RemoveEmptyEntries);
+            String fileName = filePathSplit[filePathSplit.Length - 1];
+            String[] fileNameSplit = fileName.Split('.');
+            String fileExtension = "." + fileNameSplit[fileNameSplit.Length - 1];
 
             bool supportedFormat = false;
             // Import format strings are compared with their leading dot, case-insensitively.

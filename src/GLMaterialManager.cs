@@ -70,22 +70,22 @@ namespace MindTexPro
         /// </summary>
         private static int CreateShaderFromString(String shaderSource, ShaderType shaderType)
         {
-            int s = GL.CreateShader(shaderType);
-            GL.ShaderSource(s, shaderSource);
-            GL.CompileShader(s);
+            int shaderHandle = GL.CreateShader(shaderType);
+            GL.ShaderSource(shaderHandle, shaderSource);
+            GL.CompileShader(shaderHandle);
 
             String lastCompileError;
-            GL.GetShaderInfoLog(s, out lastCompileError);
+            GL.GetShaderInfoLog(shaderHandle, out lastCompileError);
 
             if (lastCompileError.Length > 0 && !lastCompileError.Contains("hardware"))
             {
                 Trace.WriteLine("<Shader from string> - shader compilation failed!" + "\nLog:\n" + lastCompileError);
-                return s;
+                return shaderHandle;
             }
 
             Trace.WriteLine("<Shader from string> - shader compiled successfully.");
 
-            return s;
+            return shaderHandle;
         }
         private static void CreateAndLinkShaderProgram(String programName, int vertexShaderObject, int fragmentShaderObject)
         {
@@ -355,14 +355,14 @@ namespace MindTexPro
             "gl_FragColor = vec4(" + vec + ");" + '\n' +
             "}";
 
-            int fs = CreateShaderFromString(shader, ShaderType.FragmentShader);
+            int fragmentShader = CreateShaderFromString(shader, ShaderType.FragmentShader);
 
             // Create program
-            int newProgram = CreateAndLinkShaderProgram(vertexShaderObject, fs);
+            int newProgram = CreateAndLinkShaderProgram(vertexShaderObject, fragmentShader);
 
             // The linked program keeps this shader, so deleting it here frees it once the program
             // is deleted.
-            GL.DeleteShader(fs);
+            GL.DeleteShader(fragmentShader);
             return newProgram;
         }
 

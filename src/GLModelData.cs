@@ -108,21 +108,21 @@ namespace MindTexPro
 			//load model from assimp scene
 			List<GLVertexData> tmpVertices = new List<GLVertexData>();
 			List<int> tmpIndices = new List<int>();
-			Mesh tmpMesh = scene.Meshes[0];
+			Mesh mesh = scene.Meshes[0];
 			for (int i = 0; i < scene.Meshes.Count; i++)
 			{
 				if (scene.Meshes[i] == null) { continue; }
 				// All other meshes in the scene are dropped; on a tie the earlier mesh is kept.
-				if (scene.Meshes[i].Vertices.Count > tmpMesh.Vertices.Count) { tmpMesh = scene.Meshes[i]; } //get mesh with most vertices
+				if (scene.Meshes[i].Vertices.Count > mesh.Vertices.Count) { mesh = scene.Meshes[i]; } //get mesh with most vertices
 			}
 
 			//now, find the most appropriate texture coordinate channel to use
 			int bestUVchannel = -1;
 			// Takes the first channel with one entry per vertex so every index k below is in
 			// range; with none, all texcoords are zero.
-			for (int i = 0; i < tmpMesh.TextureCoordinateChannels.GetLength(0); i++)
+			for (int i = 0; i < mesh.TextureCoordinateChannels.GetLength(0); i++)
 			{
-				if (tmpMesh.TextureCoordinateChannels[i].Count == tmpMesh.Vertices.Count) //texture coordinates channels need as many entries as vertices
+				if (mesh.TextureCoordinateChannels[i].Count == mesh.Vertices.Count) //texture coordinates channels need as many entries as vertices
 				{
 					bestUVchannel = i;
 					break;
@@ -130,21 +130,21 @@ namespace MindTexPro
 			}
 
 			//attempt to import mesh
-			for (int k = 0; k < tmpMesh.Vertices.Count; ++k)
+			for (int k = 0; k < mesh.Vertices.Count; ++k)
 			{
 				GLVertexData vertex = new GLVertexData();
-				vertex.position = new Vector3(tmpMesh.Vertices[k].X, tmpMesh.Vertices[k].Y, tmpMesh.Vertices[k].Z);
+				vertex.position = new Vector3(mesh.Vertices[k].X, mesh.Vertices[k].Y, mesh.Vertices[k].Z);
 
 				// Missing normals or tangents become zero vectors rather than failing the import.
-				if (k < tmpMesh.Normals.Count) { vertex.normal = new Vector3(tmpMesh.Normals[k].X, tmpMesh.Normals[k].Y, tmpMesh.Normals[k].Z); } else { vertex.normal = new Vector3(0); } //normal
-                if (bestUVchannel != -1) { vertex.texcoord = new Vector2(tmpMesh.TextureCoordinateChannels[bestUVchannel][k].X, tmpMesh.TextureCoordinateChannels[bestUVchannel][k].Y); } else { vertex.texcoord = new Vector2(0); }  //texture coordinate
-				if (k < tmpMesh.Tangents.Count) { vertex.tangent = new Vector3(tmpMesh.Tangents[k].X, tmpMesh.Tangents[k].Y, tmpMesh.Tangents[k].Z); } else { vertex.tangent = new Vector3(0); } //tangent
+				if (k < mesh.Normals.Count) { vertex.normal = new Vector3(mesh.Normals[k].X, mesh.Normals[k].Y, mesh.Normals[k].Z); } else { vertex.normal = new Vector3(0); } //normal
+                if (bestUVchannel != -1) { vertex.texcoord = new Vector2(mesh.TextureCoordinateChannels[bestUVchannel][k].X, mesh.TextureCoordinateChannels[bestUVchannel][k].Y); } else { vertex.texcoord = new Vector2(0); }  //texture coordinate
+				if (k < mesh.Tangents.Count) { vertex.tangent = new Vector3(mesh.Tangents[k].X, mesh.Tangents[k].Y, mesh.Tangents[k].Z); } else { vertex.tangent = new Vector3(0); } //tangent
 
 				tmpVertices.Add(vertex);
 			}
 
 			//import vertex indices
-			tmpIndices.AddRange(tmpMesh.GetIndices());
+			tmpIndices.AddRange(mesh.GetIndices());
 
 			vertices = tmpVertices.ToArray();
 			indices = tmpIndices.ToArray();
@@ -161,9 +161,9 @@ namespace MindTexPro
 					vertices[i].tangent = new Vector3(vertices[i].tangent.X, vertices[i].tangent.Z, vertices[i].tangent.Y);
 					// The Assimp scene gets the same swap so it stays consistent with vertices;
 					// its texture coordinates are left as they are.
-					if (i < tmpMesh.Vertices.Count) { tmpMesh.Vertices[i] = new Vector3D(tmpMesh.Vertices[i].X, tmpMesh.Vertices[i].Z, tmpMesh.Vertices[i].Y); }
-					if (i < tmpMesh.Normals.Count) { tmpMesh.Normals[i] = new Vector3D(tmpMesh.Normals[i].X, tmpMesh.Normals[i].Z, tmpMesh.Normals[i].Y); }
-					if (i < tmpMesh.Tangents.Count) { tmpMesh.Tangents[i] = new Vector3D(tmpMesh.Tangents[i].X, tmpMesh.Tangents[i].Z, tmpMesh.Tangents[i].Y); }
+					if (i < mesh.Vertices.Count) { mesh.Vertices[i] = new Vector3D(mesh.Vertices[i].X, mesh.Vertices[i].Z, mesh.Vertices[i].Y); }
+					if (i < mesh.Normals.Count) { mesh.Normals[i] = new Vector3D(mesh.Normals[i].X, mesh.Normals[i].Z, mesh.Normals[i].Y); }
+					if (i < mesh.Tangents.Count) { mesh.Tangents[i] = new Vector3D(mesh.Tangents[i].X, mesh.Tangents[i].Z, mesh.Tangents[i].Y); }
 				}
 			}
 

@@ -34,12 +34,12 @@ namespace MindTexPro
 
             // Locking as Format32bppArgb converts any source format to 4 bytes per pixel, stored
             // in memory as B,G,R,A, which is why Bgra is passed as the upload format.
-            System.Drawing.Imaging.BitmapData bmp_data = bmp.LockBits(new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-            GL.TexImage2D(TextureTarget.Texture2D, 0, PixelInternalFormat.Rgba, bmp_data.Width, bmp_data.Height, 0,
-                OpenTK.Graphics.PixelFormat.Bgra, PixelType.UnsignedByte, bmp_data.Scan0);
+            System.Drawing.Imaging.BitmapData bitmapData = bmp.LockBits(new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            GL.TexImage2D(TextureTarget.Texture2D, 0, PixelInternalFormat.Rgba, bitmapData.Width, bitmapData.Height, 0,
+                OpenTK.Graphics.PixelFormat.Bgra, PixelType.UnsignedByte, bitmapData.Scan0);
 
             // Unlocking after TexImage2D is fine because GL copies the pixels during that call.
-            bmp.UnlockBits(bmp_data);
+            bmp.UnlockBits(bitmapData);
 
             // Unbinding keeps later texture calls from changing this texture by accident.
             GL.BindTexture(TextureTarget.Texture2D, 0);
@@ -91,37 +91,37 @@ namespace MindTexPro
             GL.TexParameter(TextureTarget.TextureCubeMap, TextureParameterName.TextureWrapS, (int)TextureWrapMode.ClampToEdge);
             GL.TexParameter(TextureTarget.TextureCubeMap, TextureParameterName.TextureWrapT, (int)TextureWrapMode.ClampToEdge);
 
-            System.Drawing.Imaging.BitmapData bmp_data = bmpFront.LockBits(new System.Drawing.Rectangle(0, 0, bmpFront.Width, bmpFront.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            System.Drawing.Imaging.BitmapData bitmapData = bmpFront.LockBits(new System.Drawing.Rectangle(0, 0, bmpFront.Width, bmpFront.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             // Front maps to -Z, back to +Z, left to -X, right to +X, up to +Y and down to -Y. The
             // Rgb internal format drops alpha.
             GL.TexImage2D(TextureTarget.TextureCubeMapNegativeZ, 0, PixelInternalFormat.Rgb, bmpFront.Width, bmpFront.Height, 0,
-                OpenTK.Graphics.PixelFormat.Bgra, PixelType.UnsignedByte, bmp_data.Scan0);
-            bmpFront.UnlockBits(bmp_data);
+                OpenTK.Graphics.PixelFormat.Bgra, PixelType.UnsignedByte, bitmapData.Scan0);
+            bmpFront.UnlockBits(bitmapData);
 
-            bmp_data = bmpBack.LockBits(new System.Drawing.Rectangle(0, 0, bmpBack.Width, bmpBack.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            bitmapData = bmpBack.LockBits(new System.Drawing.Rectangle(0, 0, bmpBack.Width, bmpBack.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             GL.TexImage2D(TextureTarget.TextureCubeMapPositiveZ, 0, PixelInternalFormat.Rgb, bmpBack.Width, bmpBack.Height, 0,
-                OpenTK.Graphics.PixelFormat.Bgra, PixelType.UnsignedByte, bmp_data.Scan0);
-            bmpBack.UnlockBits(bmp_data);
+                OpenTK.Graphics.PixelFormat.Bgra, PixelType.UnsignedByte, bitmapData.Scan0);
+            bmpBack.UnlockBits(bitmapData);
 
-            bmp_data = bmpLeft.LockBits(new System.Drawing.Rectangle(0, 0, bmpLeft.Width, bmpLeft.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            bitmapData = bmpLeft.LockBits(new System.Drawing.Rectangle(0, 0, bmpLeft.Width, bmpLeft.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             GL.TexImage2D(TextureTarget.TextureCubeMapNegativeX, 0, PixelInternalFormat.Rgb, bmpLeft.Width, bmpLeft.Height, 0,
-                OpenTK.Graphics.PixelFormat.Bgra, PixelType.UnsignedByte, bmp_data.Scan0);
-            bmpLeft.UnlockBits(bmp_data);
+                OpenTK.Graphics.PixelFormat.Bgra, PixelType.UnsignedByte, bitmapData.Scan0);
+            bmpLeft.UnlockBits(bitmapData);
 
-            bmp_data = bmpRight.LockBits(new System.Drawing.Rectangle(0, 0, bmpRight.Width, bmpRight.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            bitmapData = bmpRight.LockBits(new System.Drawing.Rectangle(0, 0, bmpRight.Width, bmpRight.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             GL.TexImage2D(TextureTarget.TextureCubeMapPositiveX, 0, PixelInternalFormat.Rgb, bmpRight.Width, bmpRight.Height, 0,
-                OpenTK.Graphics.PixelFormat.Bgra, PixelType.UnsignedByte, bmp_data.Scan0);
-            bmpRight.UnlockBits(bmp_data);
+                OpenTK.Graphics.PixelFormat.Bgra, PixelType.UnsignedByte, bitmapData.Scan0);
+            bmpRight.UnlockBits(bitmapData);
 
-            bmp_data = bmpUp.LockBits(new System.Drawing.Rectangle(0, 0, bmpUp.Width, bmpUp.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            bitmapData = bmpUp.LockBits(new System.Drawing.Rectangle(0, 0, bmpUp.Width, bmpUp.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             GL.TexImage2D(TextureTarget.TextureCubeMapPositiveY, 0, PixelInternalFormat.Rgb, bmpUp.Width, bmpUp.Height, 0,
-                OpenTK.Graphics.PixelFormat.Bgra, PixelType.UnsignedByte, bmp_data.Scan0);
-            bmpUp.UnlockBits(bmp_data);
+                OpenTK.Graphics.PixelFormat.Bgra, PixelType.UnsignedByte, bitmapData.Scan0);
+            bmpUp.UnlockBits(bitmapData);
 
-            bmp_data = bmpDown.LockBits(new System.Drawing.Rectangle(0, 0, bmpDown.Width, bmpDown.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            bitmapData = bmpDown.LockBits(new System.Drawing.Rectangle(0, 0, bmpDown.Width, bmpDown.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             GL.TexImage2D(TextureTarget.TextureCubeMapNegativeY, 0, PixelInternalFormat.Rgb, bmpDown.Width, bmpDown.Height, 0,
-                OpenTK.Graphics.PixelFormat.Bgra, PixelType.UnsignedByte, bmp_data.Scan0);
-            bmpDown.UnlockBits(bmp_data);
+                OpenTK.Graphics.PixelFormat.Bgra, PixelType.UnsignedByte, bitmapData.Scan0);
+            bmpDown.UnlockBits(bitmapData);
 
             GL.BindTexture(TextureTarget.TextureCubeMap, 0);
 

@@ -223,12 +223,12 @@ namespace MindTexPro
             if (layerHeight >= layerWidth)
             {
                 layerHeight = 128 << detailLevel;
-                layerWidth = (int)Math.Ceiling((float)layerHeight * ((float)baseWidth / (float)baseHeight));
+                layerWidth = (int)Math.Ceiling(layerHeight * ((float)baseWidth / baseHeight));
             }
             else
             {
                 layerWidth = 128 << detailLevel;
-                layerHeight = (int)Math.Ceiling((float)layerWidth * ((float)baseHeight / (float)baseWidth));
+                layerHeight = (int)Math.Ceiling(layerWidth * ((float)baseHeight / baseWidth));
             }
         }
 
@@ -305,17 +305,17 @@ namespace MindTexPro
             softTex = new MTTexture(ResizeToBitmap(baseTex.bitmap, baseTex.Width, baseTex.Height, 4), false, true);
             int threads = GetIdealThreadCount();
             int bytesPerPixel;
-            byte[] hPixels;
-            BitmapData nmData = softTex.LockBits(out hPixels, out bytesPerPixel);
+            byte[] softPixels;
+            BitmapData softData = softTex.LockBits(out softPixels, out bytesPerPixel);
 
             // Eight passes at 0.125 each add up to a progress share of 1. Repeating the 3x3 pass
             // widens the blur.
             for (int i = 0; i < 8; i++)
             {
-                GaussianBlur(softTex.Width, softTex.Height, bytesPerPixel, hPixels, threads, 0.125);
+                GaussianBlur(softTex.Width, softTex.Height, bytesPerPixel, softPixels, threads, 0.125);
             }
 
-            softTex.UnlockBits(ref nmData, ref hPixels);
+            softTex.UnlockBits(ref softData, ref softPixels);
             softTex.UploadToGL(true);
         }
 
@@ -342,17 +342,17 @@ namespace MindTexPro
                     int rows = Math.Min(rowsBegin, size.Height - y);
                     for (int i = 0; i < rows; i++)
                     {
-                        int col = i + y;
+                        int row = i + y;
                         for (int j = 0; j < size.Width; j++)
                         {
-                            int index = CoordToIndex(j, col, size.Width, size.Height, bytesPerPixel);
+                            int index = CoordToIndex(j, row, size.Width, size.Height, bytesPerPixel);
 
                             OpenTK.Vector4d basePixel = OpenTK.Vector4d.Zero;
                             for (int k = -gaussianKernelHalfLength; k <= gaussianKernelHalfLength; k++)
                             {
                                 for (int l = -gaussianKernelHalfLength; l <= gaussianKernelHalfLength; l++)
                                 {
-                                    int gaussianIndex = CoordToIndex(j + k, col + l, size.Width, size.Height, 4);
+                                    int gaussianIndex = CoordToIndex(j + k, row + l, size.Width, size.Height, bytesPerPixel);
 
                                     basePixel += (PixelToRGBAVector(gaussianIndex, ref pixelsOriginal) * gaussianKernel[k + gaussianKernelHalfLength, l + gaussianKernelHalfLength]);
                                 }
@@ -376,7 +376,7 @@ namespace MindTexPro
                 // threads gives bands starting at rows 0, 3, 6 and 9, and the last band holds one
                 // row. imageHeight must be positive: at zero no thread starts and the wait below
                 // never ends.
-                for (int i = (int)Math.Ceiling((float)imageHeight / (float)threadCount), n = 0; n < i * threadCount; n++)
+                for (int i = (int)Math.Ceiling((float)imageHeight / threadCount), n = 0; n < i * threadCount; n++)
                 {
                     if (n % i == 0) new Thread(proc).Start(new int[] { imageWidth, imageHeight, i, n });
                 }
@@ -417,10 +417,10 @@ namespace MindTexPro
                     int rows = Math.Min(rowsBegin, size.Height - y);
                     for (int i = 0; i < rows; i++)
                     {
-                        int col = i + y;
+                        int row = i + y;
                         for (int j = 0; j < size.Width; j++)
                         {
-                            int index = CoordToIndex(j, col, size.Width, size.Height, bytesPerPixel);
+                            int index = CoordToIndex(j, row, size.Width, size.Height, bytesPerPixel);
 
                             OpenTK.Vector4d basePixel = PixelToRGBAVector(index, ref pixelsOriginal);
                             double lumVal = Luminance(basePixel);
@@ -438,7 +438,7 @@ namespace MindTexPro
                     }
                 }
 
-                for (int i = (int)Math.Ceiling((float)imageHeight / (float)threadCount), n = 0; n < i * threadCount; n++)
+                for (int i = (int)Math.Ceiling((float)imageHeight / threadCount), n = 0; n < i * threadCount; n++)
                 {
                     if (n % i == 0) new Thread(proc).Start(new int[] { imageWidth, imageHeight, i, n });
                 }
@@ -474,17 +474,17 @@ namespace MindTexPro
                     int rows = Math.Min(rowsBegin, size.Height - y);
                     for (int i = 0; i < rows; i++)
                     {
-                        int col = i + y;
+                        int row = i + y;
                         for (int j = 0; j < size.Width; j++)
                         {
                             // Central differences of luminance along x and y, scaled by depth,
                             // form a surface normal.
-                            double pushXIndex = Luminance(PixelToRGBAVector(CoordToIndex(j - 1, col, size.Width, size.Height, 4), ref pixelsOriginal));
-                            double pushYIndex = Luminance(PixelToRGBAVector(CoordToIndex(j, col - 1, size.Width, size.Height, 4), ref pixelsOriginal));
-                            double pullXIndex = Luminance(PixelToRGBAVector(CoordToIndex(j + 1, col, size.Width, size.Height, 4), ref pixelsOriginal));
-                            double pullYIndex = Luminance(PixelToRGBAVector(CoordToIndex(j, col + 1, size.Width, size.Height, 4), ref pixelsOriginal));
+                            double pushX = Luminance(PixelToRGBAVector(CoordToIndex(j - 1, row, size.Width, size.Height, bytesPerPixel), ref pixelsOriginal));
+                            double pushY = Luminance(PixelToRGBAVector(CoordToIndex(j, row - 1, size.Width, size.Height, bytesPerPixel), ref pixelsOriginal));
+                            double pullX = Luminance(PixelToRGBAVector(CoordToIndex(j + 1, row, size.Width, size.Height, bytesPerPixel), ref pixelsOriginal));
+                            double pullY = Luminance(PixelToRGBAVector(CoordToIndex(j, row + 1, size.Width, size.Height, bytesPerPixel), ref pixelsOriginal));
 
-                            OpenTK.Vector3d cVal = new OpenTK.Vector3d((pullXIndex - pushXIndex), (pullYIndex - pushYIndex), 1);
+                            OpenTK.Vector3d cVal = new OpenTK.Vector3d((pullX - pushX), (pullY - pushY), 1);
                             cVal.X *= depth;
                             cVal.Y *= depth;
                             cVal.Normalize();
@@ -514,7 +514,7 @@ namespace MindTexPro
                             randomAngle.Z = 0;
                             double tCol3 = Overlay(tCol2, OpenTK.Vector3d.Dot(cVal, randomAngle.Yzw));
 
-                            int index = CoordToIndex(j, col, size.Width, size.Height, 4);
+                            int index = CoordToIndex(j, row, size.Width, size.Height, bytesPerPixel);
                             // The grey result goes into all four channels, alpha included.
                             StoreRGBAVectorTo(new OpenTK.Vector4d(tCol3), index, ref pixels);
                         }
@@ -526,7 +526,7 @@ namespace MindTexPro
                     }
                 }
 
-                for (int i = (int)Math.Ceiling((float)imageHeight / (float)threadCount), n = 0; n < i * threadCount; n++)
+                for (int i = (int)Math.Ceiling((float)imageHeight / threadCount), n = 0; n < i * threadCount; n++)
                 {
                     if (n % i == 0) new Thread(proc).Start(new int[] { imageWidth, imageHeight, i, n });
                 }
@@ -562,22 +562,22 @@ namespace MindTexPro
                     int rows = Math.Min(rowsBegin, size.Height - y);
                     for (int i = 0; i < rows; i++)
                     {
-                        int col = i + y;
+                        int row = i + y;
                         for (int j = 0; j < size.Width; j++)
                         {
-                            int index = CoordToIndex(j, col, size.Width, size.Height, bytesPerPixel);
+                            int index = CoordToIndex(j, row, size.Width, size.Height, bytesPerPixel);
 
-                            double navZero = Luminance(PixelToRGBAVector(CoordToIndex(j - 1, col - 1, size.Width, size.Height, bytesPerPixel), ref pixelsOriginal));
-                            double navUp = Luminance(PixelToRGBAVector(CoordToIndex(j + 0, col - 1, size.Width, size.Height, bytesPerPixel), ref pixelsOriginal));
-                            double navDiag = Luminance(PixelToRGBAVector(CoordToIndex(j + 1, col - 1, size.Width, size.Height, bytesPerPixel), ref pixelsOriginal));
+                            double navZero = Luminance(PixelToRGBAVector(CoordToIndex(j - 1, row - 1, size.Width, size.Height, bytesPerPixel), ref pixelsOriginal));
+                            double navUp = Luminance(PixelToRGBAVector(CoordToIndex(j + 0, row - 1, size.Width, size.Height, bytesPerPixel), ref pixelsOriginal));
+                            double navDiag = Luminance(PixelToRGBAVector(CoordToIndex(j + 1, row - 1, size.Width, size.Height, bytesPerPixel), ref pixelsOriginal));
                             // Sides
-                            double navLeft = Luminance(PixelToRGBAVector(CoordToIndex(j - 1, col + 0, size.Width, size.Height, bytesPerPixel), ref pixelsOriginal));
+                            double navLeft = Luminance(PixelToRGBAVector(CoordToIndex(j - 1, row + 0, size.Width, size.Height, bytesPerPixel), ref pixelsOriginal));
                             double navCenter = Luminance(PixelToRGBAVector(index, ref pixelsOriginal));
-                            double navRight = Luminance(PixelToRGBAVector(CoordToIndex(j + 1, col + 0, size.Width, size.Height, bytesPerPixel), ref pixelsOriginal));
+                            double navRight = Luminance(PixelToRGBAVector(CoordToIndex(j + 1, row + 0, size.Width, size.Height, bytesPerPixel), ref pixelsOriginal));
 
-                            double navDown = Luminance(PixelToRGBAVector(CoordToIndex(j - 1, col + 1, size.Width, size.Height, bytesPerPixel), ref pixelsOriginal));
-                            double navUnder = Luminance(PixelToRGBAVector(CoordToIndex(j + 0, col + 1, size.Width, size.Height, bytesPerPixel), ref pixelsOriginal));
-                            double navDiagUnder = Luminance(PixelToRGBAVector(CoordToIndex(j + 1, col + 1, size.Width, size.Height, bytesPerPixel), ref pixelsOriginal));
+                            double navDown = Luminance(PixelToRGBAVector(CoordToIndex(j - 1, row + 1, size.Width, size.Height, bytesPerPixel), ref pixelsOriginal));
+                            double navUnder = Luminance(PixelToRGBAVector(CoordToIndex(j + 0, row + 1, size.Width, size.Height, bytesPerPixel), ref pixelsOriginal));
+                            double navDiagUnder = Luminance(PixelToRGBAVector(CoordToIndex(j + 1, row + 1, size.Width, size.Height, bytesPerPixel), ref pixelsOriginal));
 
                             // These are the four 2x2 blocks around the centre: top-left,
                             // top-right, bottom-right and bottom-left. Each sums four samples,
@@ -612,7 +612,7 @@ namespace MindTexPro
                     }
                 }
 
-                for (int i = (int)Math.Ceiling((float)imageHeight / (float)threadCount), n = 0; n < i * threadCount; n++)
+                for (int i = (int)Math.Ceiling((float)imageHeight / threadCount), n = 0; n < i * threadCount; n++)
                 {
                     if (n % i == 0) new Thread(proc).Start(new int[] { imageWidth, imageHeight, i, n });
                 }
@@ -648,18 +648,18 @@ namespace MindTexPro
                     int rows = Math.Min(rowsBegin, size.Height - y);
                     for (int i = 0; i < rows; i++)
                     {
-                        int col = i + y;
+                        int row = i + y;
                         for (int j = 0; j < size.Width; j++)
                         {
-                            int index = CoordToIndex(j, col, size.Width, size.Height, bytesPerPixel);
+                            int index = CoordToIndex(j, row, size.Width, size.Height, bytesPerPixel);
                             // RGB is kept from the normal map; only alpha is replaced by the
                             // height estimate.
                             OpenTK.Vector4d nPixel = PixelToRGBAVector(index, ref nmPixels);
 
-                            double nRight = PixelToRGBAVector(CoordToIndex(j + 1, col - 0, size.Width, size.Height, bytesPerPixel), ref nmPixels).X;
-                            double nUp = PixelToRGBAVector(CoordToIndex(j - 0, col + 1, size.Width, size.Height, bytesPerPixel), ref nmPixels).Y;
-                            double nLeft = PixelToRGBAVector(CoordToIndex(j - 1, col - 0, size.Width, size.Height, bytesPerPixel), ref nmPixels).X;
-                            double nDown = PixelToRGBAVector(CoordToIndex(j + 0, col - 1, size.Width, size.Height, bytesPerPixel), ref nmPixels).Y;
+                            double nRight = PixelToRGBAVector(CoordToIndex(j + 1, row - 0, size.Width, size.Height, bytesPerPixel), ref nmPixels).X;
+                            double nUp = PixelToRGBAVector(CoordToIndex(j - 0, row + 1, size.Width, size.Height, bytesPerPixel), ref nmPixels).Y;
+                            double nLeft = PixelToRGBAVector(CoordToIndex(j - 1, row - 0, size.Width, size.Height, bytesPerPixel), ref nmPixels).X;
+                            double nDown = PixelToRGBAVector(CoordToIndex(j + 0, row - 1, size.Width, size.Height, bytesPerPixel), ref nmPixels).Y;
 
                             // Sums the horizontal change in red and the vertical change in green
                             // around the pixel. Example: a flat map (all 0.5) gives 0.5 here, then
@@ -682,7 +682,7 @@ namespace MindTexPro
                     }
                 }
 
-                for (int i = (int)Math.Ceiling((float)imageHeight / (float)threadCount), n = 0; n < i * threadCount; n++)
+                for (int i = (int)Math.Ceiling((float)imageHeight / threadCount), n = 0; n < i * threadCount; n++)
                 {
                     if (n % i == 0) new Thread(proc).Start(new int[] { imageWidth, imageHeight, i, n });
                 }
@@ -718,12 +718,12 @@ namespace MindTexPro
                     rowsBegin = Math.Min(rowsBegin, toSize.Height - y);
                     for (int i = 0; i < rowsBegin; i++)
                     {
-                        int col = i + y;
+                        int row = i + y;
                         for (int j = 0; j < toSize.Width; j++)
                         {
-                            int index = CoordToIndex(j, col, toSize.Width, toSize.Height, bytesPerPixel);
-                            double colU = (double)j / (double)toSize.Width;
-                            double colV = (double)col / (double)toSize.Height;
+                            int index = CoordToIndex(j, row, toSize.Width, toSize.Height, bytesPerPixel);
+                            double colU = (double)j / toSize.Width;
+                            double colV = (double)row / toSize.Height;
                             OpenTK.Vector4d colorSample = LinearWrapSample(colU, colV, fromSize.Width, fromSize.Height, bytesPerPixel, ref pixelsFrom);
                             StoreRGBAVectorTo(colorSample, index, ref pixelsTo);
                         }
@@ -735,7 +735,7 @@ namespace MindTexPro
                     }
                 }
 
-                for (int i = (int)Math.Ceiling((float)toHeight / (float)threadCount), n = 0; n < i * threadCount; n++)
+                for (int i = (int)Math.Ceiling((float)toHeight / threadCount), n = 0; n < i * threadCount; n++)
                 {
                     if (n % i == 0) new Thread(proc).Start(new int[] { fromWidth, fromHeight, toWidth, toHeight, i, n });
                 }
@@ -787,17 +787,17 @@ namespace MindTexPro
                     int rows = Math.Min(rowsBegin, size.Height - y);
                     for (int i = 0; i < rows; i++)
                     {
-                        int col = i + y;
+                        int row = i + y;
                         for (int j = 0; j < size.Width; j++)
                         {
-                            int index = CoordToIndex(j, col, size.Width, size.Height, bytesPerPixel);
+                            int index = CoordToIndex(j, row, size.Width, size.Height, bytesPerPixel);
                             OpenTK.Vector4d[] layers = new OpenTK.Vector4d[lerpFactorsR.Length + 1];
                             layers[0] = baseColor;
 
                             // Layers are sampled by u, v rather than by pixel, so layers of any
                             // size line up across the whole output.
-                            double colU = (double)j / (double)size.Width;
-                            double colV = (double)col / (double)size.Height;
+                            double colU = (double)j / size.Width;
+                            double colV = (double)row / size.Height;
 
                             for (int x = 1; x < layers.Length; x++)
                             {
@@ -825,7 +825,7 @@ namespace MindTexPro
                     }
                 }
 
-                for (int i = (int)Math.Ceiling((float)imageHeight / (float)threadCount), n = 0; n < i * threadCount; n++)
+                for (int i = (int)Math.Ceiling((float)imageHeight / threadCount), n = 0; n < i * threadCount; n++)
                 {
                     if (n % i == 0) new Thread(proc).Start(new int[] { imageWidth, imageHeight, i, n });
                 }
@@ -834,7 +834,7 @@ namespace MindTexPro
                 {
                     // Unlike the filters, this sets absolute progress from 0 to 100 rather than
                     // adding to the current value.
-                    MindTexWindow.main.workPanelGUI.progressIndicator.SetProgress((double)(threadCount - threadCounter) / (double)threadCount * 100, false);
+                    MindTexWindow.main.workPanelGUI.progressIndicator.SetProgress((double)(threadCount - threadCounter) / threadCount * 100, false);
                 }
             }
 
@@ -1007,7 +1007,7 @@ namespace MindTexPro
 
                     GLMaterialManager.ClearMaterial();
 
-                    MindTexWindow.main.workPanelGUI.progressIndicator.SetProgress(50.0 * (double)i / (double)layers.Count, false);
+                    MindTexWindow.main.workPanelGUI.progressIndicator.SetProgress(50.0 * i / layers.Count, false);
                     // Toggled after each pass so the next pass reads what was just drawn.
                     curPingPongIndex = (curPingPongIndex + 1) % 2;
                 }
@@ -1042,7 +1042,7 @@ namespace MindTexPro
 
                     GLMaterialManager.ClearMaterial();
 
-                    MindTexWindow.main.workPanelGUI.progressIndicator.SetProgress(50.0 + 50.0 * (double)i / (double)postLayers.Count, false);
+                    MindTexWindow.main.workPanelGUI.progressIndicator.SetProgress(50.0 + 50.0 * i / postLayers.Count, false);
                     curPingPongIndex = (curPingPongIndex + 1) % 2;
                 }
 
@@ -1133,8 +1133,8 @@ namespace MindTexPro
         {
             // A program of 0 means the export material could not be built; the caller then gets an
             // empty texture and false.
-            int mmProgram = GLMaterialManager.CreateMapExportMaterial(channelBlendStr, channelFormat);
-            if (mmProgram == 0)
+            int exportProgram = GLMaterialManager.CreateMapExportMaterial(channelBlendStr, channelFormat);
+            if (exportProgram == 0)
             {
                 outputTex = new MTTexture();
                 return false;
@@ -1172,11 +1172,11 @@ namespace MindTexPro
             // into target 0.
             MTProject.active.BindAllMapSlotComposites();
 
-            GLMaterialManager.SetMapExportMaterial(mmProgram);
+            GLMaterialManager.SetMapExportMaterial(exportProgram);
 
             GLGeometryManager.DrawQuad();
 
-            GLMaterialManager.ClearAndCleanupMapExportMaterial(mmProgram);
+            GLMaterialManager.ClearAndCleanupMapExportMaterial(exportProgram);
 
             outputTex = new MTTexture(new Bitmap(outputSize.Width, outputSize.Height), false, true);
             int exportBytesPerPixel;

@@ -200,14 +200,14 @@ namespace MindTexPro
         /// The GL textures of the current post layers are deleted before the imported ones are
         /// re-uploaded. The imported lists then replace this slot's lists by reference.
         /// </summary>
-        public void ImportMapSlotValues(ref MTMapSlotValues msv)
+        public void ImportMapSlotValues(ref MTMapSlotValues slotValues)
         {
             for (int a = 0; a < this.layers.Count; a++)
             {
                 //The size of the mapSlotValues and the mapSlot will be the same because a mapSlot's amount of layers never changes
-                if (a < msv.layerBlendVals.Count) { layers[a].GetBlendVal(this.affectedTextureChannels).value = msv.layerBlendVals[a]; }
-                if (a < msv.layerBlendTypes.Count) { layers[a].blendType = msv.layerBlendTypes[a]; }
-                if (a < msv.layerUseAlphaMasking.Count) { layers[a].useAlphaMasking.value = msv.layerUseAlphaMasking[a]; }
+                if (a < slotValues.layerBlendVals.Count) { layers[a].GetBlendVal(this.affectedTextureChannels).value = slotValues.layerBlendVals[a]; }
+                if (a < slotValues.layerBlendTypes.Count) { layers[a].blendType = slotValues.layerBlendTypes[a]; }
+                if (a < slotValues.layerUseAlphaMasking.Count) { layers[a].useAlphaMasking.value = slotValues.layerUseAlphaMasking[a]; }
             }
             //clean up the current layers in case there are any textures in there that have already been uploaded to openGL
             for (int a = 0; a < this.postLayers.Count; a++)
@@ -215,10 +215,10 @@ namespace MindTexPro
                 GL.DeleteTexture(this.postLayers[a].texture.glHandle);
             }
             // Values exported from this slot hold its own list, which must not be emptied.
-            if (this.postLayers != msv.postLayers) { this.postLayers.Clear(); }
-            this.postLayers = msv.postLayers;
-			this.postLayersChannelDesc = msv.postLayersChannelDesc;
-			this.hidePostLayerFromUser = msv.hidePostLayerFromUser;
+            if (this.postLayers != slotValues.postLayers) { this.postLayers.Clear(); }
+            this.postLayers = slotValues.postLayers;
+			this.postLayersChannelDesc = slotValues.postLayersChannelDesc;
+			this.hidePostLayerFromUser = slotValues.hidePostLayerFromUser;
 			for (int a = 0; a < this.postLayers.Count; a++)
             {
                 //the  mapSlotValues that we import might have texture pointers that have textures that have been removed. so their glHandless would be deleted.
@@ -226,7 +226,7 @@ namespace MindTexPro
             }
             // Only keys this slot already has are applied; unknown keys are skipped. Renaming a
             // key makes older exported values for it be ignored.
-            foreach (KeyValuePair<string, double> kvp in msv.additionalFieldsBlendVals)
+            foreach (KeyValuePair<string, double> kvp in slotValues.additionalFieldsBlendVals)
             {
                 if (this.additionalFields.ContainsKey(kvp.Key))
                 {
@@ -343,7 +343,7 @@ namespace MindTexPro
     {
         public DoubleValue brightness = new DoubleValue(1, min: 0.0, max: 6.0);
         public DoubleValue contrast = new DoubleValue(1, min: 0.0, max: 6.0);
-        public DoubleValue adjusthue = new DoubleValue(0, min: -0.5, max: 0.5);
+        public DoubleValue adjustHue = new DoubleValue(0, min: -0.5, max: 0.5);
         public DoubleValue saturation = new DoubleValue(0, min: -0.5, max: 0.5);
         public DoubleValue flattenLighting = new DoubleValue(0, min: 0, max: 1.0);
         public DoubleValue opacity = new DoubleValue(1.0, min: 0, max: 1);
@@ -379,7 +379,7 @@ namespace MindTexPro
 
 			additionalFields["Flatten Color"] = this.flattenLighting;
             additionalFields["Opacity"] = this.opacity;
-            additionalFields["Adjust Hue"] = this.adjusthue;
+            additionalFields["Adjust Hue"] = this.adjustHue;
             additionalFields["Saturation"] = this.saturation;
             additionalFields["Brightness"] = this.brightness;
             additionalFields["Contrast"] = this.contrast;
@@ -422,15 +422,15 @@ namespace MindTexPro
                 if (slot != null && slot != this && slot.layers.Any(l => l.texture == this.compositeTexture)) { heldByAnotherSlot = true; }
             }
             if (this.compositeTexture != null && !heldByAnotherSlot) { GL.DeleteTexture(this.compositeTexture.glHandle); }
-            int originalForControl = MTProject.active.textureDisplayWidth.value;
-            int heiForControl = MTProject.active.textureDisplayHeight.value;
-            ImageProcessing.CreateCompositeTexture(new System.Drawing.Size(originalForControl, heiForControl), MTProject.active.autoTile.value, false,
+            int width = MTProject.active.textureDisplayWidth.value;
+            int height = MTProject.active.textureDisplayHeight.value;
+            ImageProcessing.CreateCompositeTexture(new System.Drawing.Size(width, height), MTProject.active.autoTile.value, false,
 				new Vector4d(0.5f, 0.5f, 0.5f, opacity.value), new Vector4d(1, 1, 1, opacity.value), DontUseBlendingBias,
 				TextureChannelFlags.All, TextureChannelFlags.All, TextureChannelFlags.All, TextureChannelFlags.All,	//layer chanels
 				TextureChannelFlags.All, TextureChannelFlags.All, TextureChannelFlags.All, TextureChannelFlags.All,	//post layers channels
 				baseTexture, this.layers, this.layersChannelDesc, this.postLayers, postLayersChannelDesc,
 				new Vector4d(brightness.value, brightness.value, brightness.value, 1), new Vector4d(contrast.value, contrast.value, contrast.value, 1),
-				adjusthue.value, saturation.value, new Vector4d(0), 0, flattenLighting.value, new Vector4d(0), new Vector4d(0), out compositeTexture);
+				adjustHue.value, saturation.value, new Vector4d(0), 0, flattenLighting.value, new Vector4d(0), new Vector4d(0), out compositeTexture);
             MindTexWindow.main.workPanelGUI.progressIndicator.StopProcessing();
             MindTexWindow.main.workPanelGUI.statusLabel.SetString("");
         }
@@ -566,11 +566,11 @@ namespace MindTexPro
             // heightIntensity, so 1.5 with a height of 2 gives 3.
             double linAddition = 1 + Math.Max(shapeIntensity.value - 1, 0);
             double shapeIntensityClamped = Math.Min(shapeIntensity.value, 1);
-            int wid = MTProject.active.textureDisplayWidth.value;
-            int hei = MTProject.active.textureDisplayHeight.value;
+            int width = MTProject.active.textureDisplayWidth.value;
+            int height = MTProject.active.textureDisplayHeight.value;
 
             //normal map cannot be inverted so we put TextureChannelFlags.RGB for the first three post layer channels
-			ImageProcessing.CreateCompositeTexture(new System.Drawing.Size(wid, hei), MTProject.active.autoTile.value, true,
+			ImageProcessing.CreateCompositeTexture(new System.Drawing.Size(width, height), MTProject.active.autoTile.value, true,
 				new Vector4d(0.5f, 0.5f, 1, 1), new Vector4d(shapeIntensityClamped), 2 - blendingBias.value,
 				TextureChannelFlags.All, TextureChannelFlags.All, TextureChannelFlags.All, TextureChannelFlags.All,     //layer chanels
 				TextureChannelFlags.RGB, TextureChannelFlags.RGB, TextureChannelFlags.RGB, TextureChannelFlags.A,		//post layers chanels
@@ -678,7 +678,7 @@ namespace MindTexPro
         public MTGlossMapSlot linkedGlossMap;
         public DoubleValue brightnessRGB = new DoubleValue(0.5, false, 0, 6);
         public DoubleValue contrastRGB = new DoubleValue(1.3, false, 0, 6);
-        public DoubleValue adjusthue = new DoubleValue(0, false, -0.5, 0.5);
+        public DoubleValue adjustHue = new DoubleValue(0, false, -0.5, 0.5);
         public DoubleValue saturation = new DoubleValue(-0.3, false, -0.5, 0.5);
         public DoubleValue colorInversionRGB = new DoubleValue(0, true, 0, 1);
 		public DoubleValue wearRGB = new DoubleValue(0, false, 0, 1);
@@ -700,7 +700,7 @@ namespace MindTexPro
             mapType = MapType.Specular;
             glTextureUnit = TextureUnit.Texture2;
 
-            this.additionalFields["Adjust Hue"] = this.adjusthue;
+            this.additionalFields["Adjust Hue"] = this.adjustHue;
             this.additionalFields["Saturation"] = this.saturation;
             this.additionalFields["Invert Colors"] = this.colorInversionRGB;
 			this.additionalFields["Saturation Map"] = this.saturationHighlightRGB;
@@ -754,9 +754,9 @@ namespace MindTexPro
             // The old GL texture is freed before compositeTexture is replaced through the out
             // parameter.
             if (this.compositeTexture != null) { GL.DeleteTexture(this.compositeTexture.glHandle); }
-            int wid = MTProject.active.textureDisplayWidth.value;
-            int hei = MTProject.active.textureDisplayHeight.value;
-			ImageProcessing.CreateCompositeTexture(new System.Drawing.Size(wid, hei), MTProject.active.autoTile.value, false,
+            int width = MTProject.active.textureDisplayWidth.value;
+            int height = MTProject.active.textureDisplayHeight.value;
+			ImageProcessing.CreateCompositeTexture(new System.Drawing.Size(width, height), MTProject.active.autoTile.value, false,
 				new Vector4d(colorInversionRGB.value, colorInversionRGB.value, colorInversionRGB.value, colorInversionA.value), new Vector4d(1),
 				DontUseBlendingBias,
 				TextureChannelFlags.RGB, TextureChannelFlags.RGB, TextureChannelFlags.RGB, TextureChannelFlags.A,              //layer chanels
@@ -764,7 +764,7 @@ namespace MindTexPro
 				baseTexture, this.layers, this.layersChannelDesc, this.postLayers, this.postLayersChannelDesc,
 				new Vector4d(brightnessRGB.value, brightnessRGB.value, brightnessRGB.value, brightnessA.value),
 				new Vector4d(contrastRGB.value, contrastRGB.value, contrastRGB.value, contrastA.value),
-				adjusthue.value, saturation.value, new Vector4d(colorInversionRGB.value, colorInversionRGB.value, colorInversionRGB.value, colorInversionA.value),
+				adjustHue.value, saturation.value, new Vector4d(colorInversionRGB.value, colorInversionRGB.value, colorInversionRGB.value, colorInversionA.value),
 				0, 0, new Vector4d(wearRGB.value, wearRGB.value, wearRGB.value, wearA.value),
 				new Vector4d(saturationHighlightRGB.value, saturationHighlightRGB.value, saturationHighlightRGB.value, saturationHighlightA.value), out compositeTexture);
 			if (linkedGlossMap != null) { linkedGlossMap.compositeTexture = compositeTexture; }

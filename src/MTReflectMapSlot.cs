@@ -31,11 +31,11 @@ namespace MindTexPro
             additionalFields["Brightness"] = brightnessG; additionalFields["Contrast"] = contrastG;
             //Add Layers
             //Image
-            MTTexture tempTex = baseTex;
+            MTTexture textureToUse = baseTex;
             // With no base texture, or when generating from the diffuse map, the Image layer
             // starts from the bundled blank diffuse image instead of baseTex.
-            if (tempTex == null || generatingFrom == MapType.Diffuse) { tempTex = new MTTexture(MindTexPro.Properties.Resources.blankDiff); }
-            layers.Add(new MTMapLayer("Image", tempTex, 1));
+            if (textureToUse == null || generatingFrom == MapType.Diffuse) { textureToUse = new MTTexture(MindTexPro.Properties.Resources.blankDiff); }
+            layers.Add(new MTMapLayer("Image", textureToUse, 1));
             // The Image layer is shown only when generating from the diffuse map.
             hideLayerFromUser.Add(generatingFrom != MapType.Diffuse); layersChannelDesc.Add(new MTLayerInputChannelDesc(TextureChannel.Blank, TextureChannel.Blank, TextureChannel.Blank, TextureChannel.Blank));
             //Shape
@@ -93,7 +93,7 @@ namespace MindTexPro
             // One call builds the whole packed texture. Each vector carries the red, green and
             // blue slot settings, with alpha fixed at 0 for inversion and 1 for brightness and
             // contrast.
-            ImageProcessing.CreateCompositeTexture(new Size(width, height), MTProject.active.autoTile.value, false, new OpenTK.Vector4d(colorInversionR.value, colorInversionG.value, colorInversionB.value, 0), new OpenTK.Vector4d(1), 2,
+            ImageProcessing.CreateCompositeTexture(new Size(width, height), MTProject.active.autoTile.value, false, new OpenTK.Vector4d(colorInversionR.value, colorInversionG.value, colorInversionB.value, 0), new OpenTK.Vector4d(1), DontUseBlendingBias,
                 TextureChannelFlags.R, TextureChannelFlags.G, TextureChannelFlags.B, TextureChannelFlags.A,
                 TextureChannelFlags.R, TextureChannelFlags.G, TextureChannelFlags.B, TextureChannelFlags.A,
                 baseTexture, layers, layersChannelDesc, postLayers, postLayersChannelDesc, new OpenTK.Vector4d(brightnessR.value, brightnessG.value, brightnessB.value, 1), new OpenTK.Vector4d(contrastR.value, contrastG.value, contrastB.value, 1), 0, 0,
