@@ -112,14 +112,14 @@ namespace MindTexPro
         /// example, FadeOut with fadeSpeed 2 from opacity 1 ends once dt totals 0.5.
         /// </summary>
         public bool fadeActiveRender(double dt) {
-            bool anim_finished = false;
+            bool animFinished = false;
 
             // Paused while the control is not visible, including when a parent is hidden or the
             // window is too small.
             if (fadeVelocity != 0 && visible) {
                 fadeOpacity += fadeVelocity * dt;
                 if ((fadeVelocity > 0 && fadeOpacity >= 1) || (fadeVelocity < 0 && fadeOpacity <= 0)) {
-                    anim_finished = true;
+                    animFinished = true;
                     // Clamps overshoot: 0.95 + 0.1 gives 1.05, which is stored as 1.
                     fadeOpacity = Math.Min(1, Math.Max(0, fadeOpacity));
                     fadeVelocity = 0;
@@ -141,7 +141,7 @@ namespace MindTexPro
 
             }
 
-            return anim_finished;
+            return animFinished;
         }
 
         /// <summary>
@@ -206,16 +206,16 @@ namespace MindTexPro
         /// </summary>
         protected Vector3 DrawScale {
             get {
-                Rectangle ne_bounds = bounds;
-                float xs = (int)(ne_bounds.Width * (flipXOnDraw ? -1 : 1));
-                float ys = (int)(ne_bounds.Height * (flipYOnDraw ? -1 : 1));
+                Rectangle currentBounds = bounds;
+                float xs = currentBounds.Width * (flipXOnDraw ? -1 : 1);
+                float ys = currentBounds.Height * (flipYOnDraw ? -1 : 1);
                 return new Vector3(xs, ys, 1);
             }
         }
         protected Vector3 DrawPos {
             get {
-                Rectangle ne_bounds = bounds;
-                return new Vector3(ne_bounds.X + ne_bounds.Width / 2f, ne_bounds.Y + ne_bounds.Height / 2f, 0);
+                Rectangle currentBounds = bounds;
+                return new Vector3(currentBounds.X + currentBounds.Width / 2f, currentBounds.Y + currentBounds.Height / 2f, 0);
             }
         }
 
@@ -240,63 +240,63 @@ namespace MindTexPro
         public Rectangle bounds {
             get {
                 Rectangle pBounds = parentBounds;
-                Rectangle ne_bounds = new Rectangle(placementPos, originalSize);
+                Rectangle newBounds = new Rectangle(placementPos, originalSize);
                 // Without a GL control, no anchoring, child offset or minimum size is applied.
                 if (parentGLControl == null) {
-                    return ne_bounds;
+                    return newBounds;
                 }
                 int topEdge = pBounds.Top + (placementPos.Y - startParentBounds.Top);
                 int bottomEdge = pBounds.Bottom + (placementPos.Y - startParentBounds.Bottom);
                 if (anchor.HasFlag(GLGuiAnchor.Top)) {
                     if (anchor.HasFlag(GLGuiAnchor.Bottom)) {
-                        ne_bounds.Y = (topEdge + bottomEdge) / 2;
+                        newBounds.Y = (topEdge + bottomEdge) / 2;
                     }
                     else {
-                        ne_bounds.Y = topEdge;
+                        newBounds.Y = topEdge;
                     }
                 }
                 else {
                     if (anchor.HasFlag(GLGuiAnchor.Bottom)) {
-                        ne_bounds.Y = bottomEdge;
+                        newBounds.Y = bottomEdge;
                     }
                 }
                 // Height scales with the parent: 50 in a 200-high parent becomes 75 at 300.
                 // Skipped when the starting parent height is zero.
                 if (anchor.HasFlag(GLGuiAnchor.VResizePercent) && startParentBounds.Height > 0) {
-                    ne_bounds.Height = (int)(pBounds.Height * (float)originalSize.Height / startParentBounds.Height);
+                    newBounds.Height = (int)(pBounds.Height * (float)originalSize.Height / startParentBounds.Height);
                 }
                 else if (anchor.HasFlag(GLGuiAnchor.VResizeConstant)) {
                     // Height changes by the same number of pixels as the parent, never below 1.
-                    ne_bounds.Height = Math.Max(1, originalSize.Height + (parentBounds.Height - startParentBounds.Height));
+                    newBounds.Height = Math.Max(1, originalSize.Height + (parentBounds.Height - startParentBounds.Height));
                 }
 
                 int leftEdge = pBounds.Left + (placementPos.X - startParentBounds.Left);
                 int rightEdge = pBounds.Right + (placementPos.X - startParentBounds.Right);
                 if (anchor.HasFlag(GLGuiAnchor.Left)) {
                     if (anchor.HasFlag(GLGuiAnchor.Right)) {
-                        ne_bounds.X = (leftEdge + rightEdge) / 2;
+                        newBounds.X = (leftEdge + rightEdge) / 2;
                     }
                     else {
-                        ne_bounds.X = leftEdge;
+                        newBounds.X = leftEdge;
                     }
                 }
                 else {
                     if (anchor.HasFlag(GLGuiAnchor.Right)) {
-                        ne_bounds.X = rightEdge;
+                        newBounds.X = rightEdge;
                     }
                 }
                 if (anchor.HasFlag(GLGuiAnchor.HResizePercent) && startParentBounds.Width > 0) {
-                    ne_bounds.Width = (int)(pBounds.Width * (float)originalSize.Width / startParentBounds.Width);
+                    newBounds.Width = (int)(pBounds.Width * (float)originalSize.Width / startParentBounds.Width);
                     // A right-anchored control shifts left by its growth so its right edge stays
                     // put. For example, width 40 growing to 60 moves X left by 20.
                     if (anchor.HasFlag(GLGuiAnchor.Right)) {
-                        ne_bounds.X -= (ne_bounds.Width - originalSize.Width);
+                        newBounds.X -= (newBounds.Width - originalSize.Width);
                     }
                 }
                 else if (anchor.HasFlag(GLGuiAnchor.HResizeConstant)) {
-                    ne_bounds.Width = Math.Max(1, originalSize.Width + (pBounds.Width - startParentBounds.Width));
+                    newBounds.Width = Math.Max(1, originalSize.Width + (pBounds.Width - startParentBounds.Width));
                     if (anchor.HasFlag(GLGuiAnchor.Right)) {
-                        ne_bounds.X -= (ne_bounds.Width - originalSize.Width);
+                        newBounds.X -= (newBounds.Width - originalSize.Width);
                     }
                 }
                 
@@ -304,16 +304,16 @@ namespace MindTexPro
                 // unaffectedByChildOffset keeps this control out of the parent's childOffset
                 // shift.
                 if (parentGLGuiControl != null && !unaffectedByChildOffset) {
-                    ne_bounds.X -= parentGLGuiControl.childOffset.X;
-                    ne_bounds.Y -= parentGLGuiControl.childOffset.Y;
+                    newBounds.X -= parentGLGuiControl.childOffset.X;
+                    newBounds.Y -= parentGLGuiControl.childOffset.Y;
                 }
                 // The minimum size is applied last and grows right and down from the computed X
                 // and Y.
-                if (ne_bounds.Width < minControlSize.Width)
-                    ne_bounds.Width = minControlSize.Width;
-                if (ne_bounds.Height < minControlSize.Height)
-                    ne_bounds.Height = minControlSize.Height;
-                return ne_bounds;
+                if (newBounds.Width < minControlSize.Width)
+                    newBounds.Width = minControlSize.Width;
+                if (newBounds.Height < minControlSize.Height)
+                    newBounds.Height = minControlSize.Height;
+                return newBounds;
             }
         }
 

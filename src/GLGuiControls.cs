@@ -732,10 +732,10 @@ namespace MindTexPro
                 clicking = isHovering = hovering = true;
                 stateChanged = true;
             }
-            double parsedLabValue;
+            double parsedLabelValue;
             // The label is rewritten only when its text parses and differs numerically from the
             // current value.
-            if (valueLabel != null && double.TryParse(valueLabel.text, out parsedLabValue) && observedValue.value != parsedLabValue)
+            if (valueLabel != null && double.TryParse(valueLabel.text, out parsedLabelValue) && observedValue.value != parsedLabelValue)
             {
                 valueLabel.SetString(string.Format(valueLabelFormatString, observedValue.value));
             }

@@ -72,7 +72,7 @@ namespace MindTexPro
                         scrollClickPos = e.Location;
 
                         //move child offset to the the correct place based on mouse down position
-                        childOffset.Y = (int)(((float)(scrollClickPos.Y - scrollBar.Y) / (float)scrollMoveableRelativeHeight) * scrollHandleOffsetAreaHeight);
+                        childOffset.Y = (int)(((float)(scrollClickPos.Y - scrollBar.Y) / scrollMoveableRelativeHeight) * scrollHandleOffsetAreaHeight);
                         // Example: height 200 gives a movable height of 190. Content of 500 gives
                         // a range of 300. A click 95 pixels down gives 0.5 × 300 = 150.
                         childOffset.Y = Math.Min(scrollHandleOffsetAreaHeight, Math.Max(0, childOffset.Y));
@@ -106,7 +106,7 @@ namespace MindTexPro
                 int offsetStep = 0;
                 if (scrollMoveableRelativeHeight > 0)
                 {
-                    offsetStep = (int)(((float)(e.Location.Y - scrollClickPos.Y) / (float)scrollMoveableRelativeHeight) * scrollHandleOffsetAreaHeight);
+                    offsetStep = (int)(((float)(e.Location.Y - scrollClickPos.Y) / scrollMoveableRelativeHeight) * scrollHandleOffsetAreaHeight);
                     childOffset.Y += offsetStep;
                     childOffset.Y = Math.Min(scrollHandleOffsetAreaHeight, Math.Max(0, childOffset.Y));
                 }
@@ -264,9 +264,9 @@ namespace MindTexPro
 
                 // Handle height is proportional to the visible fraction. For example, 190 × 200 /
                 // 500 = 76.
-                scrollHandle.Height = (int)((float)scrollMoveableRelativeHeight * (float)bounds.Height / (float)scrollableArea.Height);
+                scrollHandle.Height = (int)((float)scrollMoveableRelativeHeight * bounds.Height / scrollableArea.Height);
                 // Example: offset 150 gives 5 + (190 − 76) × 150 / 300 = 62 pixels below bounds.Y.
-                scrollHandle.Y = (int)(bounds.Y + scrollBarEndPadding + (float)(scrollMoveableRelativeHeight - scrollHandle.Height) * (float)childOffset.Y / scrollHandleOffsetAreaHeight);
+                scrollHandle.Y = (int)(bounds.Y + scrollBarEndPadding + (float)(scrollMoveableRelativeHeight - scrollHandle.Height) * childOffset.Y / scrollHandleOffsetAreaHeight);
             
                 GL.LoadIdentity();
                 GL.Translate(scrollHandle.X + scrollHandle.Width / 2, scrollHandle.Y + scrollHandle.Height / 2, 0);

@@ -19,7 +19,6 @@ namespace MindTexPro
 		public GLGuiTextEntry(Font labelFont, int maxLength, ref StringVal stringVal, Point placementPos, Size size, GLGuiAnchor anchor, GLGuiColorDesc colorDesc, guiCallback onFinishedChanging = null, bool visible = true)
 		{
 			BaseSetup(placementPos, size, anchor, colorDesc, visible);
-			imageHandle = imageHandle; // force this to the default imagehandle
 			onClickCallback = ItemClickedButtonCallback;
 
 			this.stringVal = stringVal;
@@ -33,7 +32,6 @@ namespace MindTexPro
 		public GLGuiTextEntry(Font labelFont, int maxLength, ref IntVal intVal, Point placementPos, Size size, GLGuiAnchor anchor, GLGuiColorDesc colorDesc, guiCallback onFinishedChanging = null, bool visible = true)
 		{
 			BaseSetup(placementPos, size, anchor, colorDesc, visible);
-			imageHandle = imageHandle; // force this to the default imagehandle
 			onClickCallback = ItemClickedButtonCallback;
 
 			this.intVal = intVal;
@@ -139,7 +137,7 @@ namespace MindTexPro
 						nextTextEntryOnTab.StartDirectValueTyping();
 					}
 				}
-				else if (ea.KeyCode == System.Windows.Forms.Keys.Return || ea.KeyCode == System.Windows.Forms.Keys.Return || ea.KeyCode == System.Windows.Forms.Keys.Escape)
+				else if (ea.KeyCode == System.Windows.Forms.Keys.Enter || ea.KeyCode == System.Windows.Forms.Keys.Return || ea.KeyCode == System.Windows.Forms.Keys.Escape)
 				{
 					ea.SuppressKeyPress = true;
 					ea.Handled = true;
@@ -151,7 +149,7 @@ namespace MindTexPro
 				var newString = "";
 				if (intVal != null)
 				{
-					newString = string.Format("{0}", intVal.value);;
+					newString = string.Format("{0}", intVal.value);
 				}
 				else
 				{
@@ -179,7 +177,7 @@ namespace MindTexPro
 
 			// The text is set after the handlers are attached, so TextChanged writes the same
 			// value back; it is equal, so the flag stays false.
-			tstb.Text = (intVal == null) ? stringVal.value : string.Format("{0}", intVal.value);;
+			tstb.Text = (intVal == null) ? stringVal.value : string.Format("{0}", intVal.value);
 			tstb.Focus();
 			// Selecting everything means the first keystroke replaces the old value.
 			tstb.SelectAll();
@@ -197,7 +195,7 @@ namespace MindTexPro
 				return;
 			}
 
-			var valueString = (intVal == null) ? stringVal.value : string.Format("{0}", intVal.value);;
+			var valueString = (intVal == null) ? stringVal.value : string.Format("{0}", intVal.value);
 			// Re-fits the label when the value is too wide, or when the label is over 16 px
 			// narrower than the field and so may hold a cut-down string.
 			if (valueLabel.MeasureString(valueString).Width > bounds.Width || valueLabel.MeasureString(valueLabel.text).Width < bounds.Width - 16)

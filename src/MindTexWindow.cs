@@ -511,7 +511,7 @@ namespace MindTexPro {
         private void GLSetupOnLoad() {
             string ext = GL.GetString(StringName.Extensions);
 
-            if (!GL.GetString(StringName.Extensions).Contains("GL_ARB_shading_language")) {
+            if (!ext.Contains("GL_ARB_shading_language")) {
                 throw new NotSupportedException(String.Format("MindTex requires OpenGL 2.0. Found {0}. Aborting.", GL.GetString(StringName.Version).Substring(0, 3)));
             }
             if (!ext.Contains("GL_ARB_texture_compression") || !ext.Contains("GL_EXT_texture_compression_s3tc")) {

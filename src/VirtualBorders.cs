@@ -10,29 +10,29 @@ namespace MindTexPro
         Form ParentForm = null;
         int ResizeBorderThickness = 10;
         int TopBorderThickness = 30;
-        Rectangle R0 = new Rectangle();
-        Rectangle R1 = new Rectangle();
-        Rectangle R2 = new Rectangle();
-        Rectangle R3 = new Rectangle();
-        Rectangle R4 = new Rectangle();
-        Rectangle R5 = new Rectangle();
-        Rectangle R6 = new Rectangle();
-        Rectangle R7 = new Rectangle();
-        Rectangle R8 = new Rectangle();
-        Rectangle R9 = new Rectangle();
-        Point RESIZEDESTINATION = new Point();
-        Point RESIZESTART = new Point();
-        Point MOUSEPOS = new Point();
-        bool ISMOVING = false;
-        bool ISRESIZING;
-        bool ISRESIZINGTOPLEFT;
-        bool ISRESIZINGTOP;
-        bool ISRESIZINGTOPRIGHT;
-        bool ISRESIZINGRIGHT;
-        bool ISRESIZINGLEFT;
-        bool ISRESIZINGBOTTOMRIGHT;
-        bool ISRESIZINGBOTTOM;
-        bool ISRESIZINGBOTTOMLEFT;
+        Rectangle formBounds = new Rectangle();
+        Rectangle topLeftCorner = new Rectangle();
+        Rectangle topEdge = new Rectangle();
+        Rectangle topRightCorner = new Rectangle();
+        Rectangle leftEdge = new Rectangle();
+        Rectangle titleBar = new Rectangle();
+        Rectangle rightEdge = new Rectangle();
+        Rectangle bottomLeftCorner = new Rectangle();
+        Rectangle bottomEdge = new Rectangle();
+        Rectangle bottomRightCorner = new Rectangle();
+        Point resizeDestination = new Point();
+        Point resizeStart = new Point();
+        Point clientMousePos = new Point();
+        bool isMoving = false;
+        bool isResizing;
+        bool isResizingTopLeft;
+        bool isResizingTop;
+        bool isResizingTopRight;
+        bool isResizingRight;
+        bool isResizingLeft;
+        bool isResizingBottomRight;
+        bool isResizingBottom;
+        bool isResizingBottomLeft;
         bool isMaximized;
         bool isFullscreened;
         bool doubleClickInProgress = false;
@@ -52,128 +52,129 @@ namespace MindTexPro
         /// <summary>
         /// Rebuilds the nine hit zones from the current client area, so it has to run after every
         /// size change; until the first call all zones are empty and nothing is hit. With an
-        /// 800x600 client area and thickness 10: R1 is 0,0 10x10, R2 is 10,0 780x10, R3 is 790,0,
-        /// R4 is 0,10 10x580, R5 is 10,10 780x30, R6 is 790,10 10x580, R7 is 0,590, R8 is 10,590
-        /// and R9 is 790,590.
+        /// 800x600 client area and thickness 10: topLeftCorner is 0,0 10x10, topEdge is 10,0
+        /// 780x10, topRightCorner is 790,0, leftEdge is 0,10 10x580, titleBar is 10,10 780x30,
+        /// rightEdge is 790,10 10x580, bottomLeftCorner is 0,590, bottomEdge is 10,590 and
+        /// bottomRightCorner is 790,590.
         /// </summary>
         public void Paint()
         {
             // Virtual Borders
-            Rectangle c = ParentForm.ClientRectangle;
-            R1 = new Rectangle(new Point(c.X, c.Y), new Size(ResizeBorderThickness, ResizeBorderThickness));
-            R2 = new Rectangle(new Point(c.X + R1.Width, c.Y), new Size(c.Width - (R1.Width * 2), R1.Height));
-            R3 = new Rectangle(new Point(c.X + R1.Width + R2.Width, c.Y), new Size(ResizeBorderThickness, ResizeBorderThickness));
+            Rectangle client = ParentForm.ClientRectangle;
+            topLeftCorner = new Rectangle(new Point(client.X, client.Y), new Size(ResizeBorderThickness, ResizeBorderThickness));
+            topEdge = new Rectangle(new Point(client.X + topLeftCorner.Width, client.Y), new Size(client.Width - (topLeftCorner.Width * 2), topLeftCorner.Height));
+            topRightCorner = new Rectangle(new Point(client.X + topLeftCorner.Width + topEdge.Width, client.Y), new Size(ResizeBorderThickness, ResizeBorderThickness));
 
-            R4 = new Rectangle(new Point(c.X, c.Y + R1.Height), new Size(R1.Width, c.Height - (R1.Width * 2)));
-            // The title bar sits inside the border ring, below R2 and between R4 and R6, so it
-            // never overlaps a resize zone.
-            R5 = new Rectangle(new Point(c.X + R4.Width, c.Y + R1.Height), new Size(R2.Width, TopBorderThickness)); // Title Bar
-            R6 = new Rectangle(new Point(c.X + R4.Width + R5.Width, c.Y + R1.Height), new Size(R3.Width, R4.Height));
+            leftEdge = new Rectangle(new Point(client.X, client.Y + topLeftCorner.Height), new Size(topLeftCorner.Width, client.Height - (topLeftCorner.Width * 2)));
+            // The title bar sits inside the border ring, below topEdge and between leftEdge and
+            // rightEdge, so it never overlaps a resize zone.
+            titleBar = new Rectangle(new Point(client.X + leftEdge.Width, client.Y + topLeftCorner.Height), new Size(topEdge.Width, TopBorderThickness)); // Title Bar
+            rightEdge = new Rectangle(new Point(client.X + leftEdge.Width + titleBar.Width, client.Y + topLeftCorner.Height), new Size(topRightCorner.Width, leftEdge.Height));
 
-            R7 = new Rectangle(new Point(c.X, c.Y + R1.Height + R4.Height), new Size(ResizeBorderThickness, ResizeBorderThickness));
-            R8 = new Rectangle(new Point(c.X + R7.Width, c.Y + R1.Height + R4.Height), new Size(c.Width - (R7.Width * 2), R7.Height));
-            R9 = new Rectangle(new Point(c.X + R7.Width + R8.Width, c.Y + R1.Height + R4.Height), new Size(ResizeBorderThickness, ResizeBorderThickness));
+            bottomLeftCorner = new Rectangle(new Point(client.X, client.Y + topLeftCorner.Height + leftEdge.Height), new Size(ResizeBorderThickness, ResizeBorderThickness));
+            bottomEdge = new Rectangle(new Point(client.X + bottomLeftCorner.Width, client.Y + topLeftCorner.Height + leftEdge.Height), new Size(client.Width - (bottomLeftCorner.Width * 2), bottomLeftCorner.Height));
+            bottomRightCorner = new Rectangle(new Point(client.X + bottomLeftCorner.Width + bottomEdge.Width, client.Y + topLeftCorner.Height + leftEdge.Height), new Size(ResizeBorderThickness, ResizeBorderThickness));
         }
 
         public bool MouseMove(MouseEventArgs e, Point mousePosition)
         {
             bool handled = false;
-            RESIZEDESTINATION = ParentForm.PointToScreen(new Point(e.X, e.Y));
-            R0 = ParentForm.Bounds;
+            resizeDestination = ParentForm.PointToScreen(new Point(e.X, e.Y));
+            formBounds = ParentForm.Bounds;
             if (ParentForm.Capture)
             {
-                if (ISMOVING)
+                if (isMoving)
                 {
                     handled = true;
-                    // MOUSEPOS holds the grab point in client coordinates, so subtracting it keeps
+                    // clientMousePos holds the grab point in client coordinates, so subtracting it keeps
                     // that point under the cursor. This relies on the client origin matching the
                     // window origin, which holds for a borderless form.
-                    ParentForm.Location = new Point(mousePosition.X - MOUSEPOS.X, mousePosition.Y - MOUSEPOS.Y);
+                    ParentForm.Location = new Point(mousePosition.X - clientMousePos.X, mousePosition.Y - clientMousePos.Y);
                 }
-                else if (ISRESIZING)
+                else if (isResizing)
                 {
                     handled = true;
                     // Left and top edges move the origin by the delta and shrink the size by the
                     // same amount, so the opposite edge stays put.
-                    Point p = new Point(RESIZEDESTINATION.X - RESIZESTART.X, RESIZEDESTINATION.Y - RESIZESTART.Y);
-                    if (ISRESIZINGTOPLEFT)
+                    Point delta = new Point(resizeDestination.X - resizeStart.X, resizeDestination.Y - resizeStart.Y);
+                    if (isResizingTopLeft)
                     {
-                        ParentForm.Bounds = new Rectangle(R0.X + p.X, R0.Y + p.Y, R0.Width - p.X, R0.Height - p.Y);
+                        ParentForm.Bounds = new Rectangle(formBounds.X + delta.X, formBounds.Y + delta.Y, formBounds.Width - delta.X, formBounds.Height - delta.Y);
                     }
-                    else if (ISRESIZINGTOP)
+                    else if (isResizingTop)
                     {
-                        ParentForm.Bounds = new Rectangle(R0.X, R0.Y + p.Y, R0.Width, R0.Height - p.Y);
+                        ParentForm.Bounds = new Rectangle(formBounds.X, formBounds.Y + delta.Y, formBounds.Width, formBounds.Height - delta.Y);
                     }
-                    else if (ISRESIZINGTOPRIGHT)
+                    else if (isResizingTopRight)
                     {
-                        ParentForm.Bounds = new Rectangle(R0.X, R0.Y + p.Y, R0.Width + p.X, R0.Height - p.Y);
+                        ParentForm.Bounds = new Rectangle(formBounds.X, formBounds.Y + delta.Y, formBounds.Width + delta.X, formBounds.Height - delta.Y);
                     }
-                    else if (ISRESIZINGLEFT)
+                    else if (isResizingLeft)
                     {
-                        ParentForm.Bounds = new Rectangle(R0.X + p.X, R0.Y, R0.Width - p.X, R0.Height);
+                        ParentForm.Bounds = new Rectangle(formBounds.X + delta.X, formBounds.Y, formBounds.Width - delta.X, formBounds.Height);
                     }
-                    else if (ISRESIZINGRIGHT)
+                    else if (isResizingRight)
                     {
-                        ParentForm.Bounds = new Rectangle(R0.X, R0.Y, R0.Width + p.X, R0.Height);
+                        ParentForm.Bounds = new Rectangle(formBounds.X, formBounds.Y, formBounds.Width + delta.X, formBounds.Height);
                     }
-                    else if (ISRESIZINGBOTTOMLEFT)
+                    else if (isResizingBottomLeft)
                     {
-                        ParentForm.Bounds = new Rectangle(R0.X + p.X, R0.Y, R0.Width - p.X, R0.Height + p.Y);
+                        ParentForm.Bounds = new Rectangle(formBounds.X + delta.X, formBounds.Y, formBounds.Width - delta.X, formBounds.Height + delta.Y);
                     }
-                    else if (ISRESIZINGBOTTOM)
+                    else if (isResizingBottom)
                     {
-                        ParentForm.Bounds = new Rectangle(R0.X, R0.Y, R0.Width, R0.Height + p.Y);
+                        ParentForm.Bounds = new Rectangle(formBounds.X, formBounds.Y, formBounds.Width, formBounds.Height + delta.Y);
                     }
-                    else if (ISRESIZINGBOTTOMRIGHT)
+                    else if (isResizingBottomRight)
                     {
-                        ParentForm.Bounds = new Rectangle(R0.X, R0.Y, R0.Width + p.X, R0.Height + p.Y);
+                        ParentForm.Bounds = new Rectangle(formBounds.X, formBounds.Y, formBounds.Width + delta.X, formBounds.Height + delta.Y);
                     }
-                    // R0 is reread from the form on each move, so the delta has to be per event;
+                    // formBounds is reread from the form on each move, so the delta has to be per event;
                     // otherwise the total drag would be applied again every time. A start of 100
                     // and a move to 105 widens by 5, and 105 becomes the next start.
-                    RESIZESTART = RESIZEDESTINATION;
+                    resizeStart = resizeDestination;
                 }
             }
             else if (!e.Button.HasFlag(MouseButtons.Left))
             {
-                // MOUSEPOS is only refreshed while hovering with no capture, and MouseDown
+                // clientMousePos is only refreshed while hovering with no capture, and MouseDown
                 // hit-tests this last hover position rather than the click point.
-                MOUSEPOS = ParentForm.PointToClient(mousePosition);
+                clientMousePos = ParentForm.PointToClient(mousePosition);
                 handled = true;
                 Cursor outCursor = ParentForm.Cursor;
-                if (R1.Contains(MOUSEPOS))
+                if (topLeftCorner.Contains(clientMousePos))
                 {
                     outCursor = Cursors.SizeNWSE;
                 }
-                else if (R2.Contains(MOUSEPOS))
+                else if (topEdge.Contains(clientMousePos))
                 {
                     outCursor = Cursors.SizeNS;
                 }
-                else if (R3.Contains(MOUSEPOS))
+                else if (topRightCorner.Contains(clientMousePos))
                 {
                     outCursor = Cursors.SizeNESW;
                 }
-                else if (R4.Contains(MOUSEPOS))
+                else if (leftEdge.Contains(clientMousePos))
                 {
                     outCursor = Cursors.SizeWE;
                 }
-                else if (R6.Contains(MOUSEPOS))
+                else if (rightEdge.Contains(clientMousePos))
                 {
                     outCursor = Cursors.SizeWE;
                 }
-                else if (R7.Contains(MOUSEPOS))
+                else if (bottomLeftCorner.Contains(clientMousePos))
                 {
                     outCursor = Cursors.SizeNESW;
                 }
-                else if (R8.Contains(MOUSEPOS))
+                else if (bottomEdge.Contains(clientMousePos))
                 {
                     outCursor = Cursors.SizeNS;
                 }
-                else if (R9.Contains(MOUSEPOS))
+                else if (bottomRightCorner.Contains(clientMousePos))
                 {
                     outCursor = Cursors.SizeNWSE;
                 }
-                else if (R5.Contains(MOUSEPOS))
+                else if (titleBar.Contains(clientMousePos))
                 {
                     outCursor = Cursors.Default;
                 }
@@ -240,10 +241,10 @@ namespace MindTexPro
                     }
 
                     // Reset resize and move flags
-                    ISMOVING = ISRESIZING = ISRESIZINGTOPLEFT = ISRESIZINGTOP = ISRESIZINGTOPRIGHT = ISRESIZINGLEFT = ISRESIZINGRIGHT = ISRESIZINGBOTTOMLEFT = ISRESIZINGBOTTOM = ISRESIZINGBOTTOMRIGHT = false;
+                    isMoving = isResizing = isResizingTopLeft = isResizingTop = isResizingTopRight = isResizingLeft = isResizingRight = isResizingBottomLeft = isResizingBottom = isResizingBottomRight = false;
 
                     // Title Bar
-                    if (R5.Contains(MOUSEPOS))
+                    if (titleBar.Contains(clientMousePos))
                     {
                         handled = true;
                         if (isDoubleClick)
@@ -254,8 +255,8 @@ namespace MindTexPro
                         {
                             if (ParentForm.WindowState != FormWindowState.Maximized)
                             {
-                                ISMOVING = true;
-                                MOUSEPOS = ParentForm.PointToClient(mousePosition);
+                                isMoving = true;
+                                clientMousePos = ParentForm.PointToClient(mousePosition);
                             }
                         }
                     }
@@ -264,50 +265,50 @@ namespace MindTexPro
                         if (ParentForm.WindowState != FormWindowState.Maximized)
                         {
                             // Resize Border (TL)
-                            if (R1.Contains(MOUSEPOS))
+                            if (topLeftCorner.Contains(clientMousePos))
                             {
-                                handled = ISRESIZING = ISRESIZINGTOPLEFT = true;
+                                handled = isResizing = isResizingTopLeft = true;
                             }
                             // Resize Border (T)
-                            else if (R2.Contains(MOUSEPOS))
+                            else if (topEdge.Contains(clientMousePos))
                             {
-                                handled = ISRESIZING = ISRESIZINGTOP = true;
+                                handled = isResizing = isResizingTop = true;
                             }
                             // Resize Border (TR)
-                            else if (R3.Contains(MOUSEPOS))
+                            else if (topRightCorner.Contains(clientMousePos))
                             {
-                                handled = ISRESIZING = ISRESIZINGTOPRIGHT = true;
+                                handled = isResizing = isResizingTopRight = true;
                             }
                             // Resize Border (L)
-                            else if (R4.Contains(MOUSEPOS))
+                            else if (leftEdge.Contains(clientMousePos))
                             {
-                                handled = ISRESIZING = ISRESIZINGLEFT = true;
+                                handled = isResizing = isResizingLeft = true;
                             }
                             // Resize Border (R)
-                            else if (R6.Contains(MOUSEPOS))
+                            else if (rightEdge.Contains(clientMousePos))
                             {
-                                handled = ISRESIZING = ISRESIZINGRIGHT = true;
+                                handled = isResizing = isResizingRight = true;
                             }
                             // Resize Border (BL)
-                            else if (R7.Contains(MOUSEPOS))
+                            else if (bottomLeftCorner.Contains(clientMousePos))
                             {
-                                handled = ISRESIZING = ISRESIZINGBOTTOMLEFT = true;
+                                handled = isResizing = isResizingBottomLeft = true;
                             }
                             // Resize Border (B)
-                            else if (R8.Contains(MOUSEPOS))
+                            else if (bottomEdge.Contains(clientMousePos))
                             {
-                                handled = ISRESIZING = ISRESIZINGBOTTOM = true;
+                                handled = isResizing = isResizingBottom = true;
                             }
                             // Resize Border (BR)
-                            else if (R9.Contains(MOUSEPOS))
+                            else if (bottomRightCorner.Contains(clientMousePos))
                             {
-                                handled = ISRESIZING = ISRESIZINGBOTTOMRIGHT = true;
+                                handled = isResizing = isResizingBottomRight = true;
                             }
                         }
                     }
-                    if (ISRESIZING)
+                    if (isResizing)
                     {
-                        RESIZESTART = mousePosition;
+                        resizeStart = mousePosition;
                     }
                     break;
             }

@@ -133,7 +133,7 @@ namespace MindTexPro
                     GL.Enable(EnableCap.DepthTest);
                     GL.LoadIdentity();
 
-                    mtProject.cameraDistance = (float)Math.Min(cameraMaxDist, Math.Max(cameraMinDist, mtProject.cameraDistance));
+                    mtProject.cameraDistance = Math.Min(cameraMaxDist, Math.Max(cameraMinDist, mtProject.cameraDistance));
                     // Moves the camera and its target sideways together, so the model sits
                     // off-centre while the panel is open. Scaling by distance keeps the on-screen
                     // shift steady: aspect 1.78, lerp 0, distance 3.5 gives -1.12*1.78*0.5 = -1.0.
@@ -240,7 +240,7 @@ namespace MindTexPro
 
                 // Must match the camera setup of the 3D pass exactly, or the lines will not
                 // overlay the shaded model.
-                mtProject.cameraDistance = (float)Math.Min(cameraMaxDist, Math.Max(cameraMinDist, mtProject.cameraDistance));
+                mtProject.cameraDistance = Math.Min(cameraMaxDist, Math.Max(cameraMinDist, mtProject.cameraDistance));
                 float panOffsetZ = (float)(-1.12f * appInst.Width / appInst.Height * (1.0 - appInst.workPanelGUI.workPanelOffsetLerp)) * (mtProject.cameraDistance / cameraMaxDist);
                 float toRadians = (float)(Math.PI / 180.0);
                 Vector3 cameraPos = new Vector3(panOffsetZ, 0f, mtProject.cameraDistance);
@@ -283,14 +283,14 @@ namespace MindTexPro
                 // 2D zoom is multiplicative: each notch at sensitivity 1 scales by 1.125 or 0.875,
                 // clamped to 1/16..8.
                 mtProject.zoom2DView *= 1.0f + Math.Sign(delta) * camZoom2DSpeed;
-                mtProject.zoom2DView = (float)Math.Min(maxZoom2D, Math.Max(minZoom2D, mtProject.zoom2DView));
+                mtProject.zoom2DView = Math.Min(maxZoom2D, Math.Max(minZoom2D, mtProject.zoom2DView));
             }
             else
             {
                 // 3D zoom moves the camera 0.2 units per notch, clamped between cameraMinDist and
                 // 7.
-                mtProject.cameraDistance -= (float)Math.Sign(delta) * camZoom3DSpeed;
-                mtProject.cameraDistance = (float)Math.Min(cameraMaxDist, Math.Max(cameraMinDist, mtProject.cameraDistance));
+                mtProject.cameraDistance -= Math.Sign(delta) * camZoom3DSpeed;
+                mtProject.cameraDistance = Math.Min(cameraMaxDist, Math.Max(cameraMinDist, mtProject.cameraDistance));
             }
         }
 
@@ -319,7 +319,7 @@ namespace MindTexPro
                         mtProject.cameraAngleX -= (cursorClickPos.Y - Cursor.Position.Y) * camRotationSpeed;
                         // Pitch stays within ±89 degrees so the view direction never lines up with
                         // the Y up vector given to LookAt.
-                        mtProject.cameraAngleX = (float)Math.Min(89f, Math.Max(-89f, mtProject.cameraAngleX));
+                        mtProject.cameraAngleX = Math.Min(89f, Math.Max(-89f, mtProject.cameraAngleX));
                     }
                     // Under Mono, setting the position queues another move even when the cursor
                     // is already there, so each move would queue the next and the release would
@@ -332,7 +332,7 @@ namespace MindTexPro
                     // At sensitivity 1 this pans 0.00075 units per pixel. Y is negated because
                     // screen y grows downward.
                     float diffX = (cursorClickPos.X - Cursor.Position.X) * camRotationSpeed * 0.01f;
-                    float diffY = -(float)(cursorClickPos.Y - Cursor.Position.Y) * camRotationSpeed * 0.01f;
+                    float diffY = -(cursorClickPos.Y - Cursor.Position.Y) * camRotationSpeed * 0.01f;
                     IncPan(diffX, diffY);
                     if (Cursor.Position != cursorClickPos) Cursor.Position = cursorClickPos;
                     return true;
@@ -345,12 +345,12 @@ namespace MindTexPro
                         // The drag is scaled by tiling so the texture moves about as fast as it
                         // appears. Subtracting the floor wraps the offset into [0,1): 1.3 becomes
                         // 0.3 and -0.2 becomes 0.8.
-                        double fUV = MTProject.active.textureUOffset.value + (cursorClickPos.X - Cursor.Position.X) * scale * MTProject.active.textureUScaling.value;
-                        fUV = fUV - Math.Floor(fUV);
-                        MTProject.active.textureUOffset.value = fUV;
-                        fUV = MTProject.active.textureVOffset.value + (cursorClickPos.Y - Cursor.Position.Y) * scale * MTProject.active.textureVScaling.value;
-                        fUV = fUV - Math.Floor(fUV);
-                        MTProject.active.textureVOffset.value = fUV;
+                        double uvOffset = MTProject.active.textureUOffset.value + (cursorClickPos.X - Cursor.Position.X) * scale * MTProject.active.textureUScaling.value;
+                        uvOffset = uvOffset - Math.Floor(uvOffset);
+                        MTProject.active.textureUOffset.value = uvOffset;
+                        uvOffset = MTProject.active.textureVOffset.value + (cursorClickPos.Y - Cursor.Position.Y) * scale * MTProject.active.textureVScaling.value;
+                        uvOffset = uvOffset - Math.Floor(uvOffset);
+                        MTProject.active.textureVOffset.value = uvOffset;
                         MindTexWindow.main.workPanelGUI.forceUvTilingLabelUpdate();
                     }
                     else
@@ -358,8 +358,8 @@ namespace MindTexPro
                         mtProject.lightAngleY -= (cursorClickPos.X - Cursor.Position.X) * camRotationSpeed;
                         mtProject.lightAngleX -= (cursorClickPos.Y - Cursor.Position.Y) * camRotationSpeed;
                         // Light yaw is kept within ±100 degrees and light pitch within ±75.
-                        mtProject.lightAngleY = (float)Math.Min(100f, Math.Max(-100f, mtProject.lightAngleY));
-                        mtProject.lightAngleX = (float)Math.Min(75f, Math.Max(-75f, mtProject.lightAngleX));
+                        mtProject.lightAngleY = Math.Min(100f, Math.Max(-100f, mtProject.lightAngleY));
+                        mtProject.lightAngleX = Math.Min(75f, Math.Max(-75f, mtProject.lightAngleX));
                     }
                     if (Cursor.Position != cursorClickPos) Cursor.Position = cursorClickPos;
                     return true;
