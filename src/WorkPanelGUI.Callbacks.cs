@@ -206,28 +206,28 @@ namespace MindTexPro
         {
             if (anyImageClipboardData())
             {
-                ContextMenuStrip addBlendLayerContextMenu = new ContextMenuStrip();
-                addBlendLayerContextMenu.MouseWheel += (object o, MouseEventArgs mea) => {
-                    addBlendLayerContextMenu.Close();
+                ContextMenuStrip skyboxFaceContextMenu = new ContextMenuStrip();
+                skyboxFaceContextMenu.MouseWheel += (object o, MouseEventArgs mea) => {
+                    skyboxFaceContextMenu.Close();
                 };
-                addBlendLayerContextMenu.Font = contextMenuLabelFont;
-                addBlendLayerContextMenu.ShowImageMargin = true;
-                addBlendLayerContextMenu.Items.Add("Change Skybox " + faceNameStr + " Face from File", null, (object o, EventArgs ea) =>
+                skyboxFaceContextMenu.Font = contextMenuLabelFont;
+                skyboxFaceContextMenu.ShowImageMargin = true;
+                skyboxFaceContextMenu.Items.Add("Change Skybox " + faceNameStr + " Face from File", null, (object o, EventArgs ea) =>
                 {
                     openNewSkyboxFaceFileCallback("Change Skybox " + faceNameStr + " Face", faceToChange);
                 });
-                addBlendLayerContextMenu.Items[addBlendLayerContextMenu.Items.Count - 1].Image = MindTexPro.Properties.Resources.fileContextIco;
-                addBlendLayerContextMenu.Items[addBlendLayerContextMenu.Items.Count - 1].BackgroundImage = MindTexPro.Properties.Resources.contextMenuBgFill;
-                addBlendLayerContextMenu.Items.Add("Change Skybox " + faceNameStr + " Face via Paste", null, (object o, EventArgs ea) =>
+                skyboxFaceContextMenu.Items[skyboxFaceContextMenu.Items.Count - 1].Image = MindTexPro.Properties.Resources.fileContextIco;
+                skyboxFaceContextMenu.Items[skyboxFaceContextMenu.Items.Count - 1].BackgroundImage = MindTexPro.Properties.Resources.contextMenuBgFill;
+                skyboxFaceContextMenu.Items.Add("Change Skybox " + faceNameStr + " Face via Paste", null, (object o, EventArgs ea) =>
                 {
                     pasteNewSkyboxFaceCallback(faceToChange);
                 });
-                addBlendLayerContextMenu.Items[addBlendLayerContextMenu.Items.Count - 1].Image = MindTexPro.Properties.Resources.clipboardContextIco;
-                addBlendLayerContextMenu.Items[addBlendLayerContextMenu.Items.Count - 1].BackgroundImage = MindTexPro.Properties.Resources.contextMenuBgFill;
-                addBlendLayerContextMenu.ForeColor = System.Drawing.Color.FromArgb(255, 150, 150, 150);
-                addBlendLayerContextMenu.BackColor = System.Drawing.Color.FromArgb(255, 18, 18, 18);
-                addBlendLayerContextMenu.Show(System.Windows.Forms.Cursor.Position.X - addBlendLayerContextMenu.Width / 4, System.Windows.Forms.Cursor.Position.Y);
-                addBlendLayerContextMenu.Focus();
+                skyboxFaceContextMenu.Items[skyboxFaceContextMenu.Items.Count - 1].Image = MindTexPro.Properties.Resources.clipboardContextIco;
+                skyboxFaceContextMenu.Items[skyboxFaceContextMenu.Items.Count - 1].BackgroundImage = MindTexPro.Properties.Resources.contextMenuBgFill;
+                skyboxFaceContextMenu.ForeColor = System.Drawing.Color.FromArgb(255, 150, 150, 150);
+                skyboxFaceContextMenu.BackColor = System.Drawing.Color.FromArgb(255, 18, 18, 18);
+                skyboxFaceContextMenu.Show(System.Windows.Forms.Cursor.Position.X - skyboxFaceContextMenu.Width / 4, System.Windows.Forms.Cursor.Position.Y);
+                skyboxFaceContextMenu.Focus();
                 return;
             }
             openNewSkyboxFaceFileCallback("Change Skybox " + faceNameStr + " Face", faceToChange);

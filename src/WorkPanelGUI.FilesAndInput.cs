@@ -127,7 +127,7 @@ namespace MindTexPro
             dlg.Title = "Export Display Model";
             dlg.OverwritePrompt = true;
             Assimp.ExportFormatDescription[] formats = GLGeometryManager.aiContext.GetSupportedExportFormats();
-            bool supported;
+            bool saved;
             string exportFormats = "";
             for (int i = 0; i < 2; i++)
             {
@@ -140,10 +140,10 @@ namespace MindTexPro
             DialogResult result = dlg.ShowDialog();
             if (result.HasFlag(DialogResult.OK))
             {
-                supported = GLGeometryManager.SaveToFile(MTProject.active.displayModelName, dlg.FileName);
+                saved = GLGeometryManager.SaveToFile(MTProject.active.displayModelName, dlg.FileName);
 
                 // The filter choice is kept only when the export succeeded.
-                if (supported)
+                if (saved)
                     lastModelExportFormatFilterIndex = dlg.FilterIndex;
                 MindTexWindow.main.Render(false);
             }
@@ -638,7 +638,7 @@ namespace MindTexPro
                     });
                     // Replace is offered only when projectBaseType is not the enum's zero value.
                     // It passes false, so the project's settings are kept.
-                    if (MTProject.active.projectBaseType != 0)
+                    if (MTProject.active.projectBaseType != MapType.Custom)
                     {
                         dragDropContextMenu.Items.Add(new ToolStripSeparator());
                         dragDropContextMenu.Items.Add("Replace " + MTProject.active.projectBaseTypeStr + " Base Image", null, (object o, EventArgs ea) =>

@@ -351,9 +351,9 @@ namespace MindTexPro
             dividerImageColor.idleColor = Color.FromArgb(40, 40, 40);
             // A darker copy, twice the height and flipped horizontally, drawn along the bottom
             // edge of browsePanel.
-            GLGuiControl dividerHref = workPanel.AddChild(new GLGuiImage(icon, new Point(browsePanel.bounds.X + 4, browsePanel.bounds.Bottom), new Size(browsePanel.bounds.Width, icon.Height * 2), GLGuiAnchor.Left | GLGuiAnchor.Bottom | GLGuiAnchor.HResizeConstant, dividerImageColor, true, false));
-            dividerHref.flipXOnDraw = true;
-            dividerHref.dontDeleteGlHandle = true;
+            GLGuiControl bottomDivider = workPanel.AddChild(new GLGuiImage(icon, new Point(browsePanel.bounds.X + 4, browsePanel.bounds.Bottom), new Size(browsePanel.bounds.Width, icon.Height * 2), GLGuiAnchor.Left | GLGuiAnchor.Bottom | GLGuiAnchor.HResizeConstant, dividerImageColor, true, false));
+            bottomDivider.flipXOnDraw = true;
+            bottomDivider.dontDeleteGlHandle = true;
 
             // utilize a callback to disable mapExportSettingsPanel visibility on value select
             GLGuiSingleSelect.guiSingleSelectCallback ssCallback = new GLGuiSingleSelect.guiSingleSelectCallback((string sel, GLGuiSingleSelect ss) => { mapExportSettingsPanel.visible = false; });
@@ -521,7 +521,7 @@ namespace MindTexPro
             // Clipboard contents are checked once, when the panel is built. The result sets the
             // starting visibility of the three paste buttons. It also picks which of the two
             // stored Y positions the "Or..." label and the empty project button start at.
-            bool hasByteClip = anyImageClipboardData();
+            bool hasClipboardImage = anyImageClipboardData();
 
             #region Open Base Image Panel
 
@@ -576,7 +576,7 @@ namespace MindTexPro
             control = openBaseImagePanel.AddChild(pasteDiffBtn = new GLGuiButton(icon, new GLGuiControl.guiCallback(() => { pasteNewProjCallback(MapType.Diffuse, true); }), new Point(control.placementPos.X, control.bounds.Bottom + 35), new Size(icon.Width / 2, icon.Height / 2), GLGuiAnchor.Left | GLGuiAnchor.Right | GLGuiAnchor.Top, GLGuiColorDesc.DefaultButton, 20, true, true));
             control.AddChild(tmpLabel = new GLGuiLabel(statusLabelFont, new Point(control.placementPos.X + control.originalSize.Width / 2 - 150, control.bounds.Y + control.bounds.Height + 4), new Size(300, 20), GLGuiAnchor.Left | GLGuiAnchor.Top, GLGuiColorDesc.DefaultImage, true));
             tmpLabel.SetString("Paste Diffuse", new Point(0, 0), true);
-            control.visible = hasByteClip;
+            control.visible = hasClipboardImage;
             control.visibleTest = new GLGuiControl.visibleTestFn(() => { return MindTexWindow.main.hasValidLicenseKeyOrIsOnTrial; });
             // load height base image from file button
             icon = Properties.Resources.heightFromFileIcon;
@@ -589,7 +589,7 @@ namespace MindTexPro
             control = openBaseImagePanel.AddChild(pasteHeightBtn = new GLGuiButton(icon, new GLGuiControl.guiCallback(() => { pasteNewProjCallback(MapType.Height, true); }), new Point(control.placementPos.X, control.bounds.Bottom + 35), new Size(icon.Width / 2, icon.Height / 2), GLGuiAnchor.Left | GLGuiAnchor.Right | GLGuiAnchor.Top, GLGuiColorDesc.DefaultButton, 20, true, true));
             control.AddChild(tmpLabel = new GLGuiLabel(statusLabelFont, new Point(control.placementPos.X + control.originalSize.Width / 2 - 150, control.bounds.Y + control.bounds.Height + 4), new Size(300, 20), GLGuiAnchor.Left | GLGuiAnchor.Top, GLGuiColorDesc.DefaultImage, true));
             tmpLabel.SetString("Paste Height", new Point(0, 0), true);
-            control.visible = hasByteClip;
+            control.visible = hasClipboardImage;
             control.visibleTest = new GLGuiControl.visibleTestFn(() => { return MindTexWindow.main.hasValidLicenseKeyOrIsOnTrial; });
             // load normal base image from file button
             icon = Properties.Resources.normFromFileIcon;
@@ -605,12 +605,12 @@ namespace MindTexPro
             control = openBaseImagePanel.AddChild(pasteNormBtn = new GLGuiButton(icon, new GLGuiControl.guiCallback(() => { pasteNewProjCallback(MapType.Normal, true); }), new Point(control.placementPos.X, control.bounds.Bottom + 35), new Size(icon.Width / 2, icon.Height / 2), GLGuiAnchor.Left | GLGuiAnchor.Right | GLGuiAnchor.Top, GLGuiColorDesc.DefaultButton, 20, true, true));
             control.AddChild(tmpLabel = new GLGuiLabel(statusLabelFont, new Point(control.placementPos.X + control.originalSize.Width / 2 - 150, control.bounds.Y + control.bounds.Height + 4), new Size(300, 20), GLGuiAnchor.Left | GLGuiAnchor.Top, GLGuiColorDesc.DefaultImage, true));
             tmpLabel.SetString("Paste Normal", new Point(0, 0), true);
-            control.visible = hasByteClip;
+            control.visible = hasClipboardImage;
             control.visibleTest = new GLGuiControl.visibleTestFn(() => { return MindTexWindow.main.hasValidLicenseKeyOrIsOnTrial; });
             // label 1 (: "OR")
 			orLabelYPos0 = control.bounds.Bottom + 55;
 			orLabelYPos1 = openButtonsBottom + 55;
-			control = openBaseImagePanel.AddChild(openBaseImagePanelOrLabel = new GLGuiLabel(menuLabelFont, new Point(openBaseImagePanel.bounds.Width / 2 - 150 + 20, (hasByteClip ? orLabelYPos0 : orLabelYPos1)), new Size(300, 20), GLGuiAnchor.Left | GLGuiAnchor.Right | GLGuiAnchor.Top, GLGuiColorDesc.DefaultButton, true));
+			control = openBaseImagePanel.AddChild(openBaseImagePanelOrLabel = new GLGuiLabel(menuLabelFont, new Point(openBaseImagePanel.bounds.Width / 2 - 150 + 20, (hasClipboardImage ? orLabelYPos0 : orLabelYPos1)), new Size(300, 20), GLGuiAnchor.Left | GLGuiAnchor.Right | GLGuiAnchor.Top, GLGuiColorDesc.DefaultButton, true));
             openBaseImagePanelOrLabel.SetString("Or...", new Point(0, 0), true);
             control.visibleTest = new GLGuiControl.visibleTestFn(() => { return MindTexWindow.main.hasValidLicenseKeyOrIsOnTrial; });
 			// The empty project button sits 25 below the "Or..." label for either layout. The
@@ -619,7 +619,7 @@ namespace MindTexPro
 			blankProjYPos1 = orLabelYPos1 + control.bounds.Height + 25;
 			// create a blank image (A build without generation button)
 			icon = Properties.Resources.fileIconLarge;
-            control = openBaseImagePanel.AddChild(blankProjBtn = new GLGuiButton(icon, new GLGuiControl.guiCallback(() => { createEmptyProj(true); }), new Point(openBaseImagePanel.bounds.X + openBaseImagePanel.originalSize.Width / 2 - icon.Width / 2 + 20, hasByteClip ? blankProjYPos0 : blankProjYPos1), new Size(icon.Width / 2, icon.Height / 2), GLGuiAnchor.Left | GLGuiAnchor.Right | GLGuiAnchor.Top, GLGuiColorDesc.DefaultButton, 20, true, true));
+            control = openBaseImagePanel.AddChild(blankProjBtn = new GLGuiButton(icon, new GLGuiControl.guiCallback(() => { createEmptyProj(true); }), new Point(openBaseImagePanel.bounds.X + openBaseImagePanel.originalSize.Width / 2 - icon.Width / 2 + 20, hasClipboardImage ? blankProjYPos0 : blankProjYPos1), new Size(icon.Width / 2, icon.Height / 2), GLGuiAnchor.Left | GLGuiAnchor.Right | GLGuiAnchor.Top, GLGuiColorDesc.DefaultButton, 20, true, true));
             control.AddChild(tmpLabel = new GLGuiLabel(statusLabelFont, new Point(control.placementPos.X + control.originalSize.Width / 2 - 150, control.bounds.Y + control.bounds.Height + 4), new Size(300, 35), GLGuiAnchor.Left | GLGuiAnchor.Top, GLGuiColorDesc.DefaultImage, true));
             tmpLabel.SetString("  Empty Project\n(No Generation)", new Point(0, 0), true);
             control.visibleTest = new GLGuiControl.visibleTestFn(() => { return MindTexWindow.main.hasValidLicenseKeyOrIsOnTrial; });
