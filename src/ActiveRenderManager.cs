@@ -12,20 +12,20 @@ namespace MindTexPro
 
 		public List<activeRenderProcess> activeRenderProcessList = new List<activeRenderProcess>();
 
-		public Stopwatch sw = new Stopwatch();
+		public Stopwatch stopwatch = new Stopwatch();
 		public double lastMs;
 
 		public bool enabled { get { return activeRenderProcessList.Count > 0; } }
 
 		public ActiveRenderManager()
 		{
-			sw.Start();
-			lastMs = sw.ElapsedMilliseconds;
+			stopwatch.Start();
+			lastMs = stopwatch.ElapsedMilliseconds;
 		}
 
 		public void ActiveRenderUpdate()
 		{
-			double dt = sw.ElapsedMilliseconds - lastMs;
+			double dt = stopwatch.ElapsedMilliseconds - lastMs;
 			dt /= 1000;
 
 			if (activeRenderProcessList.Count == 0) { return; }

@@ -224,7 +224,7 @@ namespace MindTexPro
         public double lastTaskElapsedTime = 0;
 
 
-        Stopwatch sw = new Stopwatch();
+        Stopwatch stopwatch = new Stopwatch();
         double progressVal = 0;
         bool isProcessing = false;
         GLGuiLabel progressLabel;
@@ -259,7 +259,7 @@ namespace MindTexPro
         {
             MindTexWindow.main.Text = MindTexWindow.main.GetWindowTextBase() + " -  "
                 + MindTexWindow.main.workPanelGUI.statusLabel.text + ".....0%";
-            sw.Restart();
+            stopwatch.Restart();
             // The spin callback is registered only when not already processing. Calling this again
             // restarts the timer and progress without adding a second entry.
             if (!isProcessing)
@@ -281,9 +281,9 @@ namespace MindTexPro
             isProcessing = false;
             progressVal = 0;
 
-            sw.Stop();
+            stopwatch.Stop();
             // This is the milliseconds of the last task, measured from the latest StartProcessing.
-            lastTaskElapsedTime = sw.ElapsedMilliseconds;
+            lastTaskElapsedTime = stopwatch.ElapsedMilliseconds;
         }
 
         public GLGuiProgressIndicator(Bitmap spinnerBmp, Font progressFont, Point placementPos, GLGuiAnchor anchor, GLGuiColorDesc colorDesc, bool visible = true)

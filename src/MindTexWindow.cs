@@ -557,7 +557,7 @@ namespace MindTexPro {
         }
 
         public void Render(bool isActiveRender = false) {
-            activeRender.lastMs = activeRender.sw.ElapsedMilliseconds;
+            activeRender.lastMs = activeRender.stopwatch.ElapsedMilliseconds;
             GL.ClearColor(Color.FromArgb(255, 32, 32, 32));
             GL.Clear(ClearBufferMask.ColorBufferBit | ClearBufferMask.DepthBufferBit);
 
