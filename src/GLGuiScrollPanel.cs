@@ -241,7 +241,7 @@ namespace MindTexPro
             //draw scrollbar
             GL.MatrixMode(MatrixMode.Modelview);
             GL.LoadIdentity();
-            GL.Translate(bounds.Right + Math.Floor((double)(scrollBarWidth/2)) - 1, bounds.Y + bounds.Height / 2, 0);
+            GL.Translate(bounds.Right + scrollBarWidth / 2 - 1, bounds.Y + bounds.Height / 2, 0);
             GL.Scale(scrollBarWidth, bounds.Height, 0);
             // The bar colour is fixed and does not come from colorDesc.
             GL.Color4(NetInheritedColor(Color.FromArgb(255, 40, 40, 40)));
