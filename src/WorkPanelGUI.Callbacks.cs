@@ -268,10 +268,15 @@ namespace MindTexPro
                     layerLabelContextMenu.Close();
                 }
             };
-            // The rename is committed on focus loss, or when the menu closes (under Mono the text
-            // box keeps its focus then). The project is flagged as changed only when the text
-            // actually differs from the layer name.
+            // The rename is committed once, on focus loss or when the menu closes (under Mono the
+            // text box keeps its focus then, and loses it only after a later menu item may have
+            // rebuilt the controls without this label). The project is flagged as changed only
+            // when the text actually differs from the layer name.
+            bool renameCommitted = false;
             EventHandler commitRename = (object o, EventArgs ea) => {
+                if (renameCommitted)
+                    return;
+                renameCommitted = true;
                 if (tstb.Text != layer.name)
                 {
                     layer.name = tstb.Text;

@@ -40,13 +40,21 @@ namespace MindTex.Tests
 
         public void Ui(Action step) => Window.Invoke(step);
 
+        /// <summary>The context menus the program shows.</summary>
+        public ToolStripDropDown[] ShownMenus() => Ui(() =>
+        {
+            var windows = (System.Collections.Hashtable)typeof(Control).Assembly.GetType("System.Windows.Forms.Hwnd").GetField("windows", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            var menus = new System.Collections.Generic.List<ToolStripDropDown>();
+            foreach (object hwnd in new System.Collections.ArrayList(windows.Values))
+                if (Control.FromHandle((IntPtr)hwnd.GetType().GetProperty("Handle").GetValue(hwnd)) is ToolStripDropDown menu && menu.Visible && !menus.Contains(menu)) menus.Add(menu);
+            return menus.ToArray();
+        });
+
         /// <summary>Clicks the item of the context menu the program shows; false when none shows it.</summary>
         public bool ClickMenuItem(string text) => Ui(() =>
         {
-            var windows = (System.Collections.Hashtable)typeof(Control).Assembly.GetType("System.Windows.Forms.Hwnd").GetField("windows", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-            foreach (object hwnd in new System.Collections.ArrayList(windows.Values))
+            foreach (ToolStripDropDown menu in ShownMenus())
             {
-                if (!(Control.FromHandle((IntPtr)hwnd.GetType().GetProperty("Handle").GetValue(hwnd)) is ToolStripDropDown menu) || !menu.Visible) continue;
                 foreach (ToolStripItem item in menu.Items)
                 {
                     if (item.Text != text) continue;

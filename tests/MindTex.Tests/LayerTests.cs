@@ -2,12 +2,13 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using MindTexPro;
 using Xunit;
 
 namespace MindTex.Tests
 {
-    /// <summary>User blend layers: added by drop, switched off and on, reordered and removed as their label's callback and menu do.</summary>
+    /// <summary>User blend layers: added by drop, switched off and on, renamed, reordered and removed as their label's callback and menu do.</summary>
     [Collection("window")]
     public class LayerTests
     {
@@ -45,6 +46,34 @@ namespace MindTex.Tests
             // Values exported from the slot import back into it with the layer kept.
             app.Ui(() => { MTMapSlotValues values = diffuse.ExportMapSlotValues(); diffuse.ImportMapSlotValues(ref values); });
             Assert.Same(layer, diffuse.postLayers.Single());
+        }
+
+        [Fact]
+        public void ARenamedLayerMovesAndTheOtherLabelsMenuOpensAfterIt()
+        {
+            MTMapSlot diffuse = MTProject.active.diffuseMapSlot;
+            app.Ui(() => JobTests.Call(gui, "dragDropNewBlendLayerCallback", "first", Solid(Color.Lime), diffuse));
+            app.Ui(() => JobTests.Call(gui, "dragDropNewBlendLayerCallback", "second", Solid(Color.Red), diffuse));
+            MTMapLayer first = diffuse.postLayers[0], second = diffuse.postLayers[1];
+
+            // The user clicks into the label's box, types and presses Enter, which closes the menu.
+            app.Ui(() => SliderOf(second).onLabelClickCallback());
+            app.Ui(() => { ToolStripDropDown menu = app.ShownMenus().Single(); ToolStripTextBox box = menu.Items.OfType<ToolStripTextBox>().Single(); box.Focus(); box.Text = "renamed"; menu.Close(); });
+            Assert.Equal("renamed", second.name);
+            Assert.True(MTProject.active.changedSinceLastSave);
+
+            app.Ui(() => SliderOf(second).onLabelClickCallback());
+            Assert.True(app.ClickMenuItem("Decrease Layer Order"));
+            Assert.Equal(new[] { second, first }, diffuse.postLayers);
+            // Focus moving to the other label's box ends the first box's focus; the window's loop
+            // reports what that throws.
+            var thrown = new List<System.Exception>();
+            System.Threading.ThreadExceptionEventHandler record = (o, e) => thrown.Add(e.Exception);
+            Application.ThreadException += record;
+            app.Ui(() => { SliderOf(first).onLabelClickCallback(); app.ShownMenus().Single().Items.OfType<ToolStripTextBox>().Single().Focus(); app.ShownMenus().Single().Close(); });
+            Application.ThreadException -= record;
+            Assert.Empty(thrown);
+            Assert.Equal("renamed", SliderOf(second).label.text);
         }
 
         [Fact]
