@@ -27,8 +27,9 @@ namespace MindTexPro
             if (MindTexWindow.main.Loaded)
             {
                 // Spins until rendering is disabled; DoEvents keeps the window responsive and lets
-                // the flag be cleared.
-                while (MindTexWindow.main.activeRender.enabled)
+                // the flag be cleared. A message box's loop raises Idle too and can end only once
+                // this returns, so the window being disabled under a box stops the spin.
+                while (MindTexWindow.main.activeRender.enabled && MindTexWindow.main.Enabled)
                 {
                     MindTexWindow.main.activeRender.ActiveRenderUpdate();
                     Application.DoEvents();

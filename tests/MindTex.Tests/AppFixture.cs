@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -69,24 +70,33 @@ namespace MindTex.Tests
         /// <summary>
         /// Runs a step that may show a message box without waiting for it, then answers the box
         /// it shows and returns "caption: text", or null when none comes within the time given.
+        /// Given openMs, the box is read that long and answered with the real pointer, as a user
+        /// does. The step must return once the box is answered.
         /// </summary>
-        public string AnswerMessageBox(Action step, DialogResult answer = DialogResult.OK, int seconds = 30)
+        public string AnswerMessageBox(Action step, DialogResult answer = DialogResult.OK, int seconds = 30, int openMs = 0)
         {
             IAsyncResult running = Window.BeginInvoke(step);
             for (int i = 0; i < seconds * 10; i++)
             {
-                string found = Ui(() =>
+                Form box = Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.GetType().Name == "MessageBoxForm"));
+                if (box != null)
                 {
-                    foreach (Form form in Application.OpenForms)
+                    string found = Ui(() => box.Text + ": " + (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box));
+                    if (openMs > 0)
                     {
-                        if (form.GetType().Name != "MessageBoxForm") continue;
-                        string text = (string)form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-                        form.DialogResult = answer;
-                        return form.Text + ": " + text;
+                        Thread.Sleep(openMs);
+                        System.Drawing.Point at = Ui(() =>
+                        {
+                            Control button = box.Controls.OfType<Button>().First(b => b.Text == answer.ToString());
+                            return button.PointToScreen(new System.Drawing.Point(button.Width / 2, button.Height / 2));
+                        });
+                        System.Diagnostics.Process.Start("xdotool", $"mousemove {at.X} {at.Y} click 1").WaitForExit();
                     }
-                    return null;
-                });
-                if (found != null) { Window.EndInvoke(running); return found; }
+                    else Ui(() => box.DialogResult = answer);
+                    Assert.True(running.AsyncWaitHandle.WaitOne(seconds * 1000), "the step did not return once its box was answered");
+                    Window.EndInvoke(running);
+                    return found;
+                }
                 if (running.IsCompleted) return null;
                 Thread.Sleep(100);
             }

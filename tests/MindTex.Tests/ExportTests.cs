@@ -39,13 +39,16 @@ namespace MindTex.Tests
         }
 
         [Fact]
-        public void AChannelGenerationSyntaxErrorIsReportedAndNothingIsWritten()
+        public void AChannelGenerationSyntaxErrorIsReportedAndSaveAllMapsEndsThere()
         {
-            string file = JobTests.Temp(".png");
+            string dir = JobTests.Temp("-bad");
+            Directory.CreateDirectory(dir);
             app.Ui(() => MTProject.active.mapExportChannelGeneration[2].value = "H.r +; ;");
+            // The box is read for a while before it is answered; the save then returns.
             Assert.Equal("Map Export Error: Failed to save Height map! Map Export Settings > Channel Generation: syntax error.",
-                app.AnswerMessageBox(() => JobTests.Call(gui, "saveMap", MTProject.active.heightMapSlot, file)));
-            Assert.False(File.Exists(file));
+                app.AnswerMessageBox(() => JobTests.Call(gui, "saveAllMapsToLocation", Path.Combine(dir, "rock.png")), DialogResult.OK, 30, 1500));
+            Assert.Equal(new[] { "rock_d.png", "rock_n.png" }, Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(n => n, System.StringComparer.Ordinal));
+            Assert.False(gui.progressIndicator.IsProcessing);
         }
 
         [Fact]
