@@ -77,6 +77,8 @@ namespace MindTexPro
             dropDownContextMenu.ForeColor = Color.FromArgb(0xFF, 150, 150, 150);
             dropDownContextMenu.BackColor = Color.FromArgb(0xFF, 20, 20, 20);
 
+            // Under Mono a closed menu keeps the keyboard focus, so the view takes it back.
+            dropDownContextMenu.Closed += (object o, ToolStripDropDownClosedEventArgs ea) => parentGLControl.Focus();
             dropDownContextMenu.Show(parentGLControl.PointToScreen(new Point(bounds.X, bounds.Bottom)));
             dropDownContextMenu.Focus();
         }
@@ -605,6 +607,7 @@ namespace MindTexPro
             valueTypeContextMenu.ForeColor = Color.FromArgb(0xFF, 150, 150, 150);
             valueTypeContextMenu.BackColor = Color.FromArgb(0xFF, 25, 25, 25);
 
+            valueTypeContextMenu.Closed += (object o, ToolStripDropDownClosedEventArgs ea) => parentGLControl.Focus();
             valueTypeContextMenu.Show(parentGLControl.PointToScreen(new Point(valueLabel.bounds.Location.X - 7, valueLabel.bounds.Location.Y - 7)));
             tstb.Focus();
             tstb.SelectAll();

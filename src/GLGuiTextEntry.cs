@@ -173,6 +173,8 @@ namespace MindTexPro
 			valueTypeContextMenu.ForeColor = System.Drawing.Color.FromArgb(255, 150, 150, 150);
 			valueTypeContextMenu.BackColor = System.Drawing.Color.FromArgb(255, 25, 25, 25);
 
+			// Under Mono a closed menu keeps the keyboard focus, so the view takes it back.
+			valueTypeContextMenu.Closed += (object o, System.Windows.Forms.ToolStripDropDownClosedEventArgs ea) => parentGLControl.Focus();
 			valueTypeContextMenu.Show(parentGLControl.PointToScreen(new System.Drawing.Point(valueLabel.bounds.Location.X - 7, valueLabel.bounds.Location.Y - 7)));
 
 			// The text is set after the handlers are attached, so TextChanged writes the same

@@ -156,6 +156,8 @@ namespace MindTexPro
                 replaceContextMenu.BackColor = System.Drawing.Color.FromArgb(255, 18, 18, 18);
                 // The menu is shifted left by a quarter of its width, so it opens straddling the
                 // cursor.
+                // Under Mono a closed menu keeps the keyboard focus, so the view takes it back.
+                replaceContextMenu.Closed += (object o, ToolStripDropDownClosedEventArgs ea) => MindTexWindow.main.MainGLControl.Focus();
                 replaceContextMenu.Show(System.Windows.Forms.Cursor.Position.X - replaceContextMenu.Size.Width / 4, System.Windows.Forms.Cursor.Position.Y);
                 replaceContextMenu.Focus();
                 return;
@@ -191,6 +193,7 @@ namespace MindTexPro
                 addBlendLayerContextMenu.Items[addBlendLayerContextMenu.Items.Count - 1].BackgroundImage = MindTexPro.Properties.Resources.contextMenuBgFill;
                 addBlendLayerContextMenu.ForeColor = System.Drawing.Color.FromArgb(255, 150, 150, 150);
                 addBlendLayerContextMenu.BackColor = System.Drawing.Color.FromArgb(255, 18, 18, 18);
+                addBlendLayerContextMenu.Closed += (object o, ToolStripDropDownClosedEventArgs ea) => MindTexWindow.main.MainGLControl.Focus();
                 addBlendLayerContextMenu.Show(System.Windows.Forms.Cursor.Position.X - addBlendLayerContextMenu.Width / 4, System.Windows.Forms.Cursor.Position.Y);
                 addBlendLayerContextMenu.Focus();
                 return;
@@ -226,6 +229,7 @@ namespace MindTexPro
                 skyboxFaceContextMenu.Items[skyboxFaceContextMenu.Items.Count - 1].BackgroundImage = MindTexPro.Properties.Resources.contextMenuBgFill;
                 skyboxFaceContextMenu.ForeColor = System.Drawing.Color.FromArgb(255, 150, 150, 150);
                 skyboxFaceContextMenu.BackColor = System.Drawing.Color.FromArgb(255, 18, 18, 18);
+                skyboxFaceContextMenu.Closed += (object o, ToolStripDropDownClosedEventArgs ea) => MindTexWindow.main.MainGLControl.Focus();
                 skyboxFaceContextMenu.Show(System.Windows.Forms.Cursor.Position.X - skyboxFaceContextMenu.Width / 4, System.Windows.Forms.Cursor.Position.Y);
                 skyboxFaceContextMenu.Focus();
                 return;
@@ -288,6 +292,7 @@ namespace MindTexPro
             };
             tstb.LostFocus += commitRename;
             layerLabelContextMenu.Closed += (object o, ToolStripDropDownClosedEventArgs ea) => commitRename(o, ea);
+            layerLabelContextMenu.Closed += (object o, ToolStripDropDownClosedEventArgs ea) => MindTexWindow.main.MainGLControl.Focus();
             layerLabelContextMenu.Items.Add(tstb);
             layerLabelContextMenu.Items.Add(new ToolStripSeparator());
 

@@ -551,6 +551,8 @@ namespace MindTexPro
                     });
                     dragDropContextMenu.ForeColor = Color.FromArgb(255, 150, 150, 150);
                     dragDropContextMenu.BackColor = Color.FromArgb(255, 25, 25, 25);
+                    // Under Mono a closed menu keeps the keyboard focus, so the view takes it back.
+                    dragDropContextMenu.Closed += (object o, ToolStripDropDownClosedEventArgs ea) => MindTexWindow.main.MainGLControl.Focus();
                     dragDropContextMenu.Show(e.X, e.Y);
                     dragDropContextMenu.Focus();
                 }
@@ -674,6 +676,7 @@ namespace MindTexPro
                 }
                 dragDropContextMenu.ForeColor = Color.FromArgb(255, 150, 150, 150);
                 dragDropContextMenu.BackColor = Color.FromArgb(255, 25, 25, 25);
+                dragDropContextMenu.Closed += (object o, ToolStripDropDownClosedEventArgs ea) => MindTexWindow.main.MainGLControl.Focus();
                 dragDropContextMenu.Show(e.X, e.Y);
                 dragDropContextMenu.Focus();
             }
@@ -702,6 +705,7 @@ namespace MindTexPro
                 });
                 dragDropContextMenu.ForeColor = Color.FromArgb(255, 150, 150, 150);
                 dragDropContextMenu.BackColor = Color.FromArgb(255, 25, 25, 25);
+                dragDropContextMenu.Closed += (object o, ToolStripDropDownClosedEventArgs ea) => MindTexWindow.main.MainGLControl.Focus();
                 dragDropContextMenu.Show(e.X, e.Y);
                 dragDropContextMenu.Focus();
             }

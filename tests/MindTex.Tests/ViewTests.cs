@@ -109,6 +109,21 @@ namespace MindTex.Tests
         }
 
         [Fact]
+        public void KeysReachTheViewAfterAChoiceFromTheMapSlotDropDown()
+        {
+            Rectangle box = gui.mapSlotDropDown.bounds;
+            Point dropDown = app.Ui(() => app.Window.MainGLControl.PointToScreen(new Point(box.X + box.Width / 2, box.Y + box.Height / 2)));
+            Point view = app.Ui(() => app.Window.MainGLControl.PointToScreen(new Point((gui.bounds.Right + app.Window.MainGLControl.Width) / 2, app.Window.MainGLControl.Height / 2)));
+            System.Diagnostics.Process.Start("xdotool", $"mousemove {dropDown.X} {dropDown.Y} sleep 0.3 click 1 sleep 0.5").WaitForExit();
+            Assert.True(app.ClickMenuItem("Height"));
+            System.Diagnostics.Process.Start("xdotool", $"mousemove {view.X} {view.Y} sleep 0.3 key 2").WaitForExit();
+            DateTime deadline = DateTime.Now.AddSeconds(10);
+            while (DateTime.Now < deadline && !MTProject.active.show2DDisplay.value) System.Threading.Thread.Sleep(100);
+            Assert.True(MTProject.active.show2DDisplay.value, "the key did not reach the view");
+            Key(Keys.D3);
+        }
+
+        [Fact]
         public void FullScreenAndBackKeepsTheViewDrawing()
         {
             Color[] before = Frame();
