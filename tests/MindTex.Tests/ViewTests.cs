@@ -77,6 +77,9 @@ namespace MindTex.Tests
             app.Ui(() => app.Window.workspace.ToggleAnimateCamera());
         }
 
+        /// <summary>The middle of the 3D view, on the screen.</summary>
+        Point ViewCentre() => app.Ui(() => app.Window.MainGLControl.PointToScreen(new Point((gui.bounds.Right + app.Window.MainGLControl.Width) / 2, app.Window.MainGLControl.Height / 2)));
+
         /// <summary>
         /// Drags with a real pointer over the view on the X display, as a user does: presses the
         /// button (with a key held), moves, releases, then waits until the drag has moved the view
@@ -84,7 +87,7 @@ namespace MindTex.Tests
         /// </summary>
         void Drag(string button, string key, Func<bool> moved)
         {
-            Point at = app.Ui(() => app.Window.MainGLControl.PointToScreen(new Point((gui.bounds.Right + app.Window.MainGLControl.Width) / 2, app.Window.MainGLControl.Height / 2)));
+            Point at = ViewCentre();
             string hold = key == null ? "" : " keydown " + key, free = key == null ? "" : " keyup " + key;
             System.Diagnostics.Process.Start("xdotool", $"mousemove {at.X - 5} {at.Y} sleep 0.3 mousemove {at.X} {at.Y} sleep 0.3{hold} mousedown {button} sleep 0.3 mousemove_relative 20 10 sleep 0.3 mousemove_relative 20 10 sleep 0.3 mouseup {button}{free}").WaitForExit();
             DateTime deadline = DateTime.Now.AddSeconds(30);
@@ -113,7 +116,7 @@ namespace MindTex.Tests
         {
             Rectangle box = gui.mapSlotDropDown.bounds;
             Point dropDown = app.Ui(() => app.Window.MainGLControl.PointToScreen(new Point(box.X + box.Width / 2, box.Y + box.Height / 2)));
-            Point view = app.Ui(() => app.Window.MainGLControl.PointToScreen(new Point((gui.bounds.Right + app.Window.MainGLControl.Width) / 2, app.Window.MainGLControl.Height / 2)));
+            Point view = ViewCentre();
             System.Diagnostics.Process.Start("xdotool", $"mousemove {dropDown.X} {dropDown.Y} sleep 0.3 click 1 sleep 0.5").WaitForExit();
             Assert.True(app.ClickMenuItem("Height"));
             System.Diagnostics.Process.Start("xdotool", $"mousemove {view.X} {view.Y} sleep 0.3 key 2").WaitForExit();
