@@ -574,6 +574,9 @@ namespace MindTexPro {
 			if(!Loaded) {
 				return;
 			}
+            // Under Mono a menu closed by Close() (a value box's Enter, the mouse wheel) keeps the
+            // keyboard capture and eats every key; the view taking the focus back releases it.
+            typeof(Application).GetProperty("KeyboardCapture", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)?.SetValue(null, null);
             workPanelGUI.OnWindowFocus();
         }
 

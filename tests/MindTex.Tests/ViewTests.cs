@@ -112,18 +112,32 @@ namespace MindTex.Tests
         }
 
         [Fact]
-        public void KeysReachTheViewAfterAChoiceFromTheMapSlotDropDown()
+        public void KeysReachTheViewAfterAChoiceFromTheMapSlotDropDownAndAValueBoxClosedWithEnter()
         {
+            Point view = ViewCentre();
+            void PressTwoOverTheView(string after)
+            {
+                System.Diagnostics.Process.Start("xdotool", $"mousemove {view.X} {view.Y} sleep 0.3 key 2").WaitForExit();
+                DateTime deadline = DateTime.Now.AddSeconds(10);
+                while (DateTime.Now < deadline && !MTProject.active.show2DDisplay.value) System.Threading.Thread.Sleep(100);
+                Assert.True(MTProject.active.show2DDisplay.value, "the key did not reach the view after " + after);
+                Key(Keys.D3);
+            }
             Rectangle box = gui.mapSlotDropDown.bounds;
             Point dropDown = app.Ui(() => app.Window.MainGLControl.PointToScreen(new Point(box.X + box.Width / 2, box.Y + box.Height / 2)));
-            Point view = ViewCentre();
             System.Diagnostics.Process.Start("xdotool", $"mousemove {dropDown.X} {dropDown.Y} sleep 0.3 click 1 sleep 0.5").WaitForExit();
             Assert.True(app.ClickMenuItem("Height"));
-            System.Diagnostics.Process.Start("xdotool", $"mousemove {view.X} {view.Y} sleep 0.3 key 2").WaitForExit();
-            DateTime deadline = DateTime.Now.AddSeconds(10);
-            while (DateTime.Now < deadline && !MTProject.active.show2DDisplay.value) System.Threading.Thread.Sleep(100);
-            Assert.True(MTProject.active.show2DDisplay.value, "the key did not reach the view");
-            Key(Keys.D3);
+            PressTwoOverTheView("a choice from the drop-down");
+
+            GLGuiSlider slider = app.Ui(() => Field<List<GLGuiSlider>>("activeMapSliders").First(s => s.visible));
+            Rectangle value = slider.valueLabel.bounds;
+            Point valueBox = app.Ui(() => app.Window.MainGLControl.PointToScreen(new Point(value.X + value.Width / 2, value.Y + value.Height / 2)));
+            System.Diagnostics.Process.Start("xdotool", $"mousemove {valueBox.X} {valueBox.Y} sleep 0.3 click 1").WaitForExit();
+            for (int i = 0; i < 50 && !app.ShownMenus().Any(); i++) System.Threading.Thread.Sleep(100);
+            System.Diagnostics.Process.Start("xdotool", "sleep 0.3 key ctrl+a type 1").WaitForExit();
+            System.Diagnostics.Process.Start("xdotool", "sleep 0.3 key Return sleep 0.5").WaitForExit();
+            Assert.Equal(1, slider.observedValue.value);
+            PressTwoOverTheView("a value box closed with Enter");
         }
 
         [Fact]
