@@ -77,6 +77,13 @@ namespace MindTex.Tests
             app.Ui(() => app.Window.workspace.ToggleAnimateCamera());
         }
 
+        /// <summary>Polls until done holds or the seconds have passed; the caller asserts.</summary>
+        static void WaitFor(Func<bool> done, int seconds)
+        {
+            DateTime deadline = DateTime.Now.AddSeconds(seconds);
+            while (DateTime.Now < deadline && !done()) System.Threading.Thread.Sleep(100);
+        }
+
         /// <summary>The middle of the 3D view, on the screen.</summary>
         Point ViewCentre() => app.Ui(() => app.Window.MainGLControl.PointToScreen(new Point((gui.bounds.Right + app.Window.MainGLControl.Width) / 2, app.Window.MainGLControl.Height / 2)));
 
@@ -90,8 +97,7 @@ namespace MindTex.Tests
             Point at = ViewCentre();
             string hold = key == null ? "" : " keydown " + key, free = key == null ? "" : " keyup " + key;
             System.Diagnostics.Process.Start("xdotool", $"mousemove {at.X - 5} {at.Y} sleep 0.3 mousemove {at.X} {at.Y} sleep 0.3{hold} mousedown {button} sleep 0.3 mousemove_relative 20 10 sleep 0.3 mousemove_relative 20 10 sleep 0.3 mouseup {button}{free}").WaitForExit();
-            DateTime deadline = DateTime.Now.AddSeconds(30);
-            while (DateTime.Now < deadline && !(app.Ui(moved) && !app.Ui(() => app.Window.workspace.HasCursorFocus))) System.Threading.Thread.Sleep(100);
+            WaitFor(() => app.Ui(moved) && !app.Ui(() => app.Window.workspace.HasCursorFocus), 30);
             Assert.True(app.Ui(moved), "the drag did not move the view");
             Assert.False(app.Ui(() => app.Window.workspace.HasCursorFocus), "the drag did not end on release");
         }
@@ -118,8 +124,7 @@ namespace MindTex.Tests
             void PressTwoOverTheView(string after)
             {
                 System.Diagnostics.Process.Start("xdotool", $"mousemove {view.X} {view.Y} sleep 0.3 key 2").WaitForExit();
-                DateTime deadline = DateTime.Now.AddSeconds(10);
-                while (DateTime.Now < deadline && !MTProject.active.show2DDisplay.value) System.Threading.Thread.Sleep(100);
+                WaitFor(() => MTProject.active.show2DDisplay.value, 10);
                 Assert.True(MTProject.active.show2DDisplay.value, "the key did not reach the view after " + after);
                 Key(Keys.D3);
             }
@@ -133,7 +138,7 @@ namespace MindTex.Tests
             Rectangle value = slider.valueLabel.bounds;
             Point valueBox = app.Ui(() => app.Window.MainGLControl.PointToScreen(new Point(value.X + value.Width / 2, value.Y + value.Height / 2)));
             System.Diagnostics.Process.Start("xdotool", $"mousemove {valueBox.X} {valueBox.Y} sleep 0.3 click 1").WaitForExit();
-            for (int i = 0; i < 50 && !app.ShownMenus().Any(); i++) System.Threading.Thread.Sleep(100);
+            WaitFor(() => app.ShownMenus().Any(), 5);
             System.Diagnostics.Process.Start("xdotool", "sleep 0.3 key ctrl+a type 1").WaitForExit();
             System.Diagnostics.Process.Start("xdotool", "sleep 0.3 key Return sleep 0.5").WaitForExit();
             Assert.Equal(1, slider.observedValue.value);
